@@ -1,0 +1,60 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Windows.Forms;
+
+namespace Dornenor.AssetManager.Bindings.Design
+{
+    /// <summary>
+    /// Property grid whose description pane shows text in a read-only rich text box, so URLs in
+    /// descriptions become clickable.
+    /// </summary>
+    public class PropertyGridWithRichTextBox : PropertyGrid
+    {
+        public PropertyGridWithRichTextBox()
+        {
+            // Assumes the description pane is the first child control and its text label is its
+            // second child. A different layout makes the cast fail.
+            var control = Controls[0];
+            var label = (Label) control.Controls[1];
+            var tb = new RichTextBox
+            {
+                Multiline = true, 
+                WordWrap = true, 
+                ReadOnly = true,
+                BorderStyle = BorderStyle.None
+            };
+            tb.LinkClicked += RichTextBoxLinkEvent;
+            
+            control.Controls.Add(tb);
+            // Index 0 puts the rich text box in front of the label so it covers it.
+            control.Controls.SetChildIndex(tb, 0);
+            // The label stays the source of truth. The box mirrors its text, size and position
+            // whenever the grid updates them.
+            label.TextChanged += (_, __) => tb.Text = label.Text;
+            label.SizeChanged += (_, __) => tb.Size = label.Size;
+            label.LocationChanged += (_, __) => tb.Location = label.Location;
+        }
+
+        private void RichTextBoxLinkEvent(object sender, LinkClickedEventArgs e)
+        {
+            // Opens the clicked link text with the shell's default handler.
+            Process.Start(e.LinkText);
+        }
+    }
+
+    /// <summary>
+    /// Just extends the regular Description Attribute by automatically
+    /// attaching a wiki link.
+    /// </summary>
+    public class DescriptionWithWikiAttribute : DescriptionAttribute
+    {
+    
+        /// <summary>
+        /// Appends a line with the link, which the rich-text grid turns into a clickable link.
+        /// </summary>
+        public DescriptionWithWikiAttribute(string description, string wikiUrl) : base($"{description}\nMore Details: {wikiUrl}") { }
+        
+        public DescriptionWithWikiAttribute(string description) : base($"{description}\nMore Details: Not Avaliable Yet.") { }
+    }
+}
