@@ -106,6 +106,15 @@ namespace Lansatia.Base
 	}
 
 	/// <summary>
+	/// Marks an attribute whose targets are used implicitly (by reflection), so they are not
+	/// reported as unused.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class MeansImplicitUseAttribute : Attribute
+	{
+	}
+
+	/// <summary>
 	/// Declares no AttributeUsage of its own, so it takes the inherited default: any target, once
 	/// per element.
 	/// </summary>

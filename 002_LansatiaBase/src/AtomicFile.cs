@@ -30,6 +30,12 @@ namespace Lansatia.Base
 		/// <param name="path"> Full pathname of the file. </param>
 		/// <param name="required"> True to required. </param>
 		/// <returns> The stream. </returns>
+		/// <summary> Read an optional file: an absent one gives an empty stream. </summary>
+		public static MemoryStream ReadStream(string path)
+		{
+			return ReadStream(path, false);
+		}
+
 		public static MemoryStream ReadStream(string path, bool required)
 		{
 			Mutex.Acquire();

@@ -34,6 +34,9 @@ namespace Lansatia.Base
 
         public static List<Process> WhoIsLocking(string path)
         {
+            // The Restart Manager is Windows-only: elsewhere no locker can be named.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return new List<Process>();
             uint handle;
             // Each call uses a fresh key so concurrent callers get separate Restart Manager
             // sessions.

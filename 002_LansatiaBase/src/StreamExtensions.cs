@@ -1,4 +1,3 @@
-using LZ4;
 using Newtonsoft.Json;
 using Lansatia.Base.Platform;
 using System;
@@ -195,6 +194,11 @@ namespace Lansatia.Base
             }
 
             return result;
+        }
+
+        public static int VlqByteCount(this Stream stream, long value)
+        {
+            return VlqByteCount(value);
         }
 
         // Use for local storage, not communication!
@@ -1277,7 +1281,7 @@ namespace Lansatia.Base
         // It is more efficient that way (One copy instead of two), but it also means the filled amount is off
         // Make sure you don't use MotherBuffer.Length or stream.Length after this (buffer = stream.buffer, length=stream.length!)
         // Or you will break things (Well, at least data serialized after this.)
-        unsafe public static void WriteUtf8StringRaw(MemoryStream target, string text, int utf8length)
+        unsafe public static void WriteUtf8StringRaw(this MemoryStream target, string text, int utf8length)
         {
             // utf8length must equal the UTF-8 byte count of text; only that many bytes are
             // reserved and skipped.
@@ -1373,7 +1377,7 @@ namespace Lansatia.Base
         /// A seekable source is read straight into the target's buffer in a loop, because Read may
         /// return fewer bytes than asked for.
         /// </summary>
-        public static void CopyToMemoryStream(Stream stream, MemoryStream target)
+        public static void CopyToMemoryStream(this Stream stream, MemoryStream target)
         {
             if (stream.CanSeek)
             {
@@ -1400,7 +1404,7 @@ namespace Lansatia.Base
         /// Exactly length bytes are read into the target's buffer at its position. The method
         /// throws if the source ends first, and it advances the target's position as it goes.
         /// </summary>
-        public static void CopyToMemoryStream(Stream stream, MemoryStream target, int length)
+        public static void CopyToMemoryStream(this Stream stream, MemoryStream target, int length)
         {
             var mlength = target.Length;
             var mposition = target.Position;
@@ -1425,7 +1429,7 @@ namespace Lansatia.Base
         /// offset are handed to the caller to fill, and the position is advanced past the reserved
         /// bytes before they are filled.
         /// </summary>
-        public static void PrepareReadIntoMemoryStream(MemoryStream stream, int length, out byte[] target, out int offset)
+        public static void PrepareReadIntoMemoryStream(this MemoryStream stream, int length, out byte[] target, out int offset)
         {
             var mlength = stream.Length;
             var mposition = stream.Position;
@@ -1444,7 +1448,7 @@ namespace Lansatia.Base
             stream.Position += length;
         }
 
-        public static void MemoryStreamCopyTo(MemoryStream stream, Stream target)
+        public static void MemoryStreamCopyTo(this MemoryStream stream, Stream target)
         {
             int length = (int)(stream.Length - stream.Position);
             MemoryStreamCopyTo(stream, target, length);
@@ -1454,7 +1458,7 @@ namespace Lansatia.Base
         /// The bytes are written to target straight from the source's buffer, and the source's
         /// position advances by length.
         /// </summary>
-        public static void MemoryStreamCopyTo(MemoryStream stream, Stream target, int length)
+        public static void MemoryStreamCopyTo(this MemoryStream stream, Stream target, int length)
         {
             if (length == 0)
                 return;
@@ -1516,7 +1520,7 @@ namespace Lansatia.Base
 
 
         // This should be slightly more efficient than Stream.CopyTo
-        public static void EfficientCopyTo(Stream from, Stream to)
+        public static void EfficientCopyTo(this Stream from, Stream to)
         {
             // The fastest path is chosen by the concrete types: direct buffer copies when either
             // side is a MemoryStream, and a chunked loop otherwise.
@@ -1549,7 +1553,7 @@ namespace Lansatia.Base
         /// Exactly length bytes are copied. The method throws EndOfStreamException if the source
         /// ends first.
         /// </summary>
-        public static void EfficientCopyTo(Stream from, Stream to, int length)
+        public static void EfficientCopyTo(this Stream from, Stream to, int length)
         {
             var source = from as MemoryStream;
             var target = to as MemoryStream;

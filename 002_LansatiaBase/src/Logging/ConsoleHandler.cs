@@ -52,12 +52,16 @@ namespace Lansatia.Base.Logging
 
 		public static void HideConsole()
 		{
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				return;
 			var hWnd = GetConsoleWindow();
 			ShowWindow(hWnd, SW_HIDE);
 		}
 
 		public static void ShowConsole()
 		{
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				return;
 			var hWnd = GetConsoleWindow();
 			ShowWindow(hWnd, SW_SHOW);
 		}

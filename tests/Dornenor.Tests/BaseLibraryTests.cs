@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using Lansatia.Base;
+using Xunit;
+
+namespace Dornenor.Tests
+{
+    public interface ILoaderProbe
+    {
+    }
+
+    public sealed class LoaderProbe : ILoaderProbe
+    {
+    }
+
+    public class BaseLibraryTests
+    {
+        [Fact]
+        public void AtomicFileWritesReplacesAndReadsBack()
+        {
+            var dir = TestPaths.NewTempDir();
+            var file = Path.Combine(dir, "a.txt");
+            AtomicFile.WriteText(file, "first");
+            AtomicFile.WriteText(file, "second");
+            Assert.Equal("second", AtomicFile.ReadText(file));
+            Assert.Equal(0, AtomicFile.ReadStream(Path.Combine(dir, "missing")).Length);
+            Assert.ThrowsAny<IOException>(() => AtomicFile.ReadStream(Path.Combine(dir, "missing"), true));
+            AtomicFile.Move(file, file + ".moved");
+            Assert.False(File.Exists(file));
+            AtomicFile.Delete(file + ".moved");
+            Assert.False(File.Exists(file + ".moved"));
+        }
+
+        [Fact]
+        public void BinBlobDbKeepsValuesAcrossAReopen()
+        {
+            var path = Path.Combine(TestPaths.NewTempDir(), "store");
+            var db = new BinBlobDb(path, false);
+            db.Initialize(false);
+            db.Set(1, new MemoryStream(new byte[] { 1, 2, 3 }));
+            db.Set(2, new MemoryStream(new byte[] { 4 }));
+            db.Set(1, new MemoryStream(new byte[] { 9, 9 }));
+            db.Remove(2);
+            db.Dispose();
+
+            db = new BinBlobDb(path, false);
+            db.Initialize(false);
+            var read = new MemoryStream();
+            Assert.True(db.TryGetStream(1, read));
+            Assert.Equal(new byte[] { 9, 9 }, read.ToArray());
+            Assert.False(db.Contains(2));
+            db.Dispose();
+        }
+
+        [Fact]
+        public void LoaderFindsARegisteredImplementation()
+        {
+            Loader.RegisterAssembly(typeof(LoaderProbe).Assembly);
+            var found = Loader.Instance<ILoaderProbe>();
+            Assert.Single(found);
+            Assert.IsType<LoaderProbe>(found[0]);
+            Assert.Throws<Exception>(() => Loader.Instance<LoaderProbe>());
+        }
+
+        [Fact]
+        public void CommandLineParserReadsEverySwitchForm()
+        {
+            var parser = new CommandLineParser(new[] { "/silent", "/path=C:\\x", "/mode:fast", "--port=2000", "/flag=false", "/home/user/content" });
+            Assert.True(parser.BoolParameter("silent", false));
+            Assert.False(parser.BoolParameter("flag", true));
+            Assert.True(parser.BoolParameter("absent", true));
+            Assert.Equal("C:\\x", parser.Parameters["path"]);
+            Assert.Equal("fast", parser.Parameters["mode"]);
+            Assert.Equal("2000", parser.Parameters["port"]);
+            Assert.True(parser.HasArguments());
+            Assert.Equal("/home/user/content", parser.LastArgument());
+            Assert.False(new CommandLineParser(new[] { "/installMod" }).HasArguments());
+        }
+
+        [Fact]
+        public void StreamExtensionsRoundTripNumbersAndStrings()
+        {
+            var ms = new MemoryStream();
+            foreach (var value in new[] { 0L, -1L, 63L, -64L, 300L, long.MaxValue, long.MinValue })
+                ms.WriteVlq(value);
+            ms.WriteString("héllo");
+            ms.Position = 0;
+            foreach (var value in new[] { 0L, -1L, 63L, -64L, 300L, long.MaxValue, long.MinValue })
+                Assert.Equal(value, ms.ReadVlq());
+            Assert.Equal("héllo", ms.ReadString());
+            Assert.Equal(2, ms.VlqByteCount(64));
+        }
+
+        [Fact]
+        public void Lz4ChunkStreamDecompressesBack()
+        {
+            var data = new byte[200000];
+            for (var i = 0; i < data.Length; i++)
+                data[i] = (byte)(i % 7 == 0 ? i : 'a');
+            var compressed = new MemoryStream();
+            var context = LZ4Net.LZ4EncodeContextAllocator.Allocate();
+            LZ4Net.Compression.Compress(context, new MemoryStream(data), compressed);
+            Assert.True(compressed.Length < data.Length);
+            compressed.Position = 0;
+            var output = new MemoryStream();
+            LZ4ToMemoryDecompressStream.Decompress(compressed, output);
+            Assert.Equal(data, output.ToArray());
+        }
+
+        [Fact]
+        public void MakePathRelativeAndProcessAddress()
+        {
+            var root = TestPaths.NewTempDir();
+            var relative = Extensions.MakePathRelative(Path.Combine(root, "a", "b"), Path.Combine(root, "c", "d.txt"));
+            Assert.Equal(Path.Combine("..", "..", "c", "d.txt"), relative);
+
+            "[::1]:2001".ProcessAddress(100, out var scheme, out var host, out var port, out var hadScheme, out var family, out var ip);
+            Assert.Equal(("tcp", "::1", 2001, false, AddressFamily.InterNetworkV6), (scheme, host, port, hadScheme, family));
+            "udp://127.0.0.1".ProcessAddress(100, out scheme, out host, out port, out hadScheme, out family, out ip);
+            Assert.Equal(("udp", "127.0.0.1", 100, true), (scheme, host, port, hadScheme));
+        }
+
+        [Fact]
+        public void FutureAndLockedQueueHandOverAcrossThreads()
+        {
+            var future = new Future<int>();
+            var flag = new Event();
+            future.RegisterNotificationFlag(flag);
+            new Thread(() => future.SetResult(42)).Start();
+            Assert.Equal(42, future.Result());
+            Assert.True(flag.Wait(1000));
+
+            var queue = new LockedQueue<int>();
+            queue.Enqueue(1);
+            queue.Enqueue(2);
+            Assert.False(queue.WaitForNotFullQueue(1, 10));
+            Assert.True(queue.TryDequeue(out var first));
+            Assert.Equal(1, first);
+            Assert.True(queue.WaitForNotFullQueue(1, 10));
+        }
+    }
+}
