@@ -19,20 +19,20 @@ namespace Lansatia.Base
         /// </summary>
         private static void ReadJsonBlobEntry(JsonTextReader jr, BlobEntry entry, BlobAllocator allocator)
         {
-            JsonToken tokenType = jr.TokenTypeDirect;
+            JsonToken tokenType = jr.TokenType;
             switch (tokenType)
             {
                 case JsonToken.Integer:
-                    entry.SetLong(jr.IntValue);
+                    entry.SetLong((long) jr.Value);
                     return;
                 case JsonToken.Float:
-                    entry.SetDouble(jr.FloatValue);
+                    entry.SetDouble((double) jr.Value);
                     return;
                 case JsonToken.Boolean:
-                    entry.SetBool(jr.BoolValue);
+                    entry.SetBool((bool) jr.Value);
                     return;
                 case JsonToken.String:
-                    entry.SetString(jr.StringValue);
+                    entry.SetString((string) jr.Value);
                     return;
                 // The nested blob reads its own members up to the matching EndObject, so this call
                 // only hands over the reader.
@@ -47,15 +47,15 @@ namespace Lansatia.Base
                     while (true)
                     {
                         jr.Read();
-                        if (jr.TokenTypeDirect == JsonToken.Comment)
+                        if (jr.TokenType == JsonToken.Comment)
                         {
                             continue;
                         }
-                        if (jr.TokenTypeDirect == JsonToken.EndArray)
+                        if (jr.TokenType == JsonToken.EndArray)
                         {
                             break;
                         }
-                        if (jr.TokenTypeDirect == JsonToken.Null)
+                        if (jr.TokenType == JsonToken.Null)
                         {
                             continue;
                         }
@@ -73,7 +73,7 @@ namespace Lansatia.Base
                 // Null outside an array, and any other token, is rejected rather than turned into
                 // an empty entry.
                 default:
-                    throw new Exception("Unsupported json token type: " + jr.TokenTypeDirect);
+                    throw new Exception("Unsupported json token type: " + jr.TokenType);
             }
         }
 

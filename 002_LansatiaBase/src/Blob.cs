@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Windows.Forms;
 using Newtonsoft.Json;
 using Lansatia.Base;
 
@@ -982,9 +981,9 @@ namespace Lansatia.Base
                 do
                 {
                     reader.Read();
-                } while (reader.TokenTypeDirect == JsonToken.Comment);
+                } while (reader.TokenType == JsonToken.Comment);
 
-                if (reader.TokenTypeDirect == JsonToken.StartObject)
+                if (reader.TokenType == JsonToken.StartObject)
                 {
                     BlobAllocator localAllocator = BlobAllocator.AcquireAllocator();
                     try
@@ -996,13 +995,13 @@ namespace Lansatia.Base
                         BlobAllocator.ReleaseAllocator(ref localAllocator);
                     }
 
-                    if (reader.TokenTypeDirect == JsonToken.EndObject)
+                    if (reader.TokenType == JsonToken.EndObject)
                         reader.Read();
                 }
                 else
                     throw new Exception("Expected json object.");
 
-                if (reader.TokenTypeDirect != JsonToken.None)
+                if (reader.TokenType != JsonToken.None)
                     throw new Exception("Unexcepted trailing data after object.");
             }
         }
@@ -1019,9 +1018,9 @@ namespace Lansatia.Base
                 do
                 {
                     reader.Read();
-                } while (reader.TokenTypeDirect == JsonToken.Comment);
+                } while (reader.TokenType == JsonToken.Comment);
 
-                if (reader.TokenTypeDirect == JsonToken.StartObject)
+                if (reader.TokenType == JsonToken.StartObject)
                 {
                     BlobAllocator localAllocator = BlobAllocator.AcquireAllocator();
                     try
@@ -1033,33 +1032,33 @@ namespace Lansatia.Base
                         BlobAllocator.ReleaseAllocator(ref localAllocator);
                     }
 
-                    if (reader.TokenTypeDirect == JsonToken.EndObject)
+                    if (reader.TokenType == JsonToken.EndObject)
                         reader.Read();
                 }
                 else
                 {
-                    if (reader.TokenTypeDirect == JsonToken.None)
+                    if (reader.TokenType == JsonToken.None)
                         throw new Exception("Expected to find the start of a json file, file was instead empty: " +
-                                            reader.TokenTypeDirect);
+                                            reader.TokenType);
                     throw new Exception("Expected to find the start of a json file, found this instead: " +
-                                        reader.TokenTypeDirect);
+                                        reader.TokenType);
                 }
 
-                if (reader.TokenTypeDirect != JsonToken.None)
+                if (reader.TokenType != JsonToken.None)
                     throw new Exception("Json file did not end correctly. Found unexpected trailing data.");
             }
         }
 
         private void ReadJsonBlob(JsonTextReader jr, BlobAllocator allocator)
         {
-            JsonToken token = jr.TokenTypeDirect;
+            JsonToken token = jr.TokenType;
             if (token != JsonToken.StartObject)
                 throw new Exception("Excepted json object.");
 
             while (true)
             {
                 jr.Read();
-                token = jr.TokenTypeDirect;
+                token = jr.TokenType;
                 if (token == JsonToken.Comment)
                     continue;
                 if (token == JsonToken.EndObject)
@@ -1069,14 +1068,14 @@ namespace Lansatia.Base
                 if (token != JsonToken.PropertyName)
                     throw new Exception("Malformed json " + token);
 
-                string key = jr.StringValue;
+                string key = (string) jr.Value;
                 do
                 {
                     jr.Read();
-                    token = jr.TokenTypeDirect;
+                    token = jr.TokenType;
                 } while (token == JsonToken.Comment);
 
-                if (jr.TokenTypeDirect != JsonToken.Null)
+                if (jr.TokenType != JsonToken.Null)
                 {
                     BlobEntry entry = NewEntry(key, allocator);
                     ReadJsonBlobEntry(jr, entry, allocator);
