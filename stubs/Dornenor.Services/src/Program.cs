@@ -1,0 +1,37 @@
+// Starts one of the loopback stand-ins for the game's servers on 127.0.0.1:
+//   Dornenor.Services.exe auth <port>     the sign-in (auth) server, POST /api.php
+// It runs until the process is stopped.
+using System;
+using System.Threading;
+
+namespace Dornenor.Services
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int port;
+            if (args.Length != 2 || !int.TryParse(args[1], out port))
+                return Usage();
+            switch (args[0])
+            {
+                case "auth":
+                    using (var server = new AuthServer(port))
+                    {
+                        server.Start();
+                        Console.WriteLine("auth stand-in listening on http://127.0.0.1:" + port + "/api.php");
+                        Thread.Sleep(Timeout.Infinite);
+                    }
+                    return 0;
+                default:
+                    return Usage();
+            }
+        }
+
+        private static int Usage()
+        {
+            Console.Error.WriteLine("usage: Dornenor.Services.exe auth <port>");
+            return 2;
+        }
+    }
+}
