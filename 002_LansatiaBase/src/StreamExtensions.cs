@@ -254,7 +254,7 @@ namespace Lansatia.Base
             // -3, and an even value is halved, so 600 gives 300.
             if ((result & 1) == 1)
                 return -(long)(result >> 1) - 1;
-            return (long)result >> 1;
+            return (long)(result >> 1);
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace Lansatia.Base
             } while ((bit & 0x80) != 0);
             if ((result & 1) == 1)
                 return -(long)(result >> 1) - 1;
-            return (long)result >> 1;
+            return (long)(result >> 1);
         }
 
         /// <summary>
@@ -298,7 +298,7 @@ namespace Lansatia.Base
             if ((result & 1) == 1)
                 output = -(long)(result >> 1) - 1;
             else
-                output = (long)result >> 1;
+                output = (long)(result >> 1);
 
             return true;
         }
@@ -316,7 +316,7 @@ namespace Lansatia.Base
             } while ((bit & 0x80) != 0);
             if ((result & 1) == 1)
                 return -(long)(result >> 1) - 1;
-            return (long)result >> 1;
+            return (long)(result >> 1);
         }
 
         /// <summary>

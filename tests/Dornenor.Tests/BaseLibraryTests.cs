@@ -17,6 +17,14 @@ namespace Dornenor.Tests
 
     public class BaseLibraryTests
     {
+        private static MemoryStream Stream(params byte[] data)
+        {
+            var stream = new MemoryStream();
+            stream.Write(data, 0, data.Length);
+            stream.Position = 0;
+            return stream;
+        }
+
         [Fact]
         public void AtomicFileWritesReplacesAndReadsBack()
         {
@@ -39,9 +47,9 @@ namespace Dornenor.Tests
             var path = Path.Combine(TestPaths.NewTempDir(), "store");
             var db = new BinBlobDb(path, false);
             db.Initialize(false);
-            db.Set(1, new MemoryStream(new byte[] { 1, 2, 3 }));
-            db.Set(2, new MemoryStream(new byte[] { 4 }));
-            db.Set(1, new MemoryStream(new byte[] { 9, 9 }));
+            db.Set(1, Stream(1, 2, 3));
+            db.Set(2, Stream(4));
+            db.Set(1, Stream(9, 9));
             db.Remove(2);
             db.Dispose();
 
@@ -101,7 +109,7 @@ namespace Dornenor.Tests
                 data[i] = (byte)(i % 7 == 0 ? i : 'a');
             var compressed = new MemoryStream();
             var context = LZ4Net.LZ4EncodeContextAllocator.Allocate();
-            LZ4Net.Compression.Compress(context, new MemoryStream(data), compressed);
+            LZ4Net.Compression.Compress(context, Stream(data), compressed);
             Assert.True(compressed.Length < data.Length);
             compressed.Position = 0;
             var output = new MemoryStream();
@@ -139,6 +147,17 @@ namespace Dornenor.Tests
             Assert.True(queue.TryDequeue(out var first));
             Assert.Equal(1, first);
             Assert.True(queue.WaitForNotFullQueue(1, 10));
+        }
+    
+        [Fact]
+        public void LoggerWritesLinesToItsSessionLog()
+        {
+            var line = "logged " + Guid.NewGuid();
+            Logger.WriteLine(line);
+            LogFileWriter.Flush();
+            Thread.Sleep(200);
+            var logs = Directory.GetFiles(Path.GetFullPath("crashlogs"), "output_*.log");
+            Assert.Contains(logs, log => AtomicFile.ReadText(log).Contains(line));
         }
     }
 }
