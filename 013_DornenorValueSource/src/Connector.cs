@@ -8,7 +8,6 @@ using System.Threading;
 using Lansatia.Base;
 using NetMQ;
 using NetMQ.Sockets;
-using NetMQ.zmq;
 using NetMQExtensions = NetMQ.OutgoingSocketExtensions;
 using NetMQExtensions2 = NetMQ.ReceivingSocketExtensions;
 
@@ -80,8 +79,7 @@ namespace Dornenor.ValueSource {
             System.Threading.Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
 
             try {
-                using (var context = NetMQContext.Create()) {
-                    using (var server = context.CreateRouterSocket()) {
+                    using (var server = new RouterSocket()) {
                         server.Bind("tcp://127.0.0.1:5677");
 
                         var requestStream = new MemoryStream();
@@ -95,10 +93,10 @@ namespace Dornenor.ValueSource {
                             requestStream.SetLength(0);
                             responseStream.SetLength(0);
 
-                            var routing = NetMQExtensions2.Receive(server);
-                            var header = NetMQExtensions2.Receive(server);
+                            var routing = NetMQExtensions2.ReceiveFrameBytes(server);
+                            var header = NetMQExtensions2.ReceiveFrameBytes(server);
 
-                            var payload = NetMQExtensions2.Receive(server);
+                            var payload = NetMQExtensions2.ReceiveFrameBytes(server);
 
                             requestStream.Write(payload, 0, payload.Length);
                             try {
@@ -114,13 +112,12 @@ namespace Dornenor.ValueSource {
                             }
                             // Only this worker thread touches _known and _knownConsoles, so those
                             // lists need no lock.
-                            NetMQExtensions.Send(server, routing, routing.Length, SendReceiveOptions.SendMore);
-                            NetMQExtensions.Send(server, header, header.Length, SendReceiveOptions.SendMore);
-                            NetMQExtensions.Send(server, responseStream.GetBuffer(), (int)responseStream.Length, false, false);
+                            NetMQExtensions.SendMoreFrame(server, routing, routing.Length);
+                            NetMQExtensions.SendMoreFrame(server, header, header.Length);
+                            NetMQExtensions.SendFrame(server, responseStream.GetBuffer(), (int)responseStream.Length);
 
                         }
                     }
-                }
             } catch (Exception e) {
                 Logger.LogException(e);
             }

@@ -203,7 +203,8 @@ namespace Dornenor.ElevatedSetup
                 Registry.ClassesRoot.DeleteSubKeyTree(fileExtension);
             }
 
-            if (registrationChanged)
+            // shell32 exists only on Windows; elsewhere there is no Explorer to notify.
+            if (registrationChanged && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 // Tells Explorer that associations changed so icons and open commands refresh
                 // without a restart.
