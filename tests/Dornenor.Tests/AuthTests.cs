@@ -185,7 +185,7 @@ namespace Dornenor.Tests
         }
 
         /// <summary>A weak (unsigned) identity in the stored-credentials file, as PrivateCredentials saves it.</summary>
-        private static void WriteWeakCredentials(string dir, string username, string uid)
+        internal static void WriteWeakCredentials(string dir, string username, string uid)
         {
             using (var credentials = new PrivateCredentials())
             {
@@ -197,7 +197,7 @@ namespace Dornenor.Tests
             }
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

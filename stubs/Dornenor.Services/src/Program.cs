@@ -1,5 +1,6 @@
 // Starts one of the loopback stand-ins for the game's servers on 127.0.0.1:
 //   Dornenor.Services.exe auth <port>     the sign-in (auth) server, POST /api.php
+//   Dornenor.Services.exe relay <port>    the channel relay (TCP, framed commands)
 // It runs until the process is stopped.
 using System;
 using System.Threading;
@@ -23,6 +24,14 @@ namespace Dornenor.Services
                         Thread.Sleep(Timeout.Infinite);
                     }
                     return 0;
+                case "relay":
+                    using (var server = new RelayServer(port))
+                    {
+                        server.Start();
+                        Console.WriteLine("relay stand-in listening on 127.0.0.1:" + port);
+                        Thread.Sleep(Timeout.Infinite);
+                    }
+                    return 0;
                 default:
                     return Usage();
             }
@@ -30,7 +39,7 @@ namespace Dornenor.Services
 
         private static int Usage()
         {
-            Console.Error.WriteLine("usage: Dornenor.Services.exe auth <port>");
+            Console.Error.WriteLine("usage: Dornenor.Services.exe auth|relay <port>");
             return 2;
         }
     }
