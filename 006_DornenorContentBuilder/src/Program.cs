@@ -49,7 +49,7 @@ namespace Dornenor.ContentBuilder {
 
 			if (parser.Parameters.ContainsKey("version")) {
 				var versionJson = BlobAllocator.Blob(true);
-				versionJson.ReadJson(AtomicFile.ReadText(VersionTrackFile, true));
+				versionJson.ReadJson(AtomicFile.ReadText(PathFacade.GetFullPath(VersionTrackFile), true));
 
 				var codeName = versionJson.GetString("codeName");
 				var major = versionJson.GetLong("major");
@@ -78,7 +78,7 @@ namespace Dornenor.ContentBuilder {
 				using (var stream = new MemoryStream()) {
 					versionJson.SaveJsonStream(stream);
 					stream.Seek(0, SeekOrigin.Begin);
-					AtomicFile.WriteStream(VersionTrackFile, stream);
+					AtomicFile.WriteStream(PathFacade.GetFullPath(VersionTrackFile), stream);
 				}
 
 				// datePoint becomes a letter: 1 is 'a' and 3 is 'c', giving e.g. "(240115c)"; past
@@ -89,11 +89,11 @@ namespace Dornenor.ContentBuilder {
 				UpdateSteamBuildVDF(buildName);
 
 				// Write version code to version.txt
-				var versionFilePath = Dornenor.Properties.ContentRoot + "\\version.txt";
+				var versionFilePath = PathFacade.GetFullPath(Dornenor.Properties.ContentRoot + "\\version.txt");
 				AtomicFile.WriteText(versionFilePath, buildName, EncodingUtf8NoBom.Utf8NoBom);
 
 				// Write the version title to the ui version page
-				var modsTitleFilePath = Dornenor.Properties.ContentRoot + "\\dornenor\\ui\\version.html";
+				var modsTitleFilePath = PathFacade.GetFullPath(Dornenor.Properties.ContentRoot + "\\dornenor\\ui\\version.html");
 				AtomicFile.WriteText(modsTitleFilePath, buildName);
 			}
 
@@ -157,7 +157,7 @@ namespace Dornenor.ContentBuilder {
 		/// are kept as they are.
 		/// </summary>
 		private static void UpdateSteamBuildVDF(string version) {
-			string[] lines = File.ReadAllLines(SteamBuildScriptFile);
+			string[] lines = File.ReadAllLines(PathFacade.GetFullPath(SteamBuildScriptFile));
 
 			for (int i = 0; i < lines.Length; i++) {
 				if (lines[i].Contains("\"desc\"")) {
@@ -165,7 +165,7 @@ namespace Dornenor.ContentBuilder {
 				}
 			}
 
-			File.WriteAllLines(SteamBuildScriptFile, lines, System.Text.Encoding.UTF8);
+			File.WriteAllLines(PathFacade.GetFullPath(SteamBuildScriptFile), lines, System.Text.Encoding.UTF8);
 		}
 	}
 }
