@@ -154,9 +154,9 @@ namespace Dornenor.ModManager
         /// <summary>
         /// The mod folder is mods/&lt;first path segment&gt;; for example "MyMod\tiles\a.png" gives
         /// mods/MyMod. Every non-manifest entry must start with that segment and contain a
-        /// backslash, or this throws. A package holding only a manifest falls back to the manifest
-        /// "name". Entry names are split on '\', whereas manifest keys in the next two methods are
-        /// split on '/'.
+        /// separator, or this throws. A package holding only a manifest falls back to the manifest
+        /// "name". Entry names are split on '\' and '/', whereas manifest keys in the next two
+        /// methods are split on '/'.
         /// </summary>
         private string GetModPathFromPackage(ZipArchive package)
         {
@@ -177,8 +177,8 @@ namespace Dornenor.ModManager
                 }
                 return FileSystem.CombineWithNoParentTraversel(_unpackDirectoryPath, manifest.GetString("name"));
             } else {
-                rootPath = files[0].FullName.Split('\\')[0];
-                if(files.Any(entry => !entry.FullName.StartsWith(rootPath) || entry.FullName.IndexOf('\\') < 0)) throw new Exception("Root directory for mod package not found! Package is not valid.");
+                rootPath = files[0].FullName.Split('\\', '/')[0];
+                if(files.Any(entry => !entry.FullName.StartsWith(rootPath) || entry.FullName.IndexOfAny(new[] { '\\', '/' }) < 0)) throw new Exception("Root directory for mod package not found! Package is not valid.");
                 return FileSystem.CombineWithNoParentTraversel(_unpackDirectoryPath, rootPath);
             }
         }
@@ -1301,9 +1301,9 @@ namespace Dornenor.ModManager
                 Blob files = newManifestBlob.FetchBlob("files");
                 foreach(string file in PathFacade.DirectoryGetFiles(fullModPath, "*.*", SearchOption.AllDirectories)) {
                     // The entry name is the path relative to mods, so it starts with the mod
-                    // folder, e.g. "MyMod\tiles\a.png". GetModPathFromPackage splits it on '\'.
+                    // folder, e.g. "MyMod\tiles\a.png". Entries are written with '\'.
                     string filePath = file.Remove(0, _unpackDirectoryPath.Length + 1);
-                    ZipArchiveEntry entry = package.CreateEntry(filePath);
+                    ZipArchiveEntry entry = package.CreateEntry(filePath.Replace('/', '\\'));
                     using(Stream entryFile = entry.Open()) {
                         using(FileStream file1 = new FileStream(file, FileMode.Open, FileAccess.Read)) {
                             file1.CopyTo(entryFile);
@@ -1675,14 +1675,24 @@ namespace Dornenor.ModManager
         {
             string directory = _packageDirectoryPath;
             if(!PathFacade.DirectoryExists(directory)) directory = CreatePathFromRoot("../LocalContent/");
-            Process.Start(directory);
+            try {
+                Process.Start(directory);
+            } catch(Exception error) {
+                ClipboardMessageBox.Show(this, "An error occurred while opening the directory:", error.Message, "Error while opening Directory", MessageBoxButtons.OK,
+                    MessageBoxIcon.Error);
+            }
         }
 
         private void miViewModDirectory_Click(object sender, EventArgs e)
         {
             string directory = _unpackDirectoryPath;
             if(!PathFacade.DirectoryExists(directory)) directory = _rootPath;
-            Process.Start(directory);
+            try {
+                Process.Start(directory);
+            } catch(Exception error) {
+                ClipboardMessageBox.Show(this, "An error occurred while opening the directory:", error.Message, "Error while opening Directory", MessageBoxButtons.OK,
+                    MessageBoxIcon.Error);
+            }
         }
 
         private void miViewModContents_Click(object sender, EventArgs e)
@@ -1707,8 +1717,8 @@ namespace Dornenor.ModManager
                         foreach(ZipArchiveEntry entry in packageFiles) {
                             string path1 = "";
                             TreeNodeCollection nodes = tree.Nodes;
-                            // Entry names are split on '\', matching how packages are built.
-                            foreach(string pathPart in entry.FullName.Split('\\')) {
+                            // Entry names are split on '\' (how packages are built) and '/'.
+                            foreach(string pathPart in entry.FullName.Split('\\', '/')) {
                                 // A node's key is its cumulative path, e.g. "MyMod",
                                 // "MyMod\tiles", "MyMod\tiles\a.png". Find searches the whole tree
                                 // by that key, so shared folders reuse one node.
@@ -1902,10 +1912,10 @@ namespace Dornenor.ModManager
                 }
 
                 foreach(ZipArchiveEntry file in packageFiles) {
-                    // Only "<folder>\preview.jpg" or "<folder>\preview.png" qualifies, compared
+                    // Only "<folder>\preview.jpg" or "<folder>\preview.png" (either separator) qualifies, compared
                     // case-sensitively, and the first match wins. A preview at the archive root is
                     // not found.
-                    if(file.FullName.EndsWith("\\preview.jpg") || file.FullName.EndsWith("\\preview.png")) {
+                    if(file.FullName.Replace('/', '\\').EndsWith("\\preview.jpg") || file.FullName.Replace('/', '\\').EndsWith("\\preview.png")) {
                         extension = Path.GetExtension(file.FullName);
                         using(Stream filestream = file.Open()) {
                             fileStream = new MemoryStream();
@@ -2329,7 +2339,7 @@ namespace Dornenor.ModManager
                             // Entry names are prefixed with the mod name, giving the single root
                             // folder that GetModPathFromPackage requires.
                             string filePath = Lansatia.Base.PathFacade.Combine(details.Name, file.Remove(0, filepath.Length + 1));
-                            ZipArchiveEntry entry = package.CreateEntry(filePath);
+                            ZipArchiveEntry entry = package.CreateEntry(filePath.Replace('/', '\\'));
                             using(Stream entryFile = entry.Open()) {
                                 using(FileStream file1 = new FileStream(file, FileMode.Open, FileAccess.Read)) {
                                     file1.CopyTo(entryFile);

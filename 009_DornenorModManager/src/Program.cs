@@ -6,7 +6,6 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using Lansatia.Base;
-using Dornenor.Properties;
 using Dornenor.ToolUtilities;
 using Dornenor.ToolUtilities.Forms;
 
