@@ -34,7 +34,7 @@ namespace Dornenor.Tests
             Directory.CreateDirectory(Packages);
             File.WriteAllText(Path.Combine(Root, "version.txt"), "1.0");
             PlatformManager.WorkshopFolder = Workshop;
-            Ui.Seen.Clear();
+            ModManagerUi.Seen.Clear();
         }
 
         public void Dispose()
@@ -49,9 +49,9 @@ namespace Dornenor.Tests
         {
             foreach (var file in files)
                 WriteFile(Path.Combine(Mods, file), "content of " + file);
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
-                Ui.Click(form, "miNewCreateNew");
+                ModManagerUi.Click(form, "miNewCreateNew");
                 var dialog = Application.OpenForms.OfType<CreateModDialog>().Single();
                 dialog.Controls["tbName"].Text = name;
                 dialog.Controls["tbAuthor"].Text = "Tester";
@@ -107,7 +107,7 @@ namespace Dornenor.Tests
 
         private static PackageInstallationState State(ModManagerForm form, string name)
         {
-            return (PackageInstallationState)Ui.List(form).Items.Cast<ListViewItem>().Single(item => item.SubItems[1].Text == name).Tag;
+            return (PackageInstallationState)ModManagerUi.List(form).Items.Cast<ListViewItem>().Single(item => item.SubItems[1].Text == name).Tag;
         }
 
         /// <summary>Runs the job with the current directory at bin/, where the builder sits beside the mod manager.</summary>
@@ -130,7 +130,7 @@ namespace Dornenor.Tests
             var manifest = EntryText(package, "manifest");
             Assert.Contains("\"MyMod/sub/data.txt\"", manifest);
             Assert.Contains("\"Tester\"", manifest);
-            Assert.Empty(Ui.Seen);
+            Assert.Empty(ModManagerUi.Seen);
         }
 
         // ---- command line ----
@@ -313,13 +313,13 @@ namespace Dornenor.Tests
             var install = typeof(ModManagerForm).Assembly.GetType("Dornenor.ModManager.Program")
                 .GetMethod("InstallPackageFile", BindingFlags.Static | BindingFlags.NonPublic);
 
-            Ui.Run(() => InBin(() =>
+            ModManagerUi.Run(() => InBin(() =>
             {
                 using (var form = new ModManagerForm(Root, false))
                     install.Invoke(null, new object[] { form, package, false });
             }));
 
-            Assert.Equal(new[] { "Dornenor Sxlmod Installation" }, Ui.Seen);
+            Assert.Equal(new[] { "Dornenor Sxlmod Installation" }, ModManagerUi.Seen);
             Assert.Equal(new[] { "MyMod.manifest", "MyMod/notes.txt" }, ModFiles());
         }
 
@@ -335,10 +335,10 @@ namespace Dornenor.Tests
             File.WriteAllText(Path.Combine(Mods, "Modified", "a.txt"), "edited");
             File.WriteAllText(Path.Combine(Mods, "OutOfDate.manifest"), File.ReadAllText(Path.Combine(Mods, "OutOfDate.manifest")).Replace("Tester", "Someone"));
 
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
-                Ui.Click(form, "miModReloadMods");
-                Assert.Equal(4, Ui.List(form).Items.Count);
+                ModManagerUi.Click(form, "miModReloadMods");
+                Assert.Equal(4, ModManagerUi.List(form).Items.Count);
                 Assert.Equal(PackageInstallationState.Local, State(form, "Installed"));
                 Assert.Equal(PackageInstallationState.External, State(form, "Modified"));
                 Assert.Equal(PackageInstallationState.RequiresUpdate, State(form, "OutOfDate"));
@@ -355,14 +355,14 @@ namespace Dornenor.Tests
             var text = Path.Combine(_dir, "notes.txt");
             File.WriteAllText(text, "not a package");
 
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
                 var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { zipPath, text }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
                 typeof(ModManagerForm).GetMethod("lvMods_DragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { form, drop });
                 Assert.Equal(PackageInstallationState.Invalid, State(form, "Dropped"));
             });
 
-            Assert.Equal(new[] { "Error while adding Existing Sxlmods" }, Ui.Seen);
+            Assert.Equal(new[] { "Error while adding Existing Sxlmods" }, ModManagerUi.Seen);
             Assert.Contains(@"Dropped\a.txt", Entries(Path.Combine(Packages, "Dropped.sxlmod")));
         }
 
@@ -371,10 +371,10 @@ namespace Dornenor.Tests
         {
             File.Move(MakePackage("MyMod", "MyMod/a.txt", "MyMod/sub/b.txt"), Path.Combine(Packages, "MyMod.sxlmod"));
 
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
-                Ui.Select(form, "MyMod.sxlmod");
-                Ui.Click(form, "miModInstallPackages");
+                ModManagerUi.Select(form, "MyMod.sxlmod");
+                ModManagerUi.Click(form, "miModInstallPackages");
                 Assert.Equal(PackageInstallationState.Local, State(form, "MyMod"));
             });
 
@@ -387,10 +387,10 @@ namespace Dornenor.Tests
             CreateMod("MyMod", "MyMod/a.txt", "MyMod/sub/b.txt");
             File.WriteAllText(Path.Combine(Mods, "MyMod", "mine.txt"), "added by the user");
 
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
-                Ui.Select(form, "MyMod.sxlmod");
-                Ui.Click(form, "miModUninstallMods");
+                ModManagerUi.Select(form, "MyMod.sxlmod");
+                ModManagerUi.Click(form, "miModUninstallMods");
             });
 
             Assert.Equal(new[] { "MyMod/mine.txt" }, ModFiles());
@@ -403,14 +403,14 @@ namespace Dornenor.Tests
             CreateMod("MyMod", "MyMod/a.txt");
             CreateMod("Other", "Other/a.txt");
 
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
-                Ui.Select(form, "MyMod.sxlmod");
-                Ui.Click(form, "miModDeletePackages");
-                Assert.Single(Ui.List(form).Items);
+                ModManagerUi.Select(form, "MyMod.sxlmod");
+                ModManagerUi.Click(form, "miModDeletePackages");
+                Assert.Single(ModManagerUi.List(form).Items);
             });
 
-            Assert.Equal(new[] { "Deleting Sxlmods" }, Ui.Seen);
+            Assert.Equal(new[] { "Deleting Sxlmods" }, ModManagerUi.Seen);
             Assert.Equal(new[] { "Other.sxlmod" }, Directory.GetFiles(Packages).Select(Path.GetFileName));
             Assert.Equal(new[] { "Other.manifest", "Other/a.txt" }, ModFiles());
         }
@@ -420,10 +420,10 @@ namespace Dornenor.Tests
         {
             var package = CreateMod("MyMod", "MyMod/a.txt");
 
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
-                Ui.Select(form, "MyMod.sxlmod");
-                Ui.Click(form, "miModUpdatePackage");
+                ModManagerUi.Select(form, "MyMod.sxlmod");
+                ModManagerUi.Click(form, "miModUpdatePackage");
                 var dialog = Application.OpenForms.OfType<CreateModDialog>().Single();
                 Assert.Equal("Tester", dialog.Controls["tbAuthor"].Text);
                 dialog.Controls["tbAuthor"].Text = "New Author";
@@ -442,14 +442,14 @@ namespace Dornenor.Tests
             File.WriteAllText(Path.Combine(Mods, "MyMod", "a.txt"), "edited");
             WriteFile(Path.Combine(Mods, "MyMod", "sub", "new.txt"), "new");
 
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
-                Ui.Select(form, "MyMod.sxlmod");
-                Ui.Click(form, "updateSxlmodsToolStripMenuItem");
+                ModManagerUi.Select(form, "MyMod.sxlmod");
+                ModManagerUi.Click(form, "updateSxlmodsToolStripMenuItem");
                 Assert.Equal(PackageInstallationState.Local, State(form, "MyMod"));
             });
 
-            Assert.Equal(new[] { "Remaking Sxlmods from Install", "Update From Mod Installation" }, Ui.Seen);
+            Assert.Equal(new[] { "Remaking Sxlmods from Install", "Update From Mod Installation" }, ModManagerUi.Seen);
             Assert.Equal(new[] { @"MyMod\a.txt", @"MyMod\sub\new.txt", "manifest" }, Entries(package));
             Assert.Equal("edited", EntryText(package, @"MyMod\a.txt"));
         }
@@ -459,11 +459,11 @@ namespace Dornenor.Tests
         {
             CreateMod("MyMod", "MyMod/a.txt", "MyMod/sub/b.txt");
 
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
-                Ui.Select(form, "MyMod.sxlmod");
-                Ui.Click(form, "miViewModContents");
-                var tabs = (TabControl)Ui.Field(form, "tcPackageContents");
+                ModManagerUi.Select(form, "MyMod.sxlmod");
+                ModManagerUi.Click(form, "miViewModContents");
+                var tabs = (TabControl)ModManagerUi.Field(form, "tcPackageContents");
                 var root = ((TreeView)tabs.TabPages.Cast<TabPage>().Single().Controls[0]).Nodes.Cast<TreeNode>().Single();
                 Assert.Equal("MyMod", root.Text);
                 Assert.Equal(new[] { "a.txt", "sub" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(n => n));
@@ -476,14 +476,14 @@ namespace Dornenor.Tests
         {
             CreateMod("MyMod", "MyMod/a.txt");
 
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
-                Ui.Select(form, "MyMod.sxlmod");
+                ModManagerUi.Select(form, "MyMod.sxlmod");
                 foreach (var item in new[] { "miViewPackageDirectory", "miViewModDirectory", "cmsModOpenModDirs", "openSxlmodDirectoryToolStripMenuItem" })
-                    Ui.Click(form, item);
+                    ModManagerUi.Click(form, item);
             });
 
-            Assert.All(Ui.Seen, caption => Assert.Equal("Error while opening Directory", caption));
+            Assert.All(ModManagerUi.Seen, caption => Assert.Equal("Error while opening Directory", caption));
         }
 
         [Fact]
@@ -491,13 +491,13 @@ namespace Dornenor.Tests
         {
             CreateMod("MyMod", "MyMod/a.txt");
 
-            Ui.WithForm(Root, form => InBin(() =>
+            ModManagerUi.WithForm(Root, form => InBin(() =>
             {
-                Ui.Click(form, "runContentBuilderToolStripMenuItem");
-                Ui.Click(form, "runContentBuilderWithValidationChecksToolStripMenuItem");
+                ModManagerUi.Click(form, "runContentBuilderToolStripMenuItem");
+                ModManagerUi.Click(form, "runContentBuilderWithValidationChecksToolStripMenuItem");
             }), build: true);
 
-            Assert.Equal(new[] { "Run Content Builder", "Run Content Builder" }, Ui.Seen);
+            Assert.Equal(new[] { "Run Content Builder", "Run Content Builder" }, ModManagerUi.Seen);
         }
 
         [Fact]
@@ -505,9 +505,9 @@ namespace Dornenor.Tests
         {
             CreateMod("MyMod", "MyMod/a.txt");
 
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
-                Ui.Click(form, "removeAllModdedFilesToolStripMenuItem");
+                ModManagerUi.Click(form, "removeAllModdedFilesToolStripMenuItem");
                 Assert.Equal(PackageInstallationState.Invalid, State(form, "MyMod"));
             });
 
@@ -519,13 +519,13 @@ namespace Dornenor.Tests
         {
             var package = CreateMod("MyMod", "MyMod/a.txt", "MyMod/preview.png");
 
-            Ui.WithForm(Root, form =>
+            ModManagerUi.WithForm(Root, form =>
             {
-                Ui.Select(form, "MyMod.sxlmod");
-                Ui.Click(form, "cmsModUploadToSteamWorkshop");
+                ModManagerUi.Select(form, "MyMod.sxlmod");
+                ModManagerUi.Click(form, "cmsModUploadToSteamWorkshop");
             });
 
-            Assert.Equal(new[] { "Uploading Sxlmods" }, Ui.Seen);
+            Assert.Equal(new[] { "Uploading Sxlmods" }, ModManagerUi.Seen);
             var item = Path.Combine(Workshop, "items", "1");
             Assert.True(File.Exists(Path.Combine(item, "content", "MyMod.sxlmod")));
             Assert.True(File.Exists(Path.Combine(item, "preview.png")));
@@ -541,9 +541,9 @@ namespace Dornenor.Tests
             Directory.CreateDirectory(Path.Combine(Workshop, "items", "1"));
             Directory.CreateDirectory(Path.Combine(Workshop, "items", "2"));
 
-            Ui.WithForm(Root, form => Ui.Click(form, "unsubscribeFromAllToolStripMenuItem"));
+            ModManagerUi.WithForm(Root, form => ModManagerUi.Click(form, "unsubscribeFromAllToolStripMenuItem"));
 
-            Assert.Equal(new[] { "Unsubscribe from all items.", "" }, Ui.Seen);
+            Assert.Equal(new[] { "Unsubscribe from all items.", "" }, ModManagerUi.Seen);
             Assert.Equal(new[] { "1", "2" }, File.ReadAllLines(Path.Combine(Workshop, "unsubscribed.txt")).OrderBy(l => l));
         }
 
@@ -560,12 +560,12 @@ namespace Dornenor.Tests
             Directory.CreateDirectory(download);
             File.Copy(Path.Combine(banned, "content", "Banned.sxlmod"), Path.Combine(download, "Banned.sxlmod"));
             File.Delete(orphan);
-            Ui.Seen.Clear();
+            ModManagerUi.Seen.Clear();
 
-            Ui.WithForm(Root, form => Ui.Click(form, "miModReloadMods"));
+            ModManagerUi.WithForm(Root, form => ModManagerUi.Click(form, "miModReloadMods"));
 
-            Assert.Contains("Found Banned/Broken mods", Ui.Seen);
-            Assert.Contains("Sxlmod file no longer exists", Ui.Seen);
+            Assert.Contains("Found Banned/Broken mods", ModManagerUi.Seen);
+            Assert.Contains("Sxlmod file no longer exists", ModManagerUi.Seen);
             Assert.Equal(new[] { "Kept.manifest", "Kept/a.txt" }, ModFiles());
             Assert.False(File.Exists(Path.Combine(download, "Banned.sxlmod")));
             Assert.Equal(new[] { "3" }, File.ReadAllLines(Path.Combine(Workshop, "unsubscribed.txt")));
@@ -579,7 +579,7 @@ namespace Dornenor.Tests
             Directory.CreateDirectory(item);
             File.Move(MakePackage("Shared", "Shared/a.txt"), Path.Combine(item, "Shared.sxlmod"));
 
-            Ui.Run(() =>
+            ModManagerUi.Run(() =>
             {
                 using (var form = new ModManagerForm(Root, true) { BuildOnInstall = false })
                 {
@@ -591,7 +591,7 @@ namespace Dornenor.Tests
                 }
             });
 
-            Assert.Equal(new[] { "Found new Sxlmods" }, Ui.Seen);
+            Assert.Equal(new[] { "Found new Sxlmods" }, ModManagerUi.Seen);
             Assert.Equal(new[] { "New.manifest", "New/a.txt", "Shared.manifest", "Shared/a.txt", "settings.txt" }, ModFiles());
             Assert.Contains("\"version\": \"1.0\"", File.ReadAllText(Path.Combine(Packages, "sxlmods.manifest")));
         }
@@ -602,12 +602,12 @@ namespace Dornenor.Tests
     /// than the progress dialogs (closed by their own jobs) are answered Yes by a timer that ticks
     /// inside their modal loop, so no prompt blocks and the code under test stays as it is.
     /// </summary>
-    internal static class Ui
+    internal static class ModManagerUi
     {
         public static readonly List<string> Seen = new List<string>();
         private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
 
-        static Ui()
+        static ModManagerUi()
         {
             var thread = new Thread(Loop) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
