@@ -1,9 +1,7 @@
 // The form's using lines name these namespaces, but the content builder calls nothing in them:
 // Dornenor.Allocator and Dornenor.Commands are parts of the game's core library whose stand-in
-// (stubs/Dornenor) has no members there, Dornenor.ToolUtilities is the tools' shared library (not
-// referenced by the content builder), and Dornenor.ContentBuilder.Helpers holds no file here.
+// (stubs/Dornenor) has no members there, and Dornenor.ContentBuilder.Helpers holds no file here.
 // Declared empty so that the using lines resolve.
 namespace Dornenor.Allocator { }
 namespace Dornenor.Commands { }
-namespace Dornenor.ToolUtilities { }
 namespace Dornenor.ContentBuilder.Helpers { }
