@@ -258,7 +258,7 @@ namespace Dornenor.Tests
         /// window (closing it would start the form's exit timer, which ends the process). Gives
         /// the text of the message box the job reported with, null if none.
         /// </summary>
-        private static string RunForm(string root, Action<ContentBuilderForm> job)
+        internal static string RunForm(string root, Action<ContentBuilderForm> job)
         {
             Properties.SetContentRoot(root);
             var form = new ContentBuilderForm();
