@@ -29,7 +29,7 @@ namespace Dornenor.Tests
     {
         // A copy of bin/ three folders down, so that the program's ..\..\..\version.json and the
         // ModException.txt it writes beside itself land in this test's own folder.
-        private static readonly Lazy<string> ProgramCopy = new Lazy<string>(() =>
+        internal static readonly Lazy<string> ProgramCopy = new Lazy<string>(() =>
         {
             var dir = Path.Combine(TestPaths.NewTempDir(), "a", "b", "c");
             Directory.CreateDirectory(dir);
@@ -40,14 +40,14 @@ namespace Dornenor.Tests
 
         private static string ProgramDir => Path.GetDirectoryName(ProgramCopy.Value);
 
-        private static string NewContentRoot()
+        internal static string NewContentRoot()
         {
             var root = Path.Combine(TestPaths.NewTempDir(), "content");
             Directory.CreateDirectory(root);
             return root;
         }
 
-        private static void Write(string root, string relative, string text)
+        internal static void Write(string root, string relative, string text)
         {
             var path = Path.Combine(root, relative);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -258,7 +258,7 @@ namespace Dornenor.Tests
         /// window (closing it would start the form's exit timer, which ends the process). Gives
         /// the text of the message box the job reported with, null if none.
         /// </summary>
-        private static string RunForm(string root, Action<ContentBuilderForm> job)
+        internal static string RunForm(string root, Action<ContentBuilderForm> job)
         {
             Properties.SetContentRoot(root);
             var form = new ContentBuilderForm();
@@ -282,7 +282,7 @@ namespace Dornenor.Tests
             task.GetAwaiter().GetResult();
         }
 
-        private static void PumpUntil(Func<bool> done)
+        internal static void PumpUntil(Func<bool> done)
         {
             var deadline = DateTime.UtcNow.AddMinutes(2);
             while (!done())
