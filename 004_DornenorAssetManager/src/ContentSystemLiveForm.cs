@@ -48,7 +48,7 @@ namespace Dornenor.AssetManager {
             tvContent.BeginUpdate();
             tvContent.SuspendLayout();
             tvContent.Nodes.Clear();
-            var rootTreeNode = CreateNode(PathFacade.GetFileName(_contentSystem.Root), _contentSystem.Root.Replace('/', '\\'), true);
+            var rootTreeNode = CreateNode(PathFacade.GetFileName(_contentSystem.Root), _contentSystem.Root.Replace('/', PathFacade.DirectorySeparatorChar), true);
             SetupContentTree(_contentSystem, rootTreeNode);
             tvContent.Nodes.Add(rootTreeNode);
             rootTreeNode.Expand();
@@ -92,7 +92,7 @@ namespace Dornenor.AssetManager {
                 return;
 
             var isDir = System.IO.File.GetAttributes(args.FullPath).HasFlag(FileAttributes.Directory);
-            parentNode.Nodes.Add(CreateNode(PathFacade.GetFileName(args.ContentSystemPath), args.ContentSystemPath.Replace('/', '\\'), isDir));
+            parentNode.Nodes.Add(CreateNode(PathFacade.GetFileName(args.ContentSystemPath), args.ContentSystemPath.Replace('/', PathFacade.DirectorySeparatorChar), isDir));
             AddMessage((isDir ? "Directory" : "File") + " created: " + args.ContentSystemPath);
         }
 
@@ -123,7 +123,7 @@ namespace Dornenor.AssetManager {
             node.Text = node.Name = name;
             // Directory tags hold full paths and file tags hold content-system paths, the same
             // split SetupContentTree produces.
-            node.Tag = (isDir ? args.FullPath : args.ContentSystemPath).Replace('/', '\\');
+            node.Tag = (isDir ? args.FullPath : args.ContentSystemPath).Replace('/', PathFacade.DirectorySeparatorChar);
             node.ToolTipText = isDir ? args.FullPath : args.ContentSystemPath;
             node.IsDirectory = isDir;
             parentNode.Nodes.Add(node);
@@ -156,8 +156,8 @@ namespace Dornenor.AssetManager {
         /// queued, so file nodes are never expanded.
         /// </summary>
         private static void SetupContentTree(ContentSystem contentSystem, TreeNode rootNode) {
-            var rootName = contentSystem.Root.Replace('/', '\\');
-            var allFiles = contentSystem.Paths.Select(@file => @file.Replace('/', '\\')).ToList();
+            var rootName = contentSystem.Root.Replace('/', PathFacade.DirectorySeparatorChar);
+            var allFiles = contentSystem.Paths.Select(@file => @file.Replace('/', PathFacade.DirectorySeparatorChar)).ToList();
             var processing = new List<TreeNode> { rootNode };
             while (processing.Count > 0) {
                 var children = new List<TreeNode>();
@@ -172,7 +172,7 @@ namespace Dornenor.AssetManager {
                     // "C:\game\content" and tag "C:\game\content\items\tools" give "items\tools";
                     // the root itself gives "".
                     localPath = pathTag.Remove(0, rootName.Length);
-                    if (localPath.StartsWith("\\"))
+                    if (localPath.StartsWith(PathFacade.DirectorySeparatorChar.ToString()))
                         localPath = localPath.Remove(0, 1);
 
                     // Every directory rescans the whole path list, so the cost is directories
@@ -248,7 +248,7 @@ namespace Dornenor.AssetManager {
                         _contentSystem.CreatePathFromRoot((string)selectedNode.Tag));
                 if (dialog.ShowDialog(this) != DialogResult.OK)
                     return;
-                if (!dialog.FileName.StartsWith(_contentSystem.Root.Replace('/', '\\'))) {
+                if (!dialog.FileName.StartsWith(_contentSystem.Root.Replace('/', PathFacade.DirectorySeparatorChar))) {
                     MessageBox.Show(this, @"File must be created within the content system.", @"File Creation Error",
                         MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     return;
@@ -287,7 +287,7 @@ namespace Dornenor.AssetManager {
                         MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     return;
                 }
-                if (!dialog.FileName.StartsWith(_contentSystem.Root.Replace('/', '\\'))) {
+                if (!dialog.FileName.StartsWith(_contentSystem.Root.Replace('/', PathFacade.DirectorySeparatorChar))) {
                     MessageBox.Show(this, @"Directory must be created within the content system.",
                         @"Directory Creation Error",
                         MessageBoxButtons.OK, MessageBoxIcon.Asterisk);

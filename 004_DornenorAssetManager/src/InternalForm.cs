@@ -48,8 +48,14 @@ namespace Dornenor.AssetManager {
                     return;
                 // The setter never writes _minimized itself; the field changes only when the
                 // WM_SYSCOMMAND branch of DefWndProc handles this message, which reads lParam as 1
-                // to minimize and 0 to restore.
-                NativeMethods.SendMessageW(Handle, 0x0112, (IntPtr)0xF020, (IntPtr)(value ? 1 : 0));
+                // to minimize and 0 to restore. Off Windows there is no user32: the message goes
+                // to this window's own handling directly.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
+                    NativeMethods.SendMessageW(Handle, 0x0112, (IntPtr)0xF020, (IntPtr)(value ? 1 : 0));
+                } else {
+                    var m = Message.Create(Handle, 0x0112, (IntPtr)0xF020, (IntPtr)(value ? 1 : 0));
+                    WndProc(ref m);
+                }
                 ActivateWindow();
             }
         }

@@ -49,8 +49,8 @@ namespace Dornenor.AssetManager {
         /// bOk has DialogResult.OK, so the form closes after this handler runs.
         /// </summary>
         private void bOk_Click(object sender, EventArgs e) {
-            Dornenor.Properties.SetContentRoot(Preferences.ContentPathRoot);
             Preferences.ContentPathRoot = FileSystem.NormalizePath(tbContentRoot.Text);
+            Dornenor.Properties.SetContentRoot(Preferences.ContentPathRoot);
             Preferences.EditorPath = FileSystem.NormalizePath(tbEditorPath.Text);
             Preferences.EditorArgs = tbEditorArgs.Text;
             Preferences.LoadContentSystem = cbLoadContentSystem.Checked;
@@ -64,7 +64,7 @@ namespace Dornenor.AssetManager {
 
         private void bContentRoot_Click(object sender, EventArgs e) {
             var dialog = new FolderBrowserDialog {
-                SelectedPath = tbContentRoot.Text.Replace('/', '\\'),
+                SelectedPath = tbContentRoot.Text.Replace('/', PathFacade.DirectorySeparatorChar),
                 Description = "Select a content root directory:",
                 ShowNewFolderButton = true
             };

@@ -29,7 +29,7 @@ namespace Dornenor.Tests
     {
         // A copy of bin/ three folders down, so that the program's ..\..\..\version.json and the
         // ModException.txt it writes beside itself land in this test's own folder.
-        private static readonly Lazy<string> ProgramCopy = new Lazy<string>(() =>
+        internal static readonly Lazy<string> ProgramCopy = new Lazy<string>(() =>
         {
             var dir = Path.Combine(TestPaths.NewTempDir(), "a", "b", "c");
             Directory.CreateDirectory(dir);
@@ -38,7 +38,7 @@ namespace Dornenor.Tests
             return Path.Combine(dir, "Dornenor.ContentBuilder.exe");
         });
 
-        private static string ProgramDir => Path.GetDirectoryName(ProgramCopy.Value);
+        internal static string ProgramDir => Path.GetDirectoryName(ProgramCopy.Value);
 
         private static string NewContentRoot()
         {
@@ -131,14 +131,19 @@ namespace Dornenor.Tests
         [Fact]
         public void WindowOpensAndClosesOnTheWindowManagersClose()
         {
-            var root = NewContentRoot();
-            var before = X11.FindWindows("Content Builder");
-            var psi = new ProcessStartInfo("mono", "--debug \"" + ProgramCopy.Value + "\" \"" + root + "\"")
+            RunWindowUntilClosed(ProgramCopy.Value, "\"" + NewContentRoot() + "\"", "Content Builder");
+        }
+
+        /// <summary>Runs a program of the copy under Mono, waits for its window and closes it as a window manager does; the program must end with exit code 0.</summary>
+        internal static void RunWindowUntilClosed(string program, string arguments, string title)
+        {
+            var before = X11.FindWindows(title);
+            var psi = new ProcessStartInfo("mono", "--debug \"" + program + "\" " + arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
-                WorkingDirectory = ProgramDir
+                WorkingDirectory = Path.GetDirectoryName(program)
             };
             using (var process = Process.Start(psi))
             {
@@ -148,7 +153,7 @@ namespace Dornenor.Tests
                     for (var i = 0; i < 300 && window == IntPtr.Zero && !process.HasExited; i++)
                     {
                         Thread.Sleep(100);
-                        window = X11.FindWindows("Content Builder").Except(before).FirstOrDefault();
+                        window = X11.FindWindows(title).Except(before).FirstOrDefault();
                     }
                     Assert.True(window != IntPtr.Zero, "no window");
 
@@ -282,7 +287,7 @@ namespace Dornenor.Tests
             task.GetAwaiter().GetResult();
         }
 
-        private static void PumpUntil(Func<bool> done)
+        internal static void PumpUntil(Func<bool> done)
         {
             var deadline = DateTime.UtcNow.AddMinutes(2);
             while (!done())
@@ -319,7 +324,7 @@ namespace Dornenor.Tests
         }
 
         /// <summary>Finds top-level windows by title and asks one to close, as a window manager does (WM_DELETE_WINDOW).</summary>
-        private static class X11
+        internal static class X11
         {
             private const string Lib = "libX11.so.6";
 

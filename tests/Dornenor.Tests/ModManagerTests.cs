@@ -605,6 +605,8 @@ namespace Dornenor.Tests
     internal static class ModManagerUi
     {
         public static readonly List<string> Seen = new List<string>();
+        /// <summary>A test's own answer to a modal form: true when it took the form, which is then not answered Yes.</summary>
+        public static Func<Form, bool> Answer;
         private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
 
         static ModManagerUi()
@@ -623,6 +625,8 @@ namespace Dornenor.Tests
                 foreach (var form in Application.OpenForms.Cast<Form>().ToList())
                 {
                     if (!form.Modal || !form.Visible || form is ProgressDialog || form is UploadProgressDialog)
+                        continue;
+                    if (Answer != null && Answer(form))
                         continue;
                     Seen.Add(form.Text);
                     form.DialogResult = DialogResult.Yes;
@@ -671,7 +675,7 @@ namespace Dornenor.Tests
         }
 
         /// <summary>Clicks a menu item of the window, as the user would.</summary>
-        public static void Click(ModManagerForm form, string item)
+        public static void Click(Form form, string item)
         {
             ((ToolStripItem)Field(form, item)).PerformClick();
             Application.DoEvents();

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Dornenor.AssetManager.Bindings.Design
@@ -14,9 +15,15 @@ namespace Dornenor.AssetManager.Bindings.Design
         public PropertyGridWithRichTextBox()
         {
             // Assumes the description pane is the first child control and its text label is its
-            // second child. A different layout makes the cast fail.
+            // second child. Mono lays the grid out otherwise: there the pane is the grid's Panel
+            // and the description label comes first, before the title label.
             var control = Controls[0];
-            var label = (Label) control.Controls[1];
+            var label = control.Controls.Count > 1 ? control.Controls[1] as Label : null;
+            if (label == null)
+            {
+                control = Controls.OfType<Panel>().First();
+                label = (Label) control.Controls[0];
+            }
             var tb = new RichTextBox
             {
                 Multiline = true, 
