@@ -156,8 +156,10 @@ namespace Dornenor.Tests
             Logger.WriteLine(line);
             LogFileWriter.Flush();
             Thread.Sleep(200);
-            var logs = Directory.GetFiles(Path.GetFullPath("crashlogs"), "output_*.log");
-            Assert.Contains(logs, log => AtomicFile.ReadText(log).Contains(line));
+            // The session log sits in crashlogs/ of the folder current when the logger started.
+            var log = (string)typeof(LogFileWriter).GetField("_logfilename", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.Matches(@"crashlogs[\\/]output_[0-9_]+\.log$", log);
+            Assert.Contains(line, AtomicFile.ReadText(log));
         }
     }
 }
