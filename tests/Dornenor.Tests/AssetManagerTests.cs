@@ -21,9 +21,9 @@ namespace Dornenor.Tests
     /// <summary>
     /// The asset manager's jobs: its start under Mono, the rest through AssetManagerForm on the
     /// window-test thread (ModManagerUi), working in the copy of bin/ (config.cfg, and the programs
-    /// it starts, sit there). Until the real asset windows join, two plain ones list the files of
-    /// one extension under the content root. They run alone: the settings and the working
-    /// directory are the process's.
+    /// it starts, sit there). Two plain windows, on window types that have none of their own, list
+    /// the files of one extension under the content root (the real ones: AssetWindowTests). They
+    /// run alone: the settings and the working directory are the process's.
     /// </summary>
     [Collection("AssetManager")]
     public class AssetManagerTests : IDisposable
@@ -106,13 +106,15 @@ namespace Dornenor.Tests
             File.WriteAllText(path, text);
         }
 
-        /// <summary>Default settings on this test's content root, then the job on the main window (closed afterwards, which saves config.cfg).</summary>
-        private void WithWindow(Action<AssetManagerForm> job, bool defaults = true)
+        private void WithWindow(Action<AssetManagerForm> job, bool defaults = true) => WithWindow(Root, job, defaults);
+
+        /// <summary>Default settings on the content root, then the job on the main window (closed afterwards, which saves config.cfg).</summary>
+        internal static void WithWindow(string root, Action<AssetManagerForm> job, bool defaults = true)
         {
             if (defaults)
             {
                 Configuration.SetDefaults();
-                Preferences.ContentPathRoot = Root;
+                Preferences.ContentPathRoot = root;
             }
             ModManagerUi.Run(() =>
             {
@@ -135,9 +137,9 @@ namespace Dornenor.Tests
             });
         }
 
-        private static T Field<T>(object target, string name) => (T)ModManagerUi.Field(target, name);
+        internal static T Field<T>(object target, string name) => (T)ModManagerUi.Field(target, name);
 
-        private static InternalForm[] InternalForms(AssetManagerForm form) => Field<FormPanel>(form, "fpAssets").Controls.OfType<InternalForm>().ToArray();
+        internal static InternalForm[] InternalForms(AssetManagerForm form) => Field<FormPanel>(form, "fpAssets").Controls.OfType<InternalForm>().ToArray();
 
         private static PopoutForm[] PopoutForms() => Application.OpenForms.OfType<PopoutForm>().Where(f => f.Visible).ToArray();
 
@@ -148,7 +150,7 @@ namespace Dornenor.Tests
         }
 
         /// <summary>Opens an asset window from the main window's Windows menu.</summary>
-        private static void OpenFromMenu(AssetManagerForm form, AssetForm.AssetWindowType type)
+        internal static void OpenFromMenu(AssetManagerForm form, AssetForm.AssetWindowType type)
         {
             Field<ToolStripMenuItem>(form, "windowsToolStripMenuItem").DropDownItems["miWindows" + type].PerformClick();
             Application.DoEvents();
