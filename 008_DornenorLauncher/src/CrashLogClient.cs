@@ -32,7 +32,7 @@ namespace Dornenor.Launcher
                 var searcher = new ManagementObjectSearcher(query);
                 var osList = hardware.FetchList("osInfo");
 
-                foreach (var item in searcher.Get())
+                foreach (var item in WmiRows(searcher))
                 {
                     var osEntry = BlobAllocator.ListEntry();
                     var osBlob = osEntry.Blob();
@@ -58,7 +58,7 @@ namespace Dornenor.Launcher
                 searcher.Query = query;
                 var memList = hardware.FetchList("memoryInfo");
 
-                foreach (var item in searcher.Get())
+                foreach (var item in WmiRows(searcher))
                 {
                     var memEntry = BlobAllocator.ListEntry();
                     var memBlob = memEntry.Blob();
@@ -74,7 +74,7 @@ namespace Dornenor.Launcher
                 searcher.Query = query;
                 var cpuList = hardware.FetchList("cpuInfo");
 
-                foreach (var item in searcher.Get())
+                foreach (var item in WmiRows(searcher))
                 {
                     var cpuEntry = BlobAllocator.ListEntry();
                     var cpuBlob = cpuEntry.Blob();
@@ -93,7 +93,7 @@ namespace Dornenor.Launcher
                 searcher.Query = query;
                 var diskList = hardware.FetchList("diskInfo");
 
-                foreach (var item in searcher.Get())
+                foreach (var item in WmiRows(searcher))
                 {
                     var diskEntry = BlobAllocator.ListEntry();
                     var diskBlob = diskEntry.Blob();
@@ -110,7 +110,7 @@ namespace Dornenor.Launcher
                 searcher.Query = query;
                 var soundList = hardware.FetchList("soundInfo");
 
-                foreach (var item in searcher.Get())
+                foreach (var item in WmiRows(searcher))
                 {
                     var soundEntry = BlobAllocator.ListEntry();
                     var soundBlob = soundEntry.Blob();
@@ -127,7 +127,7 @@ namespace Dornenor.Launcher
                 searcher.Query = query;
                 var gpuList = hardware.FetchList("gpuInfo");
 
-                foreach (var item in searcher.Get())
+                foreach (var item in WmiRows(searcher))
                 {
                     var gpuEntry = BlobAllocator.ListEntry();
                     var gpuBlob = gpuEntry.Blob();
@@ -258,6 +258,16 @@ namespace Dornenor.Launcher
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// The rows of a WMI query. WMI is Windows-only (Mono throws NotImplementedException), so
+        /// elsewhere there are none and the hardware lists stay empty.
+        /// </summary>
+        private static IEnumerable<ManagementBaseObject> WmiRows(ManagementObjectSearcher searcher)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) yield break;
+            foreach (var row in searcher.Get()) yield return row;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
@@ -27,9 +28,13 @@ namespace Dornenor.Launcher {
 
 		#region Fields
 		private const int ListingServerBufferSize = 4096;
-		private const string ListingServerHostname = "listing.example";
+		/// <summary>
+		/// From Dornenor.Launcher.exe.config (ListingServerHostname, ListingServerPort); the values
+		/// here when unset.
+		/// </summary>
+		public static string ListingServerHostname = ConfigurationManager.AppSettings["ListingServerHostname"] ?? "listing.example";
 		private const ushort DefaultServerPortNumber = 38465;
-		private const int ListingServerPortNumber = 38464;
+		public static int ListingServerPortNumber = int.Parse(ConfigurationManager.AppSettings["ListingServerPort"] ?? "38464", CultureInfo.InvariantCulture);
 		/// <summary>
 		/// 150 seconds, used for the socket timeouts and the connect wait.
 		/// </summary>

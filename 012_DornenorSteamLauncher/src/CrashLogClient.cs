@@ -30,7 +30,7 @@ namespace Dornenor.SteamLauncher {
 				var searcher = new ManagementObjectSearcher(query);
 				
 				var osInfo = hardwareBlob.FetchList("osInfo");
-				foreach (ManagementObject current in searcher.Get()) {
+				foreach (ManagementObject current in WmiRows(searcher)) {
 					var listEntry = BlobAllocator.ListEntry();
 					var blob = listEntry.Blob();
 					// WMI properties can be null on some machines, so each one is stored as the
@@ -56,7 +56,7 @@ namespace Dornenor.SteamLauncher {
 				searcher.Query = query;
 				var memoryInfo = hardwareBlob.FetchList("memoryInfo");
 
-				foreach (ManagementObject current in searcher.Get()) {
+				foreach (ManagementObject current in WmiRows(searcher)) {
 					var listEntry = BlobAllocator.ListEntry();
 					var blob = listEntry.Blob();
 					blob.SetString("name", current["Name"] != null ? current["Name"].ToString() : "null");
@@ -70,7 +70,7 @@ namespace Dornenor.SteamLauncher {
 				searcher.Query = query;
 				var cpuInfo = hardwareBlob.FetchList("cpuInfo");
 
-				foreach (ManagementObject current in searcher.Get()) {
+				foreach (ManagementObject current in WmiRows(searcher)) {
 					var listEntry = BlobAllocator.ListEntry();
 					var blob = listEntry.Blob();
 					blob.SetString("name", current["Name"] != null ? current["Name"].ToString() : "null");
@@ -87,7 +87,7 @@ namespace Dornenor.SteamLauncher {
 				searcher.Query = query;
 				var diskInfo = hardwareBlob.FetchList("diskInfo");
 
-				foreach (ManagementObject current in searcher.Get()) {
+				foreach (ManagementObject current in WmiRows(searcher)) {
 					var listEntry = BlobAllocator.ListEntry();
 					var blob = listEntry.Blob();
 					blob.SetString("name", current["Name"] != null ? current["Name"].ToString() : "null");
@@ -102,7 +102,7 @@ namespace Dornenor.SteamLauncher {
 				searcher.Query = query;
 				var soundInfo = hardwareBlob.FetchList("soundInfo");
 
-				foreach (ManagementObject current in searcher.Get()) {
+				foreach (ManagementObject current in WmiRows(searcher)) {
 					var listEntry = BlobAllocator.ListEntry();
 					var blob = listEntry.Blob();
 					blob.SetString("name", current["Name"] != null ? current["Name"].ToString() : "null");
@@ -117,7 +117,7 @@ namespace Dornenor.SteamLauncher {
 				searcher.Query = query;
 				var gpuInfo = hardwareBlob.FetchList("gpuInfo");
 
-				foreach (ManagementObject current in searcher.Get()) {
+				foreach (ManagementObject current in WmiRows(searcher)) {
 					var listEntry = BlobAllocator.ListEntry();
 					var blob = listEntry.Blob();
 					blob.SetString("name", current["Name"] != null ? current["Name"].ToString() : "null");
@@ -261,6 +261,15 @@ namespace Dornenor.SteamLauncher {
 				return false;
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// The rows of a WMI query. WMI is Windows-only (Mono throws NotImplementedException), so
+		/// elsewhere there are none and the hardware lists stay empty.
+		/// </summary>
+		private static IEnumerable<ManagementBaseObject> WmiRows(ManagementObjectSearcher searcher) {
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT) yield break;
+			foreach (var row in searcher.Get()) yield return row;
 		}
 
 		static MemoryStream ApiRequest(MemoryStream request) {

@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Dornenor.Tests
 {
+    [Collection("Server addresses and windows")]
     public class AuthTests
     {
         [Fact]

@@ -1,5 +1,7 @@
 // Starts one of the loopback stand-ins for the game's servers on 127.0.0.1:
 //   Dornenor.Services.exe auth <port>     the sign-in (auth) server, POST /api.php
+//   Dornenor.Services.exe logs <port>     the crash-log server, POST /logapi.php; keeps the zips in the working directory
+//   Dornenor.Services.exe listing <port>  the server-listing server's port test (ping_v2), TCP
 // It runs until the process is stopped.
 using System;
 using System.Threading;
@@ -23,6 +25,22 @@ namespace Dornenor.Services
                         Thread.Sleep(Timeout.Infinite);
                     }
                     return 0;
+                case "logs":
+                    using (var server = new LogServer(port, Environment.CurrentDirectory))
+                    {
+                        server.Start();
+                        Console.WriteLine("crash-log stand-in listening on http://127.0.0.1:" + port + "/logapi.php, keeping the logs in " + Environment.CurrentDirectory);
+                        Thread.Sleep(Timeout.Infinite);
+                    }
+                    return 0;
+                case "listing":
+                    using (var server = new ListingServer(port))
+                    {
+                        server.Start();
+                        Console.WriteLine("listing stand-in listening on 127.0.0.1:" + port);
+                        Thread.Sleep(Timeout.Infinite);
+                    }
+                    return 0;
                 default:
                     return Usage();
             }
@@ -31,6 +49,8 @@ namespace Dornenor.Services
         private static int Usage()
         {
             Console.Error.WriteLine("usage: Dornenor.Services.exe auth <port>");
+            Console.Error.WriteLine("       Dornenor.Services.exe logs <port>");
+            Console.Error.WriteLine("       Dornenor.Services.exe listing <port>");
             return 2;
         }
     }
