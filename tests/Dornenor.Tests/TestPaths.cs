@@ -2,6 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
+// The windows' tests answer any modal dialog of the process and the server tests move shared
+// addresses, so test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Dornenor.Tests
 {
     /// <summary>Where the built programs are (bin/ at the root), and how to run one under Mono.</summary>
