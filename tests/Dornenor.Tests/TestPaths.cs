@@ -5,9 +5,21 @@ using System.IO;
 // The windows' tests answer any modal dialog of the process and the server tests move shared
 // addresses, so test classes run one after another.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+// Mono's WinForms sends a window's awaits to the first thread that ever made a WinForms
+// synchronization context: the mod manager's window thread lives for the whole run and must be
+// that thread, so the launchers' short-lived window threads come last.
+[assembly: Xunit.TestCollectionOrderer("Dornenor.Tests.LaunchersLast", "Dornenor.Tests")]
 
 namespace Dornenor.Tests
 {
+    public sealed class LaunchersLast : Xunit.ITestCollectionOrderer
+    {
+        public System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections(System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> collections)
+        {
+            return System.Linq.Enumerable.OrderBy(collections, c => c.DisplayName == "Server addresses and windows" ? 1 : 0);
+        }
+    }
+
     /// <summary>Where the built programs are (bin/ at the root), and how to run one under Mono.</summary>
     internal static class TestPaths
     {
