@@ -72,9 +72,9 @@ namespace Dornenor.Tests
         public void AccountButtonsShowTheAnswersOrTheAuthKeyCheckThatStopsThem()
         {
             var storage = TestPaths.NewTempDir();
-            WriteWeakCredentials(storage, "ann", "uid-1");
+            AuthTests.WriteWeakCredentials(storage, "ann", "uid-1");
             var host = AuthPublicConstants.AuthServerHost;
-            var port = FreePort();
+            var port = AuthTests.FreePort();
             using (var server = new AuthServer(port))
             {
                 server.Start();
@@ -127,7 +127,7 @@ namespace Dornenor.Tests
             File.WriteAllText(Path.Combine(crashLogs, "b.crash"), "crash b");
             var received = TestPaths.NewTempDir();
             var host = AuthPublicConstants.LogServerHost;
-            var port = FreePort();
+            var port = AuthTests.FreePort();
             using (var server = new LogServer(port, received))
             {
                 server.Start();
@@ -179,7 +179,7 @@ namespace Dornenor.Tests
         {
             var hostname = CreateServerBox.ListingServerHostname;
             var listingPort = CreateServerBox.ListingServerPortNumber;
-            var port = FreePort();
+            var port = AuthTests.FreePort();
             using (var listing = new ListingServer(port))
             {
                 listing.Start();
@@ -206,7 +206,7 @@ namespace Dornenor.Tests
                             Ui.Find<Label>(box, "testPortStatusLabel").TextChanged += (sender, args) => statuses.Add(((Label)sender).Text);
 
                             // UPnP off: the listing stand-in calls back on the port and answers OK.
-                            var serverPort = FreePort();
+                            var serverPort = AuthTests.FreePort();
                             Ui.Find<TextBox>(box, "portTextBox").Text = serverPort.ToString();
                             Ui.Find<CheckBox>(box, "forwardPortCheckBox").Checked = false;
                             TestPort(box);
@@ -216,7 +216,7 @@ namespace Dornenor.Tests
 
                             // UPnP on: no device is found; the port test goes on.
                             statuses.Clear();
-                            Ui.Find<TextBox>(box, "portTextBox").Text = FreePort().ToString();
+                            Ui.Find<TextBox>(box, "portTextBox").Text = AuthTests.FreePort().ToString();
                             Ui.Find<CheckBox>(box, "forwardPortCheckBox").Checked = true;
                             TestPort(box);
                             Assert.Equal(new[] { "Forwarding port", "Failed port forward" }, statuses.Take(2));
@@ -279,28 +279,6 @@ namespace Dornenor.Tests
         {
             using (var archive = ZipFile.OpenRead(zip))
                 return archive.Entries.Select(entry => entry.FullName).OrderBy(name => name, StringComparer.Ordinal).ToArray();
-        }
-
-        /// <summary>A weak (unsigned) identity in the stored-credentials file, as PrivateCredentials saves it.</summary>
-        private static void WriteWeakCredentials(string dir, string username, string uid)
-        {
-            using (var credentials = new PrivateCredentials())
-            {
-                credentials.GenerateClaimCore();
-                credentials.CreateWeakIdentity(username, uid, "{}");
-                var ms = new MemoryStream();
-                credentials.Save(ms);
-                File.WriteAllBytes(Path.Combine(dir, AuthPublicConstants.PrivateCredentialsFilename), ms.ToArray());
-            }
-        }
-
-        internal static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 

@@ -41,7 +41,7 @@ namespace Dornenor.Tests
             var crashLogs = Directory.CreateDirectory(Path.Combine(bin, "crashlogs")).FullName;
             File.WriteAllText(Path.Combine(crashLogs, "game.crash"), "crash");
             var received = TestPaths.NewTempDir();
-            var port = LauncherTests.FreePort();
+            var port = AuthTests.FreePort();
             var config = Path.Combine(bin, "Dornenor.SteamLauncher.exe.config");
             File.WriteAllText(config, File.ReadAllText(config).Replace("http://log.game.example", "http://127.0.0.1:" + port));
             using (var server = new LogServer(port, received))
@@ -109,7 +109,7 @@ namespace Dornenor.Tests
             user.SetString("name", "ann");
             var received = TestPaths.NewTempDir();
             var host = AuthPublicConstants.LogServerHost;
-            var port = LauncherTests.FreePort();
+            var port = AuthTests.FreePort();
             AuthPublicConstants.LogServerHost = "http://127.0.0.1:" + port;
             try
             {

@@ -5,73 +5,20 @@
 // server for product keys it refuses every key. It never answers "result.ok".
 using System;
 using System.IO;
-using System.Net;
-using System.Threading;
 
 namespace Dornenor.Services
 {
-    public sealed class AuthServer : IDisposable
+    public sealed class AuthServer : HttpStandIn
     {
         public const string ApiVersion = "Dornenor.Auth.Api.3";
 
-        private readonly HttpListener _listener = new HttpListener();
-        private Thread _thread;
-
-        public AuthServer(int port)
+        public AuthServer(int port) : base(port, "/api.php", ApiVersion, "auth stand-in")
         {
-            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
 
-        public void Start()
+        protected override string AnswerRequest(Stream request)
         {
-            _listener.Start();
-            _thread = new Thread(Serve) { IsBackground = true, Name = "auth stand-in" };
-            _thread.Start();
-        }
-
-        private void Serve()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return; // stopped
-                }
-                try
-                {
-                    Handle(context);
-                }
-                catch (Exception exception)
-                {
-                    Console.Error.WriteLine(exception);
-                }
-            }
-        }
-
-        private static void Handle(HttpListenerContext context)
-        {
-            using (var response = context.Response)
-            {
-                if (context.Request.HttpMethod != "POST" || context.Request.Url.AbsolutePath != "/api.php")
-                {
-                    response.StatusCode = 404;
-                    return;
-                }
-                var request = new MemoryStream();
-                context.Request.InputStream.CopyTo(request);
-                request.Position = 0;
-                var reply = new MemoryStream();
-                Wire.WriteString(reply, ApiVersion);
-                Wire.WriteString(reply, Answer(request));
-                response.ContentType = "application/octet-stream";
-                response.ContentLength64 = reply.Length;
-                response.OutputStream.Write(reply.GetBuffer(), 0, (int)reply.Length);
-            }
+            return Answer(request);
         }
 
         /// <summary>
@@ -105,14 +52,6 @@ namespace Dornenor.Services
                 default:
                     return "error.generic";
             }
-        }
-
-        public void Dispose()
-        {
-            if (_listener.IsListening)
-                _listener.Stop();
-            _listener.Close();
-            _thread?.Join(5000);
         }
     }
 }

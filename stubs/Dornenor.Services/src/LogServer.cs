@@ -7,76 +7,29 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.IO.Compression;
-using System.Net;
-using System.Threading;
 
 namespace Dornenor.Services
 {
-    public sealed class LogServer : IDisposable
+    public sealed class LogServer : HttpStandIn
     {
         public const string ApiVersion = "Dornenor.Log.Api.1";
 
-        private readonly HttpListener _listener = new HttpListener();
         private readonly string _folder;
-        private Thread _thread;
 
-        public LogServer(int port, string folder)
+        public LogServer(int port, string folder) : base(port, "/logapi.php", ApiVersion, "crash-log stand-in")
         {
             _folder = folder;
-            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
 
-        public void Start()
+        public override void Start()
         {
             Directory.CreateDirectory(_folder);
-            _listener.Start();
-            _thread = new Thread(Serve) { IsBackground = true, Name = "crash-log stand-in" };
-            _thread.Start();
+            base.Start();
         }
 
-        private void Serve()
+        protected override string AnswerRequest(Stream request)
         {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return; // stopped
-                }
-                try
-                {
-                    Handle(context);
-                }
-                catch (Exception exception)
-                {
-                    Console.Error.WriteLine(exception);
-                }
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
-        {
-            using (var response = context.Response)
-            {
-                if (context.Request.HttpMethod != "POST" || context.Request.Url.AbsolutePath != "/logapi.php")
-                {
-                    response.StatusCode = 404;
-                    return;
-                }
-                var request = new MemoryStream();
-                context.Request.InputStream.CopyTo(request);
-                request.Position = 0;
-                var reply = new MemoryStream();
-                Wire.WriteString(reply, ApiVersion);
-                Wire.WriteString(reply, Answer(request, _folder));
-                response.ContentType = "application/octet-stream";
-                response.ContentLength64 = reply.Length;
-                response.OutputStream.Write(reply.GetBuffer(), 0, (int)reply.Length);
-            }
+            return Answer(request, _folder);
         }
 
         /// <summary>The result code for one request; a readable zip is stored in folder first.</summary>
@@ -120,14 +73,6 @@ namespace Dornenor.Services
                 return "error.save.failed";
             }
             return "result.ok";
-        }
-
-        public void Dispose()
-        {
-            if (_listener.IsListening)
-                _listener.Stop();
-            _listener.Close();
-            _thread?.Join(5000);
         }
     }
 }
