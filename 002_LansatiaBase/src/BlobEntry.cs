@@ -8,7 +8,8 @@ namespace Lansatia.Base
     /// One value of a Blob: a bool or integer (in I), a float (in F), or a string, blob or list (in
     /// O). An entry that is neither Invalid nor Deleted takes no other kind until it is deleted.
     /// Parent is the entry holding the blob or list this entry sits in; a change marks the entry
-    /// and every unmarked entry up the chain, so a delta write finds it from the root.
+    /// and every entry up the chain, so a delta write finds it from the root. A list is written
+    /// whole wherever its blob is written, so a List entry itself is never left marked.
     /// </summary>
     public sealed class BlobEntry
     {
@@ -35,13 +36,10 @@ namespace Lansatia.Base
 
         public void MarkChanged()
         {
-            Changed = true;
-            BlobEntry parent = Parent;
-            while (parent != null && parent.Changed == false)
-            {
-                parent.Changed = true;
-                parent = parent.Parent;
-            }
+            Changed = Kind != BlobEntryKind.List;
+            for (BlobEntry parent = Parent; parent != null; parent = parent.Parent)
+                if (parent.Kind != BlobEntryKind.List)
+                    parent.Changed = true;
         }
 
         public void Delete()
@@ -121,6 +119,8 @@ namespace Lansatia.Base
 
         public void SetDouble(double value)
         {
+            if (Kind == BlobEntryKind.Int)
+                Kind = BlobEntryKind.Deleted; // a whole number read from JSON becomes a Float
             if (Become(BlobEntryKind.Float) || BitConverter.DoubleToInt64Bits(F) != BitConverter.DoubleToInt64Bits(value))
             {
                 F = value;

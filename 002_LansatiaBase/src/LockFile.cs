@@ -67,6 +67,9 @@ namespace Lansatia.Base {
 				// An old lock file is deleted first; if another process still has it open,
 				// deletion fails, and that is how an active holder is detected.
 				if (PathFacade.FileExists(_file)) {
+					if (HeldByAnotherLiveProcess()) {
+						throw new IOException("Failed to acquire lock file '" + _file + "' because it is being used by " + FileUtil.DescribeWhoIsLocking(_file));
+					}
 					try {
 						System.IO.File.Delete(_file);
 					} catch (IOException e) {
@@ -102,6 +105,28 @@ namespace Lansatia.Base {
 			} finally {
 				Mutex.Release();
 			}
+		}
+
+		// Off Windows an open file can be deleted, so an active holder is found by the process id
+		// its lock file names.
+		private bool HeldByAnotherLiveProcess() {
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
+				return false;
+			}
+			try {
+				using (var reader = new StreamReader(new FileStream(_file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))) {
+					string line;
+					while ((line = reader.ReadLine()) != null) {
+						if (line.StartsWith("ProcessId: ")) {
+							int id = int.Parse(line.Substring("ProcessId: ".Length));
+							return id != Process.GetCurrentProcess().Id && Process.GetProcessById(id) != null;
+						}
+					}
+				}
+			} catch (ArgumentException) {
+				// GetProcessById: that process has ended.
+			}
+			return false;
 		}
 
 		private readonly string _file;

@@ -55,6 +55,8 @@ namespace Lansatia.Base {
 						}
 					}
 				}
+			} catch (ThreadAbortException) {
+				// The runtime aborts this background thread when the program ends: no error.
 			} catch (Exception e) {
 				Console.Error.WriteLine(e);
 			}

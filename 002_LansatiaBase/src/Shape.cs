@@ -1034,7 +1034,7 @@ namespace Lansatia.Base
 
 		public Shape GrowRadiusDownwards(double downWardsExtension)
 		{
-			return new Shape(Kind, Center + new Vector3D(0, -downWardsExtension / 2, 0), Radius + new Vector3D(0, downWardsExtension, 0));
+			return new Shape(Kind, Center + new Vector3D(0, -downWardsExtension / 2, 0), Radius + new Vector3D(0, downWardsExtension / 2, 0));
 		}
 	}
 }

@@ -42,6 +42,25 @@ namespace Dornenor.Tests
         }
 
         [Fact]
+        public void LockFileRefusesALiveHolderAndTakesOverAnEndedOne()
+        {
+            var file = Path.Combine(TestPaths.NewTempDir(), "server.lock");
+            using (var other = System.Diagnostics.Process.Start("sleep", "30"))
+            {
+                File.WriteAllText(file, "Dornenor Server Lockfile\nProcessId: " + other.Id + "\nTime: now");
+                var error = Assert.Throws<IOException>(() => new LockFile(file).Lock());
+                Assert.StartsWith("Failed to acquire lock file '" + file + "' because it is being used by", error.Message);
+                other.Kill();
+                other.WaitForExit();
+            }
+            var lockFile = new LockFile(file);
+            lockFile.Lock();
+            Assert.Contains("ProcessId: " + System.Diagnostics.Process.GetCurrentProcess().Id, File.ReadAllText(file));
+            lockFile.Unlock();
+            Assert.False(File.Exists(file));
+        }
+
+        [Fact]
         public void BinBlobDbKeepsValuesAcrossAReopen()
         {
             var path = Path.Combine(TestPaths.NewTempDir(), "store");

@@ -48,6 +48,12 @@ namespace Dornenor.Tests
             fromJson.LoadJsonStream(json);
             Assert.True(fromJson.BlobEquals(blob));
             Assert.Throws<System.Exception>(() => fromJson.Read(new MemoryStream(stream.ToArray())));
+
+            // A whole number read from JSON takes a fraction; a bool still refuses one.
+            blob.SetDouble("count", 2.5);
+            Assert.Equal(BlobEntryKind.Float, blob.GetEntryKind("count"));
+            Assert.Equal(2.5, blob.GetDouble("count"));
+            Assert.Throws<System.Exception>(() => blob.SetDouble("on", 1));
         }
 
         [Fact]
@@ -78,6 +84,24 @@ namespace Dornenor.Tests
             replica.Read(delta);
             Assert.True(replica.BlobEquals(master));
             Assert.False(replica.Contains("gone"));
+
+            // A blob holding a list gives a second delta, and a change inside the list reaches it.
+            master.ResetUpdated();
+            var items = FromJson("{'inner': {'l': [{'v': 1}]}}");
+            master.MergeFrom(items);
+            delta = new MemoryStream();
+            master.Write(delta);
+            master.ResetUpdated();
+            master.GetBlob("inner").GetList("l")[0].Blob().SetLong("v", 2);
+            var second = new MemoryStream();
+            master.Write(second);
+            master.ResetUpdated();
+            delta.Position = 0;
+            replica.Read(delta);
+            second.Position = 0;
+            replica.Read(second);
+            Assert.True(replica.BlobEquals(master));
+            Assert.Equal(2, replica.GetBlob("inner").GetList("l")[0].Blob().GetLong("v"));
         }
 
         [Fact]
@@ -118,6 +142,10 @@ namespace Dornenor.Tests
             binding.Get().SetLong("count", 1);
             binding.Get().SetString("name", "first");
             binding.Get().FetchBlob("inner").SetBool("flag", true);
+            var item = BlobAllocator.ListEntry();
+            item.SetLong(3);
+            binding.Get().FetchBlob("inner").FetchList("l").Add(item);
+            binding.Flush();
             binding.Dispose();
 
             binding = new BlobBinding(file, storage);
@@ -133,6 +161,7 @@ namespace Dornenor.Tests
             Assert.Equal(2, binding.Get().GetLong("count"));
             Assert.False(binding.Get().Contains("name"));
             Assert.True(binding.Get().GetBlob("inner").GetBool("flag"));
+            Assert.Equal(3, binding.Get().GetBlob("inner").GetList("l")[0].GetLong());
             binding.Dispose();
         }
     }

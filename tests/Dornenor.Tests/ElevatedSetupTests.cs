@@ -93,6 +93,7 @@ namespace Dornenor.Tests
             var output = RunSetup(dir, "/setupFirewall=false");
 
             Assert.Contains("Missing sxlmod installer", output);
+            Assert.DoesNotContain("ThreadAbortException", output); // the log writer's end at exit is no error
             Assert.Null(ClassesRootDefault(dir, ".sxlmod"));
             Assert.Equal("Elevated Setup done upto version 201710271436", File.ReadAllText(Path.Combine(dir, "elevatedsetup1.dat")));
         }

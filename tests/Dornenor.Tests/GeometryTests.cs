@@ -55,6 +55,14 @@ namespace Dornenor.Tests
             Assert.Equal((long) ShapeKind.Cylinder, blob.GetLong("kind"));
             Assert.True(Shape.FromBlob(blob) == shape);
 
+            // Over whole numbers read from JSON, and grown downwards only.
+            var fromJson = BlobAllocator.Blob(true);
+            fromJson.ReadJson("{\"center\": {\"x\": 1, \"y\": 2, \"z\": 3}}");
+            var box = Shape.MakeBox(0, 2, 0, 2, 0, 2).GrowRadiusDownwards(1);
+            Assert.True(box == Shape.MakeBox(0, 2, -1, 2, 0, 2));
+            box.SetBlob(fromJson);
+            Assert.True(Shape.FromBlob(fromJson) == box);
+
             var flat = Shape2F.MakeSphere(new Vector2F(1.5f, -2f), 3f);
             var flatBlob = BlobAllocator.Blob(true);
             flat.SetBlob(flatBlob);
