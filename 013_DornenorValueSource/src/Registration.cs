@@ -1,7 +1,6 @@
 namespace Dornenor.ValueSource {
     /// <summary>
-    /// Min and Max are reported to the remote tool; Value is kept as given here, and
-    /// ValueContainer.Read clamps what it returns to them.
+    /// Min and Max are only reported to the remote tool. Nothing here clamps Value to them.
     /// </summary>
     internal sealed class Registration {
         public double Value;

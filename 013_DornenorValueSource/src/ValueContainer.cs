@@ -40,7 +40,7 @@ namespace Dornenor.ValueSource {
                     Contexts.TryGetValue(group, out context);
                 }
             }
-            return System.Math.Max(min, System.Math.Min(max, context.Read(key, @default, min, max)));
+            return context.Read(key, @default, min, max);
         }
     }
 }

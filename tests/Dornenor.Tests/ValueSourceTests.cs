@@ -56,10 +56,10 @@ namespace Dornenor.Tests
         }
 
         [Fact]
-        public void ReadWithoutOverrideGivesItsClampedDefaultAndIsListed()
+        public void ReadWithoutOverrideGivesItsDefaultAndIsListed()
         {
             Assert.Equal(0.75, ValueContainer.Read("test.defaults", "gain", 0.75, 0, 2));
-            Assert.Equal(2, ValueContainer.Read("test.defaults", "limit", 3.5, 0, 2));
+            Assert.Equal(3.5, ValueContainer.Read("test.defaults", "limit", 3.5));
 
             var gain = Listed("test.defaults", "gain");
             Assert.Equal(0.75, gain.GetDouble("value"));
@@ -68,7 +68,7 @@ namespace Dornenor.Tests
         }
 
         [Fact]
-        public void ToolSetChangesTheNextReadWithinItsRange()
+        public void ToolSetChangesTheNextRead()
         {
             Assert.Equal(1, ValueContainer.Read("test.set", "speed", 1, 0, 10));
             Listed("test.set", "speed");
@@ -76,8 +76,9 @@ namespace Dornenor.Tests
             Request("set", ("group", "test.set"), ("key", "speed"), ("value", 4.5));
             Assert.Equal(4.5, ValueContainer.Read("test.set", "speed", 1, 0, 10));
 
+            // The range is only the tool's slider range: a value outside it reads as set.
             Request("set", ("group", "test.set"), ("key", "speed"), ("value", 12));
-            Assert.Equal(10, ValueContainer.Read("test.set", "speed", 1, 0, 10));
+            Assert.Equal(12, ValueContainer.Read("test.set", "speed", 1, 0, 10));
         }
 
         [Fact]
