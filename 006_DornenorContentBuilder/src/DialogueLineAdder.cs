@@ -133,8 +133,7 @@ namespace Dornenor.ContentBuilder {
 
 				// find the next tagged line
 				var nextIL = 0;
-				// The last line in the list is never scanned as a following tag.
-				for(int j = i+1; j < lines.Count - 1; j++) {
+				for(int j = i+1; j < lines.Count; j++) {
 					var key = lines[j].Key;
 					if(key.StartsWith("line:")) {
 						nextIL = int.Parse(key.Substring(5, key.Length - 5));

@@ -37,7 +37,9 @@ namespace Dornenor.Tests
                 string.Join(",", Enumerable.Range(0, 2).Select(x => colors[x + z * 2 + y * 4]).Select(c => $"#{c.R:X2}{c.G:X2}{c.B:X2}{c.A:X2}")))));
             File.WriteAllText(Path.Combine(root, "models/b.csv"), "2,3,2\n" + string.Join("\n\n", layers) + "\n");
 
-            ContentBuilderTests.RunForm(root, form => Click(form, "button3"));
+            // Pressed first on a fresh window, before anything loaded the game context.
+            Dornenor.Core.GameContext.Deinitialize();
+            ContentBuilderTests.RunForm(root, form => ((Button)form.Controls["button3"]).PerformClick());
 
             foreach (var name in new[] { "a", "b" })
             {

@@ -69,6 +69,12 @@ namespace Dornenor.Tests
             // Every line is tagged now: a second run leaves the dialogue as it is.
             TagThroughTheButton(root, Path.Combine(root, "dialogue/greet.dialogue"));
             Assert.Equal(tagged, File.ReadAllText(json));
+
+            // When the tagged line is the last, the lines before it are numbered below it.
+            ContentBuilderTests.Write(root, "dialogue/last.json", JsonConvert.SerializeObject(new[] { new { title = "Start", tags = "", body = "First.\nSecond.\nThird. #line:10000100" } }));
+            ContentBuilderTests.Write(root, "dialogue/last.dialogue", "{\"code\":\"last\",\"dialogue\":\"dialogue/last.json\"}");
+            TagThroughTheButton(root, Path.Combine(root, "dialogue/last.dialogue"));
+            Assert.Equal(new[] { "10000010", "10000020", "10000100" }, Regex.Matches(File.ReadAllText(Path.Combine(root, "dialogue/last.json")), "#line:(\\d+)").Cast<Match>().Select(x => x.Groups[1].Value));
         }
 
         /// <summary>Clicks "Tag dialogue and generate language file", picks the file in the dialog it opens and waits for the job.</summary>

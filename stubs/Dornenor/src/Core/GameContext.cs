@@ -28,7 +28,14 @@ namespace Dornenor.Core
         public static bool Initialized { get; private set; }
 
         public static AssetBundleManager AssetBundleManager { get; private set; }
-        public static ContentLoader ContentLoader { get; private set; }
+        private static ContentLoader _contentLoader;
+
+        /// <summary>Before loading (and after tear-down) a loader over the current content root, as loading makes.</summary>
+        public static ContentLoader ContentLoader
+        {
+            get { return _contentLoader ?? new ContentLoader(new AssetBundleManager(Properties.ContentRoot)); }
+            private set { _contentLoader = value; }
+        }
         public static Worker Worker { get; private set; }
 
         public static ItemDatabase ItemDatabase { get; private set; }
