@@ -92,7 +92,7 @@ namespace Dornenor.AssetManager {
                 return;
 
             var isDir = System.IO.File.GetAttributes(args.FullPath).HasFlag(FileAttributes.Directory);
-            parentNode.Nodes.Add(CreateNode(PathFacade.GetFileName(args.ContentSystemPath), args.ContentSystemPath.Replace('/', PathFacade.DirectorySeparatorChar), isDir));
+            parentNode.Nodes.Add(CreateNode(PathFacade.GetFileName(args.ContentSystemPath), (isDir ? args.FullPath : args.ContentSystemPath).Replace('/', PathFacade.DirectorySeparatorChar), isDir));
             AddMessage((isDir ? "Directory" : "File") + " created: " + args.ContentSystemPath);
         }
 

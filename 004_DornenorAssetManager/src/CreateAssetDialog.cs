@@ -67,7 +67,7 @@ namespace Dornenor.AssetManager {
 		}
 
 		public override int Count {
-			get { return nudCount.Visible ? (int)nudCount.Value : 1; }
+			get { return (int)nudCount.Value; }
 		}
 
 		public override void Prepare(IEnumerable<string> extensions, string directory, bool batch) {

@@ -356,8 +356,20 @@ namespace Dornenor.Tests
 
                 Assert.Equal(new[] { "pear.item", "plum.item" }, itemNames());
                 Assert.Contains("File created: items/pear.item", Field<ListBox>(live, "lbMessages").Items.Cast<string>());
+
+                // A folder made while open shows the files made in it; Delete Directory deletes it under the root only.
+                Directory.CreateDirectory(Path.Combine(ProgramDir, "fresh"));
+                Directory.CreateDirectory(Path.Combine(Root, "fresh"));
+                ContentBuilderTests.PumpUntil(() => root.Nodes["fresh"] != null);
+                Write("fresh/new.item", "{}");
+                ContentBuilderTests.PumpUntil(() => root.Nodes["fresh"].Nodes["new.item"] != null);
+                tree.SelectedNode = root.Nodes["fresh"];
+                ModManagerUi.Click(live, "miPathDeleteDir");
+                Assert.False(Directory.Exists(Path.Combine(Root, "fresh")));
+                Assert.True(Directory.Exists(Path.Combine(ProgramDir, "fresh")));
+                Directory.Delete(Path.Combine(ProgramDir, "fresh"));
             });
-            Assert.Equal(new[] { "Delete File" }, ModManagerUi.Seen);
+            Assert.Equal(new[] { "Delete File", "Delete Directory" }, ModManagerUi.Seen);
         }
 
         [Fact]

@@ -101,7 +101,7 @@ namespace Dornenor.Tests
         }
 
         /// <summary>Answers the next new-asset dialog with the code and file, as typed and confirmed.</summary>
-        private void AnswerAddDialog(string code, string file)
+        private void AnswerAddDialog(string code, string file, int count = 1)
         {
             ModManagerUi.Answer = dialog =>
             {
@@ -109,6 +109,7 @@ namespace Dornenor.Tests
                     return false;
                 Field<TextBox>(dialog, "tbCode").Text = code;
                 Field<TextBox>(dialog, "tbFile").Text = Path.Combine(Root, file);
+                Field<NumericUpDown>(dialog, "nudCount").Value = count;
                 Field<Button>(dialog, "bOk").PerformClick();
                 return true;
             };
@@ -208,6 +209,19 @@ namespace Dornenor.Tests
             var calf = Read("animals/calf.farmanimal");
             Assert.Equal(new[] { "calf", "cattle", "moo" }, new[] { "code", "model", "sound" }.Select(key => (string)calf[key]));
             Assert.Equal("ovine", (string)Read("animals/sheep.farmanimal")["model"]);
+        }
+
+        [Fact]
+        public void BatchCloneWritesTheCountChosen()
+        {
+            AssetManagerTests.WithWindow(Root, form =>
+            {
+                var control = Open(form, AssetForm.AssetWindowType.AnimalAssets);
+                Select(Field<ListBox>(control, "lbAssets"), "cow");
+                AnswerAddDialog("calf", "animals/calf.farmanimal", 3);
+                Click(control, "miBatchClone");
+            });
+            Assert.Equal(new[] { "calf1", "calf2", "calf3" }, new[] { 1, 2, 3 }.Select(i => (string)Read("animals/calf" + i + ".farmanimal")["code"]));
         }
 
         /// <summary>Stands in for the property grid's drop-down: shows nothing, picks the given codes.</summary>
