@@ -798,9 +798,8 @@ namespace Dornenor.ModManager
             }
             if(errors.Count > 0) DialogMethods.DisplayErrors(this, errors, "Error while Uninstalling Sxlmods", "Failed to uninstall mods:");
             if(reloadMods) {
-                ReloadMods(false);
-                // The list is reloaded before building so states reflect the removal.
                 if(anyChanged) RunContentBuilder(items, true, "Running Content Builder. Please wait...", false);
+                ReloadMods(false);
             }
         }
 
@@ -1751,7 +1750,7 @@ namespace Dornenor.ModManager
             if(lvMods.SelectedItems.Count <= 0) return;
             try {
                 foreach(ListViewItem item in lvMods.SelectedItems.Cast<ListViewItem>()) {
-                    string file = item.SubItems.Cast<ListViewItem.ListViewSubItem>().First().Text;
+                    string file = item.SubItems[1].Text;
                     string path = FileSystem.Combine(_unpackDirectoryPath, file);
                     if(path == null) {
                         continue;

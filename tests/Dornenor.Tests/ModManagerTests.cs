@@ -385,12 +385,16 @@ namespace Dornenor.Tests
         public void UninstallRemovesTheUnchangedFilesOfTheSelectedPackages()
         {
             CreateMod("MyMod", "MyMod/a.txt", "MyMod/sub/b.txt");
+            CreateMod("Other", "Other/a.txt");
             File.WriteAllText(Path.Combine(Mods, "MyMod", "mine.txt"), "added by the user");
 
             ModManagerUi.WithForm(Root, form =>
             {
-                ModManagerUi.Select(form, "MyMod.sxlmod");
+                ModManagerUi.Select(form, "MyMod.sxlmod", "Other.sxlmod");
                 ModManagerUi.Click(form, "miModUninstallMods");
+                // Other reads Not Installed; MyMod's folder stays with the user's file, so Modified.
+                Assert.Equal(PackageInstallationState.Invalid, State(form, "Other"));
+                Assert.Equal(PackageInstallationState.External, State(form, "MyMod"));
             });
 
             Assert.Equal(new[] { "MyMod/mine.txt" }, ModFiles());
