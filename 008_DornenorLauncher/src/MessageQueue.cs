@@ -157,10 +157,11 @@ namespace Dornenor.Launcher {
 
             _fadeTimer = new System.Timers.Timer {
                 AutoReset = true,
-                Interval = 16.0
+                Interval = 16.0,
+                SynchronizingObject = this
             };
-            // System.Timers.Timer raises Elapsed on a pool thread, so control changes go through
-            // Invoke, which blocks while _fadeLock is held.
+            // Elapsed is raised on the window thread (SynchronizingObject), so a busy window thread
+            // holds no pool thread; Invoke there runs the change at once.
             _fadeTimer.Elapsed += (sender, args) => {
                 lock (_fadeLock) {
                     if (_fadeItem == null) {

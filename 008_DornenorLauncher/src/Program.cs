@@ -47,7 +47,7 @@ namespace Dornenor.Launcher {
         private static string ProgramName(Process process) {
             try {
                 var commandLine = "/proc/" + process.Id + "/cmdline";
-                if (!IsWindows && File.Exists(commandLine)) {
+                if (!IsWindows && process.ProcessName.StartsWith("mono", StringComparison.OrdinalIgnoreCase) && File.Exists(commandLine)) {
                     foreach (var argument in File.ReadAllText(commandLine).Split('\0')) {
                         if (argument.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)) {
                             return Path.GetFileNameWithoutExtension(argument);

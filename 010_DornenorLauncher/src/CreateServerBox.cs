@@ -12,6 +12,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Dornenor.ToolUtilities.Forms;
 using Open.Nat;
 using Lansatia.Base;
 
@@ -569,7 +570,11 @@ namespace Dornenor.Launcher {
 		}
 
 		private void hostAServerLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
-			Process.Start("http://wiki.example/HostingAServer");
+			try {
+				Process.Start("http://wiki.example/HostingAServer");
+			} catch (Exception error) {
+				ClipboardMessageBox.Show(this, "An error occurred while opening the page http://wiki.example/HostingAServer:", error.Message, "Error while opening Page", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 		}
 
 		private void portTextBox_TextChanged(object sender, EventArgs e) {

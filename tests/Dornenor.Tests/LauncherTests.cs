@@ -46,8 +46,10 @@ namespace Dornenor.Tests
                 }
             });
 
-            // A second launcher finds the first, says so (its message box is answered) and ends.
+            // A second launcher finds the first, says so (its message box is answered) and ends. A
+            // wrapper naming the launcher's .exe (xvfb-run, timeout) is no launcher.
             var before = XWindows.Shown();
+            var wrapper = Process.Start(new ProcessStartInfo("sh", "-c \"read x\" \"" + Path.Combine(TestPaths.Bin, "Dornenor.Launcher.exe") + "\"") { UseShellExecute = false, RedirectStandardInput = true });
             var first = StartLauncher(storage);
             try
             {
@@ -65,6 +67,7 @@ namespace Dornenor.Tests
                 if (!first.HasExited)
                     first.Kill();
                 first.WaitForExit();
+                wrapper.Kill();
             }
         }
 
@@ -191,13 +194,22 @@ namespace Dornenor.Tests
                     {
                         using (var form = new LauncherForm(null, TestPaths.NewTempDir()))
                         {
+                            var statuses = Ui.Statuses(form);
                             form.Show();
                             Ui.Click(form, "hostServerButton");
-                            Assert.IsType<CreateServerBox>(form.OwnedForms.Single());
-                            form.OwnedForms.Single().Close();
+                            var owned = Assert.IsType<CreateServerBox>(form.OwnedForms.Single());
+                            // Test Port while the launcher's status line fades answers as fast as otherwise.
+                            Ui.Pump(() => statuses.Count > 0);
+                            var status = Ui.Find<Control>(form, "statusQueue").Controls[0];
+                            var top = status.Top;
+                            Ui.Pump(() => status.Top < top);
+                            Ui.Find<TextBox>(owned, "portTextBox").Text = AuthTests.FreePort().ToString();
+                            Ui.Find<CheckBox>(owned, "forwardPortCheckBox").Checked = false;
+                            var watch = Stopwatch.StartNew();
+                            TestPort(owned);
+                            Assert.True(watch.ElapsedMilliseconds < 15000, watch.ElapsedMilliseconds + " ms");
+                            owned.Close();
                         }
-                        // The box's jobs on a box of its own: while the launcher's status line fades,
-                        // its timer holds pool threads, which Mono's socket calls wait for.
                         using (var box = new CreateServerBox())
                         {
                             box.Show();
