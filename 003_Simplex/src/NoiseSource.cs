@@ -67,9 +67,8 @@ namespace Simplex
             // With octaves 0 the loop does not run, so the division below is by zero.
             for (int i = 0; i < _octaves; i++)
             {
-                // With octaves 3 this sums 1 + 1/2 + 1/3 ≈ 1.833, so an amplitude of 1 is stored
-                // as about 0.545.
-                totalAmplitude += 1f / (1 + i);
+                // Octave i is weighted 1/2^i in Generate, so with octaves 3 this sums 1 + 1/2 + 1/4 = 1.75.
+                totalAmplitude += 1f / (1 << i);
             }
             _amplitude /= totalAmplitude;
         }

@@ -20,8 +20,8 @@ namespace Dornenor.ValueSource {
 
         /// <summary>
         /// Losing a TryAdd race returns the instance that won. The losing instance has still
-        /// registered itself with the connector, so its id may be listed twice and the connector
-        /// keeps whichever registered last.
+        /// registered itself with the connector, so the winner registers again after it and its
+        /// id may be listed twice.
         /// </summary>
         public static RemoteConsole Fetch(string id) {
             RemoteConsole console;
@@ -29,6 +29,7 @@ namespace Dornenor.ValueSource {
                 console = new RemoteConsole(id, Connector.Instance);
                 if (!Consoles.TryAdd(id, console)) {
                     Consoles.TryGetValue(id, out console);
+                    Connector.Instance.RegisterConsole(id, console);
                 }
             }
             return console;
