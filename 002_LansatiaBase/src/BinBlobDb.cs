@@ -365,8 +365,9 @@ namespace Lansatia.Base
 					}
 				}
 				// New key records are appended after the last commit record. Any trailing records
-				// past keyLimit are overwritten.
+				// past keyLimit are cut off.
 				_keyStream.Seek(keyLimit, SeekOrigin.Begin);
+				_keyStream.SetLength(keyLimit);
 				{
 					Stopwatch errorTimer = null;
 					while(true)
@@ -710,41 +711,47 @@ namespace Lansatia.Base
 				throw new ObjectDisposedException("BinBlobDb");
 			}
 			_lock.EnterWriteLock();
-			if(_disposed)
+			try
 			{
-				throw new ObjectDisposedException("BinBlobDb");
-			}
-			if(_initialisationFailed)
-			{
-				return;
-			}
-			if(!_initialised)
-			{
-				throw new Exception("BinBlobDb Flush before initialisation.");
-			}
-			// The commit record is written only after the value stream is flushed. That ordering
-			// guarantees that every offset below the recorded horizon is already on disk when the
-			// key file claims it.
-			if(_changed)
-			{
-				_changed = false;
-				lock(_valueWriteStreamLock)
+				if(_disposed)
 				{
-					_valueWriteStream.Flush();
-					_stableReadHorizon = _valueWriteStream.Position;
-					_keyStream.WriteULong((UInt64)_stableReadHorizon, _keyStreamLongBuffer);
-					_keyStream.WriteLong(-2, _keyStreamLongBuffer);
-					_keyStream.Flush();
-					if(_logging) WriteLog("flushed new stable horizon, _stableReadHorizon: " + _stableReadHorizon);
-					if(_limitFileExists)
+					throw new ObjectDisposedException("BinBlobDb");
+				}
+				if(_initialisationFailed)
+				{
+					return;
+				}
+				if(!_initialised)
+				{
+					throw new Exception("BinBlobDb Flush before initialisation.");
+				}
+				// The commit record is written only after the value stream is flushed. That ordering
+				// guarantees that every offset below the recorded horizon is already on disk when the
+				// key file claims it.
+				if(_changed)
+				{
+					_changed = false;
+					lock(_valueWriteStreamLock)
 					{
-						AtomicFile.Delete(_limitFileNameBackwardCompatible);
-						_limitFileExists = false;
-						if(_logging) WriteLog("Removing old keylimit file");
+						_valueWriteStream.Flush();
+						_stableReadHorizon = _valueWriteStream.Position;
+						_keyStream.WriteULong((UInt64)_stableReadHorizon, _keyStreamLongBuffer);
+						_keyStream.WriteLong(-2, _keyStreamLongBuffer);
+						_keyStream.Flush();
+						if(_logging) WriteLog("flushed new stable horizon, _stableReadHorizon: " + _stableReadHorizon);
+						if(_limitFileExists)
+						{
+							AtomicFile.Delete(_limitFileNameBackwardCompatible);
+							_limitFileExists = false;
+							if(_logging) WriteLog("Removing old keylimit file");
+						}
 					}
 				}
 			}
-			_lock.ExitWriteLock();
+			finally
+			{
+				_lock.ExitWriteLock();
+			}
 		}
 
 		public void Dispose()
@@ -779,6 +786,7 @@ namespace Lansatia.Base
 			}
 			_sections = null;
 			_lock.Dispose();
+			_initializationLock.Dispose();
 			_disposed = true;
 		}
 
@@ -808,6 +816,7 @@ namespace Lansatia.Base
 			_lock.EnterReadLock();
 			if(_disposing || _initialisationFailed || !_initialised)
 			{
+				_lock.ExitReadLock();
 				InternalFailure();
 			}
 			_lock.ExitReadLock();
@@ -824,7 +833,7 @@ namespace Lansatia.Base
 
 		public void Set(ulong key, MemoryStream stream)
 		{
-			var length = (int)stream.Length;
+			var length = (int)(stream.Length - stream.Position);
 			var offset = (int)stream.Seek(0, SeekOrigin.Current);
 			var buffer = stream.GetBuffer();
 			if(length <= 7)
@@ -863,6 +872,7 @@ namespace Lansatia.Base
 				_lock.EnterWriteLock();
 				if(_disposing || _initialisationFailed || !_initialised)
 				{
+					_lock.ExitWriteLock();
 					InternalFailure();
 				}
 				_changed = true;
@@ -903,6 +913,7 @@ namespace Lansatia.Base
 			_lock.EnterWriteLock();
 			if(_disposing || _initialisationFailed || !_initialised)
 			{
+				_lock.ExitWriteLock();
 				InternalFailure();
 			}
 			_changed = true;
@@ -917,6 +928,7 @@ namespace Lansatia.Base
 			_lock.EnterReadLock();
 			if(_disposing || _initialisationFailed || !_initialised)
 			{
+				_lock.ExitReadLock();
 				InternalFailure();
 			}
 			if(!_keys[key & KeyMask].Value.TryGetValue(key >> KeyShift, out value))
@@ -1140,6 +1152,7 @@ namespace Lansatia.Base
 			_lock.EnterReadLock();
 			if(_disposing || _initialisationFailed || !_initialised)
 			{
+				_lock.ExitReadLock();
 				InternalFailure();
 			}
 			var retVal = _keys[key & KeyMask].Value.ContainsKey(key >> KeyShift);
@@ -1152,6 +1165,7 @@ namespace Lansatia.Base
 			_lock.EnterReadLock();
 			if(_disposing || _initialisationFailed || !_initialised)
 			{
+				_lock.ExitReadLock();
 				InternalFailure();
 			}
 			var retVal = new List<ulong>();

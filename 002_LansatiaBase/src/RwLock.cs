@@ -13,6 +13,7 @@ namespace Lansatia.Base {
 			bool isLocked = false;
 			_lock.Enter(ref isLocked);
 			if (_disposed) {
+				_lock.Exit();
 				throw new ObjectDisposedException("RwLock");
 			}
 			if (_readers == 0 && _writers == 0) {
@@ -30,6 +31,7 @@ namespace Lansatia.Base {
 				isLocked = false;
 				_lock.Enter(ref isLocked);
 				if (_disposed) {
+					_lock.Exit();
 					throw new ObjectDisposedException("RwLock");
 				}
 				_writersWaiting--;
@@ -49,6 +51,7 @@ namespace Lansatia.Base {
 			bool isLocked = false;
 			_lock.Enter(ref isLocked);
 			if (_disposed) {
+				_lock.Exit();
 				throw new ObjectDisposedException("RwLock");
 			}
 			_writers--;
@@ -65,6 +68,7 @@ namespace Lansatia.Base {
 				bool isLocked = false;
 				_lock.Enter(ref isLocked);
 				if (_disposed) {
+					_lock.Exit();
 					throw new ObjectDisposedException("RwLock");
 				}
 				// Waiting writers block new readers, so a steady stream of readers cannot starve a
@@ -84,6 +88,7 @@ namespace Lansatia.Base {
 			bool isLocked = false;
 			_lock.Enter(ref isLocked);
 			if (_disposed) {
+				_lock.Exit();
 				throw new ObjectDisposedException("RwLock");
 			}
 			_readers--;
@@ -98,18 +103,22 @@ namespace Lansatia.Base {
 			bool isLocked = false;
 			_lock.Enter(ref isLocked);
 			if (_disposed) {
+				_lock.Exit();
 				throw new ObjectDisposedException("RwLock");
 			}
 			_disposed = true;
 
-			// The lock is still held when these throw, so any later caller spins forever.
+			// The lock is released before these throw; any later call gets ObjectDisposedException.
 			if (_readers > 0) {
+				_lock.Exit();
 				throw new Exception("Readers active during dispose");
 			}
 			if (_writers > 0) {
+				_lock.Exit();
 				throw new Exception("Writers active during dispose");
 			}
 			if (_writersWaiting > 0) {
+				_lock.Exit();
 				throw new Exception("Writers waiting during dispose");
 			}
 			_lock.Exit();

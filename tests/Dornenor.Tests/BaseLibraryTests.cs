@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Lansatia.Base;
 using Xunit;
 
@@ -70,7 +71,16 @@ namespace Dornenor.Tests
             db.Set(2, Stream(4));
             db.Set(1, Stream(9, 9));
             db.Remove(2);
+            var written = Stream(0, 0, 1, 2, 3, 4, 5, 6, 7, 8);
+            written.Position = 2;
+            db.Set(3, written);
             db.Dispose();
+            // Records past the last commit, as a crash leaves them, ending in a commit the value file can't back yet.
+            using (var keys = new BinaryWriter(File.Open(path + BinBlobDb.KeyFileExtension, FileMode.Append)))
+            {
+                for (int i = 0; i < 3; i++) { keys.Write(4UL); keys.Write(unchecked((long)0xF100000000000001UL)); }
+                keys.Write(new FileInfo(path + BinBlobDb.ValueFileExtension).Length + 100); keys.Write(-2L);
+            }
 
             db = new BinBlobDb(path, false);
             db.Initialize(false);
@@ -78,7 +88,29 @@ namespace Dornenor.Tests
             Assert.True(db.TryGetStream(1, read));
             Assert.Equal(new byte[] { 9, 9 }, read.ToArray());
             Assert.False(db.Contains(2));
+            Assert.True(db.TryGetStream(3, read = new MemoryStream()));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, read.ToArray());
+            db.Set(5, Stream(new byte[200]));
             db.Dispose();
+            db = new BinBlobDb(path, false);
+            db.Initialize(false);
+            Assert.False(db.Contains(4));
+            Assert.True(db.TryGetStream(5, read = new MemoryStream()));
+            db.Dispose();
+
+            var failed = new BinBlobDb(Path.Combine(TestPaths.NewTempDir(), "missing", "store"), false);
+            Assert.Throws<DirectoryNotFoundException>(() => failed.Initialize(false));
+            Assert.Throws<Exception>(() => failed.Contains(1));
+            Assert.True(Task.Run(() => failed.Dispose()).Wait(5000));
+        }
+
+        [Fact]
+        public void RwLockDisposedWhileHeldStillAnswers()
+        {
+            var rwLock = new RwLock();
+            rwLock.EnterReadLock();
+            Assert.Throws<Exception>(() => rwLock.Dispose());
+            Assert.True(Task.Run(() => Assert.Throws<ObjectDisposedException>(() => rwLock.ExitReadLock())).Wait(5000));
         }
 
         [Fact]
