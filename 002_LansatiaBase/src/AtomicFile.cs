@@ -521,7 +521,7 @@ namespace Lansatia.Base
 				if(readtotal != fileLength)
 				{
 					var tempname = Environment.TickCount;
-					System.IO.File.Create(path + "." + IntegerStrings.ToString(tempname) + ".truncated.deleteme");
+					System.IO.File.Create(path + "." + IntegerStrings.ToString(tempname) + ".truncated.deleteme").Dispose();
 					WriteStream(path, resultstream);
 				}
 			}

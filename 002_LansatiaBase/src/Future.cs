@@ -164,6 +164,13 @@ namespace Lansatia.Base
         /// </summary>
         public T ResultOrDefault()
         {
+            // An incomplete future gives the default at once, without waiting for _eventLocker,
+            // which a reader blocked in Result holds until completion.
+            lock (this)
+            {
+                if (!IsCompleted)
+                    return default(T);
+            }
             lock (_eventLocker)
             {
                 lock (this)

@@ -36,10 +36,10 @@ namespace Lansatia.Base {
 						if (PathFacade.FileExists(_file)) {
 							System.IO.File.Delete(_file);
 						}
-						Thread.Sleep(100);
 						break;
 					} catch (Exception) {
-						// Continue to retry.
+						// Continue to retry after a pause.
+						Thread.Sleep(100);
 					}
 				}
 				_lockFile = null;

@@ -71,6 +71,8 @@ namespace Lansatia.Base {
 				_lock.Exit();
 				return true;
 			}
+			// Cleared under the lock, so only a dequeue from now on wakes the wait.
+			_dequeueEvent?.Reset();
 			_lock.Exit();
 			if (_dequeueEvent != null) {
 				if (!_dequeueEvent.Wait(timeout)) {

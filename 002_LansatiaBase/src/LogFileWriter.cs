@@ -15,6 +15,7 @@ namespace Lansatia.Base {
 		private static readonly ManualResetEvent _pendingEvent = new ManualResetEvent(false);
 		private static Thread _worker;
 		private static string _logfilename;
+		private static bool _ended;
 
 		public static void Setup(string logfilename) {
 			_logfilename = logfilename;
@@ -35,12 +36,9 @@ namespace Lansatia.Base {
 						bool consoleProcessed = false;
 						while(true) {
 							bool taken = false;
-							// TryEnter makes a single attempt; if the lock is busy, the worker
-							// stops draining until it is next signalled.
-							_lock.TryEnter(ref taken);
-							if(!taken) {
-								break;
-							}
+							// Enter waits for a writer or Flush to let go, so the worker never stops
+							// draining with entries pending.
+							_lock.Enter(ref taken);
 							if(_pending.Count == 0) {
 								_lock.Exit();
 								break;
@@ -59,16 +57,21 @@ namespace Lansatia.Base {
 				// The runtime aborts this background thread when the program ends: no error.
 			} catch (Exception e) {
 				Console.Error.WriteLine(e);
+				// Nothing writes the queue any more: drop it, and callers stop queueing.
+				bool taken = false;
+				_lock.Enter(ref taken);
+				_ended = true;
+				_pending.Clear();
+				_lock.Exit();
 			}
 		}
 
 		public static void Write(string str) {
 			bool taken = false;
-			// If the lock is busy, the text goes straight to the console, not the file, so it
-			// never reaches the log.
-			_lock.TryEnter(ref taken);
-			if(!taken) {
-				Console.Write(str);
+			// Enter waits while another writer or the worker holds the lock, so no text is lost.
+			_lock.Enter(ref taken);
+			if(_ended) {
+				_lock.Exit();
 				return;
 			}
 			_pending.Enqueue(str);
@@ -78,9 +81,9 @@ namespace Lansatia.Base {
 
 		public static void WriteLine(string str) {
 			bool taken = false;
-			_lock.TryEnter(ref taken);
-			if (!taken) {
-				Console.WriteLine(str);
+			_lock.Enter(ref taken);
+			if (_ended) {
+				_lock.Exit();
 				return;
 			}
 			_pending.Enqueue(str);

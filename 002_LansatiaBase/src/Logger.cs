@@ -115,8 +115,8 @@ namespace Lansatia.Base
 					string file = fullPath + PathFacade.DirectorySeparatorChar + utcNow.ToString("yyyyMMdd_HHmm_ssfff", CultureInfo.InvariantCulture) + ".log";
 					using (MemoryStream memoryStream = new MemoryStream())
 					{
-						// Format tag for the reader; the context slot is always written, but the
-						// server and options slots only when non-empty, so their count varies.
+						// Format tag for the reader; the context, server and options slots are always
+						// written, an empty string where unset, so the reader finds each in its place.
 						memoryStream.WriteString("pbcl1h");
 						if (!string.IsNullOrEmpty(Logger._contextDescriptor))
 						{
@@ -130,9 +130,17 @@ namespace Lansatia.Base
 						{
 							memoryStream.WriteString(Logger._serverWorldDesciptor);
 						}
+						else
+						{
+							memoryStream.WriteString("");
+						}
 						if (!string.IsNullOrEmpty(Logger._optionsString))
 						{
 							memoryStream.WriteString(Logger._optionsString);
+						}
+						else
+						{
+							memoryStream.WriteString("");
 						}
 						memoryStream.WriteInt(Logger._history.Count);
 						Queue<string>.Enumerator enumerator = Logger._history.GetEnumerator();

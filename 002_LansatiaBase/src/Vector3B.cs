@@ -165,8 +165,9 @@ namespace Lansatia.Base
         [TargetedPatchingOptOut("")]
         public override bool Equals(object obj)
         {
-            // The unboxing cast throws InvalidCastException for null or for any object that is not
-            // a boxed Vector3B, instead of returning false.
+            // Null or any object that is not a boxed Vector3B is unequal.
+            if (!(obj is Vector3B))
+                return false;
             var comp = (Vector3B) obj;
             return X == comp.X && Y == comp.Y && Z == comp.Z;
         }

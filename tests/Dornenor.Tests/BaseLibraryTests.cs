@@ -159,6 +159,16 @@ namespace Dornenor.Tests
             Assert.Equal(42, future.Result());
             Assert.True(flag.Wait(1000));
 
+            // Cancellation code gets the default at once while a reader is blocked in Result.
+            var pending = new Future<int>();
+            new Thread(() => pending.Result()) { IsBackground = true }.Start();
+            Thread.Sleep(100);
+            var cancel = System.Threading.Tasks.Task.Run(() => pending.ResultOrDefault());
+            var returned = cancel.Wait(1000);
+            pending.SetResult(1);
+            Assert.True(returned);
+            Assert.Equal(0, cancel.Result);
+
             var queue = new LockedQueue<int>();
             queue.Enqueue(1);
             queue.Enqueue(2);
@@ -179,6 +189,60 @@ namespace Dornenor.Tests
             var log = (string)typeof(LogFileWriter).GetField("_logfilename", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             Assert.Matches(@"crashlogs[\\/]output_[0-9_]+\.log$", log);
             Assert.Contains(line, AtomicFile.ReadText(log));
+
+            // Lines logged from several threads at once, while another flushes, all reach the file.
+            var tag = "threaded " + Guid.NewGuid();
+            var writers = new Thread[4];
+            for (var n = 0; n < writers.Length; n++)
+            {
+                writers[n] = new Thread(() =>
+                {
+                    for (var i = 0; i < 2000; i++)
+                        LogFileWriter.WriteLine(tag);
+                });
+                writers[n].Start();
+            }
+            var flushing = true;
+            var flushers = new Thread[2];
+            for (var n = 0; n < flushers.Length; n++)
+            {
+                flushers[n] = new Thread(() =>
+                {
+                    while (flushing)
+                        LogFileWriter.Flush();
+                });
+                flushers[n].Start();
+            }
+            foreach (var writer in writers)
+                writer.Join();
+            flushing = false;
+            foreach (var flusher in flushers)
+                flusher.Join();
+            var count = 0;
+            for (var wait = 0; wait < 50 && count < 8000; wait++)
+            {
+                Thread.Sleep(100);
+                count = AtomicFile.ReadText(log).Split(new[] { tag }, StringSplitOptions.None).Length - 1;
+            }
+            Assert.Equal(8000, count);
+        }
+
+        [Fact]
+        public void LoggerWriteLogsKeepsEachFieldInItsPlace()
+        {
+            Logger.SetOptionsString("/fast");
+            var crashlogs = PathFacade.GetFullPath("crashlogs");
+            var before = Directory.GetFiles(crashlogs, "*.log");
+            Logger.WriteLogs();
+            Logger.SetOptionsString("");
+            var dump = Array.Find(Directory.GetFiles(crashlogs, "*.log"), f => Array.IndexOf(before, f) < 0);
+            using (var stream = AtomicFile.ReadStream(dump))
+            {
+                Assert.Equal("pbcl1h", stream.ReadString());
+                stream.ReadString();
+                Assert.Equal("", stream.ReadString());
+                Assert.Equal("/fast", stream.ReadString());
+            }
         }
     }
 }

@@ -28,6 +28,15 @@ namespace Dornenor.Tests
         }
 
         [Fact]
+        public void Vector3BEqualsAnObject()
+        {
+            var vector = new Vector3B(1, 2, 3);
+            Assert.True(vector.Equals((object)new Vector3B(1, 2, 3)));
+            Assert.False(vector.Equals(null));
+            Assert.False(vector.Equals("{1, 2, 3}"));
+        }
+
+        [Fact]
         public void RayHitsAndMissesASphere()
         {
             var sphere = Shape.MakeSphere(new Vector3D(0, 0, 0), 1);
