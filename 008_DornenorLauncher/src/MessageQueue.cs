@@ -32,7 +32,8 @@ namespace Dornenor.Launcher {
 
             /// <summary>
             /// Greedy word wrap: a line is emitted when the next prefix up to a space no longer
-            /// measures under width. The label height becomes the sum of the line heights.
+            /// measures under width. A word too wide alone stays on its line, so it overflows. The
+            /// label height becomes the sum of the line heights.
             /// </summary>
             public MessageQueueItem InitialiseLines(int width) {
                 Lines.Clear();
@@ -41,7 +42,7 @@ namespace Dornenor.Launcher {
                 var totalHeight = 0.0F;
 
                 var substring = Text;
-                var lastString = substring;
+                var lastString = "";
 
                 var index = -1;
                 var length = 0;
@@ -55,7 +56,7 @@ namespace Dornenor.Launcher {
                     }
                     var thisString = substring.Substring(0, index);
                     var size = graphics.MeasureString(thisString, Font);
-                    if (size.Width < width) {
+                    if (size.Width < width || lastString.Length == 0) {
                         lastString = thisString;
                     }
                     else {
@@ -68,9 +69,11 @@ namespace Dornenor.Launcher {
                         // The cut leaves the separating space at position 0, so the next search
                         // starts at 1, past it.
                         index = 0;
+                        lastString = "";
                     }
                 }
                 var finalAdjust = graphics.MeasureString(substring, Font);
+                graphics.Dispose();
                 Lines.Add(new Line {
                     Text = substring,
                     Size = finalAdjust
@@ -117,6 +120,7 @@ namespace Dornenor.Launcher {
         /// </summary>
         private readonly object _fadeLock = new object();
         private MessageQueueItem _fadeItem;
+        private static readonly StringFormat LineFormat = StringFormat.GenericTypographic;
         private Int32 _maxLineCount;
 
         [DefaultValue(2000)]
@@ -173,6 +177,7 @@ namespace Dornenor.Launcher {
                             lock (_visibleMessages) {
                                 Controls.Remove(_visibleMessages.Dequeue());
                             }
+                            _fadeItem.Dispose();
                             _fadeItem = null;
                             _visibleTimer.Start();
                         }
@@ -222,15 +227,18 @@ namespace Dornenor.Launcher {
                 _visibleMessages.Enqueue(messageLabel);
                 if (_visibleMessages.LineCount > _maxLineCount) {
                     // Trimming changes the queue head, so the pending countdown is stopped and
-                    // restarted below.
+                    // restarted below, and a fade of the old head ends with it.
                     if (_visibleTimer.Enabled) {
                         _visibleTimer.Stop();
                     }
+                    _fadeItem = null;
 
-                    // The Count check ends the loop on an empty queue, e.g. when one message alone
-                    // exceeds _maxLineCount.
-                    while (_visibleMessages.LineCount > _maxLineCount && _visibleMessages.Count > 0) {
-                        Controls.Remove(_visibleMessages.Dequeue());
+                    // The Count check keeps the new message, e.g. when it alone exceeds
+                    // _maxLineCount; it then fades like any other.
+                    while (_visibleMessages.LineCount > _maxLineCount && _visibleMessages.Count > 1) {
+                        var removed = _visibleMessages.Dequeue();
+                        Controls.Remove(removed);
+                        removed.Dispose();
                     }
                 }
 
@@ -300,7 +308,7 @@ namespace Dornenor.Launcher {
                         : TextAlign == ContentAlignment.MiddleCenter
                             ? (Width - line.Size.Width)/2 + Margin.Left
                             : Width - line.Size.Width - Margin.Right;
-                    graphics.DrawString(line.Text, item.Font, brush, desiredX, drawY, new StringFormat(StringFormat.GenericTypographic));
+                    graphics.DrawString(line.Text, item.Font, brush, desiredX, drawY, LineFormat);
                     // Advances by the line height truncated, e.g. 15.6 gives 15.
                     drawY += (Int32) line.Size.Height;
                 }

@@ -41,6 +41,7 @@ namespace Dornenor.Launcher {
 		/// </summary>
 		private const int ClientSendRecvTimeout = 150000; //timeout in ms
 		private bool _cancelPortTest;
+		private bool _portTestRunning;
 		private readonly NatDiscoverer _natDiscoverer = new NatDiscoverer();
 
 		public static readonly bool GogBuild;
@@ -54,7 +55,9 @@ namespace Dornenor.Launcher {
 			// test quietly through CancelException.
 			Closed += (sender, args) => _cancelPortTest = true;
 			NatDiscoverer.TraceSource.Switch.Level = SourceLevels.Verbose;
-			NatDiscoverer.TraceSource.Listeners.Add(new ConsoleTraceListener());
+			var traceListener = new ConsoleTraceListener();
+			NatDiscoverer.TraceSource.Listeners.Add(traceListener);
+			Disposed += (sender, args) => NatDiscoverer.TraceSource.Listeners.Remove(traceListener);
 		}
 
 		#region Properties
@@ -209,6 +212,7 @@ namespace Dornenor.Launcher {
 
 		async private void TestPortButton_Click(object sender, EventArgs e) {
 			TestPortButton.Enabled = false;
+			_portTestRunning = true;
 			await TestPortAsync();
 		}
 
@@ -240,6 +244,7 @@ namespace Dornenor.Launcher {
 				}
 			} finally {
 				// Runs on every outcome, so the button never stays disabled after a failed test.
+				_portTestRunning = false;
 				TestPortButton.Enabled = true;
 			}
 
@@ -307,7 +312,7 @@ namespace Dornenor.Launcher {
 						await natDevice.CreatePortMapAsync(portMapping);
 						forwardSuccess = true;
 					} else {
-						if (mapping.Description == "DornenorServer") {
+						if (mapping.Description == "DornenorServerTest") {
 							portMapping = mapping;
 							forwardSuccess = true;
 						}
@@ -325,7 +330,7 @@ namespace Dornenor.Launcher {
 					if (_cancelPortTest)
 						throw new CancelException();
 					var connectTask = clientSocket.ConnectAsync(ListingServerHostname, ListingServerPortNumber);
-					bool result = connectTask.Wait(ClientSendRecvTimeout);
+					bool result = await Task.Run(() => connectTask.Wait(ClientSendRecvTimeout));
 					if (!result)
 						throw new Exception("Listing server connect timeout");
 					if (_cancelPortTest)
@@ -387,7 +392,7 @@ namespace Dornenor.Launcher {
 									continue;
 								}
 								NetworkStream testStream = testClient.GetStream();
-								var testInStream = ReadStream(testStream);
+								var testInStream = await Task.Run(() => ReadStream(testStream));
 								if (_cancelPortTest)
 									throw new CancelException();
 								string testCode = testInStream.ReadString();
@@ -407,7 +412,7 @@ namespace Dornenor.Launcher {
 
 								// Keeps the connection open for a second after the reply, before
 								// dispose closes it.
-								Thread.Sleep(1000);
+								await Task.Delay(1000);
 							}
 							break;
 						}
@@ -416,7 +421,7 @@ namespace Dornenor.Launcher {
 					}
 					// The final verdict arrives on the original connection: "OK", then the
 					// external address as seen by the listing server.
-					var inStream = ReadStream(stream);
+					var inStream = await Task.Run(() => ReadStream(stream));
 					if (_cancelPortTest)
 						throw new CancelException();
 					string code = inStream.ReadString();
@@ -501,7 +506,7 @@ namespace Dornenor.Launcher {
 			if (!valdPlayerLimit)
 				valid = false;
 			StartServerButton.Enabled = valid;
-			TestPortButton.Enabled = validPortNumber;
+			TestPortButton.Enabled = validPortNumber && !_portTestRunning;
 		}
 
 		/// <summary>
@@ -509,6 +514,7 @@ namespace Dornenor.Launcher {
 		/// </summary>
 		private bool ValidStorageName(string name) {
 			if (name.Length == 0) {
+				errorProvider1.SetError(storageNameTextBox, "");
 				return true;
 			}
 			if (!Checks.IsValidServername(name)) {
@@ -551,6 +557,7 @@ namespace Dornenor.Launcher {
 
 		private bool ValidPassword(String text) {
 			if (text.Length == 0) {
+				errorProvider1.SetError(passwordTextBox, "");
 				return true;
 			}
 			if (!Checks.IsValidServerPassword(text)) {

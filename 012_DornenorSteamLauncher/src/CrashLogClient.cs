@@ -138,6 +138,7 @@ namespace Dornenor.SteamLauncher {
 				}
 
 				var files = new List<string>();
+				var sent = new List<string>();
 				using (var memoryStream = new MemoryStream()) {
 					// The archive is told to leave memoryStream open so it can be rewound and sent
 					// once the archive is disposed. Disposing the archive writes the zip's central
@@ -208,8 +209,7 @@ namespace Dornenor.SteamLauncher {
 									fileStream.EfficientCopyTo(entryStream);
 								}
 
-								// Cleanup old file
-								File.Delete(file);
+								sent.Add(file);
 							} catch {
 								// ignore
 							}
@@ -256,6 +256,10 @@ namespace Dornenor.SteamLauncher {
 						return false;
 					}
 				}
+
+				// Logs are deleted only after the server answered "result.ok", so a failed upload
+				// keeps them for the next attempt.
+				foreach (var file in sent) File.Delete(file);
 			} catch (Exception e) {
 				error = e.Message;
 				return false;

@@ -53,6 +53,13 @@ namespace Dornenor.Tests
             return XDocument.Load(file).Root.Elements("value").FirstOrDefault(v => (string)v.Attribute("name") == "")?.Value;
         }
 
+        /// <summary>Writes the default value of a top-level HKEY_CLASSES_ROOT key as Mono stores it.</summary>
+        private static void SetClassesRootDefault(string dir, string key, string value)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(dir, "registry", "ClassesRoot", key.ToLowerInvariant())).FullName;
+            new XElement("values", new XElement("value", new XAttribute("name", ""), new XAttribute("type", "string"), value)).Save(Path.Combine(folder, "values.xml"));
+        }
+
         [Fact]
         public void SetupAssociatesSxlmodWithTheModManagerAndFalseRemovesIt()
         {
@@ -67,6 +74,15 @@ namespace Dornenor.Tests
             RunSetup(dir, "/associatePackages=false /setupFirewall=false");
             Assert.False(Directory.Exists(Path.Combine(dir, "registry", "ClassesRoot", ".sxlmod")));
             Assert.False(Directory.Exists(Path.Combine(dir, "registry", "ClassesRoot", "dornenor.modmanager.sxlmod")));
+
+            // .sxlmod already names another program's progid: the setup reuses it, and removal leaves it.
+            dir = NewSetupFolder();
+            SetClassesRootDefault(dir, ".sxlmod", "Other.sxlmod");
+            SetClassesRootDefault(dir, "Other.sxlmod", "Other package");
+            RunSetup(dir, "/setupFirewall=false");
+            Assert.NotNull(ClassesRootDefault(dir, @"Other.sxlmod\shell\Open\command"));
+            RunSetup(dir, "/associatePackages=false /setupFirewall=false");
+            Assert.Equal("Other package", ClassesRootDefault(dir, "Other.sxlmod"));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -217,11 +218,13 @@ namespace Dornenor.Tests
                             var statuses = new List<string>();
                             Ui.Find<Label>(box, "testPortStatusLabel").TextChanged += (sender, args) => statuses.Add(((Label)sender).Text);
 
-                            // UPnP off: the listing stand-in calls back on the port and answers OK.
+                            // UPnP off: the listing stand-in calls back on the port and answers OK,
+                            // while the window goes on handling its messages.
                             var serverPort = AuthTests.FreePort();
                             Ui.Find<TextBox>(box, "portTextBox").Text = serverPort.ToString();
                             Ui.Find<CheckBox>(box, "forwardPortCheckBox").Checked = false;
-                            TestPort(box);
+                            var stall = TestPort(box);
+                            Assert.True(stall < 1000, stall + " ms without handling messages");
                             Assert.Equal("Test successful", statuses.Last());
                             Assert.DoesNotContain("Failed port forward", statuses);
                             Assert.Equal("127.0.0.1:" + serverPort, Ui.Find<TextBox>(box, "externalAddressTextBox").Text);
@@ -257,6 +260,48 @@ namespace Dornenor.Tests
         }
 
         [Fact]
+        public void StatusLineWrapsLongWordsAndFadesEveryMessageOut()
+        {
+            Ui.Run(() =>
+            {
+                using (var form = new Form())
+                {
+                    // Two lines fit.
+                    var queue = new MessageQueue { Size = new Size(200, 30), ItemFadeoutSpeed = 5, ItemVisibleTime = 100 };
+                    form.Controls.Add(queue);
+                    form.Show();
+                    // A word too wide for a line, after a break: every character once.
+                    var message = "Could not open http://log.game.example/crashlogs/upload/averyveryverylongname now";
+                    queue.PushMessage(message, Color.White, Color.Black);
+                    Assert.Equal(message, string.Concat(Lines(queue.Controls[0])));
+
+                    // A message longer than the panel fades out like the others.
+                    queue.PushMessage("one two three four five six seven eight nine ten eleven twelve", Color.White, Color.Black);
+                    Ui.Pump(() => queue.Controls.Count == 0);
+
+                    // A push that drops the fading message leaves the next one where it is.
+                    queue.PushMessage("first", Color.White, Color.Black);
+                    var first = queue.Controls[0];
+                    var top = first.Top;
+                    Ui.Pump(() => first.Top < top);
+                    queue.ItemVisibleTime = 60000;
+                    queue.PushMessage("second", Color.White, Color.Black);
+                    queue.PushMessage("third", Color.White, Color.Black);
+                    var watch = Stopwatch.StartNew();
+                    Ui.Pump(() => watch.ElapsedMilliseconds > 1000);
+                    Assert.Equal(new[] { "second", "third" }, queue.Controls.Cast<Control>().Select(label => label.Text));
+                }
+            });
+        }
+
+        /// <summary>The wrapped lines of a status message.</summary>
+        private static IEnumerable<string> Lines(Control message)
+        {
+            var lines = (System.Collections.IEnumerable)message.GetType().GetField("Lines").GetValue(message);
+            return lines.Cast<object>().Select(line => (string)line.GetType().GetProperty("Text").GetValue(line));
+        }
+
+        [Fact]
         public void ServerNamesAndPasswordsFollowTheirLengthAndCharacterRules()
         {
             Assert.True(Checks.IsValidServername("abc"));
@@ -271,11 +316,20 @@ namespace Dornenor.Tests
             Assert.False(Checks.IsValidServerPassword(new string('x', 65)));
         }
 
-        private static void TestPort(CreateServerBox box)
+        /// <summary>Tests the port; gives the longest time the window thread handled no messages meanwhile.</summary>
+        private static long TestPort(CreateServerBox box)
         {
             var address = Ui.Find<TextBox>(box, "externalAddressTextBox");
+            var watch = Stopwatch.StartNew();
+            long last = 0, longest = 0;
             Ui.Click(box, "TestPortButton");
-            Ui.Pump(() => address.Text.Length > 0);
+            Ui.Pump(() =>
+            {
+                longest = Math.Max(longest, watch.ElapsedMilliseconds - last);
+                last = watch.ElapsedMilliseconds;
+                return address.Text.Length > 0;
+            });
+            return longest;
         }
 
         private static Process StartLauncher(string storage)

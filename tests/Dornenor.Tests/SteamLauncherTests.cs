@@ -127,9 +127,11 @@ namespace Dornenor.Tests
                 using (var reader = new StreamReader(archive.GetEntry("loginfo.txt").Open()))
                     Assert.Contains("\"ann\"", reader.ReadToEnd());
 
-                // The server is gone.
+                // The server is gone: the log stays for the next attempt.
+                File.WriteAllText(Path.Combine(crashLogs, "b.crash"), "crash b");
                 Assert.False(CrashLogClient.SendCrashLogs(user, storage, out error));
                 Assert.Equal("Failed to contact http://127.0.0.1:" + port, error);
+                Assert.True(File.Exists(Path.Combine(crashLogs, "b.crash")));
             }
             finally
             {

@@ -194,8 +194,10 @@ namespace Dornenor.ElevatedSetup
                     // value.
                     object progId = classesRootkey.GetValue(null) ?? progid;
 
-                    //We delete the program id of the file extension
-                    Registry.ClassesRoot.DeleteSubKeyTree((string)progId);
+                    //We delete the program id of the file extension, only when it is our own: a
+                    //progid of another application, reused at registration, stays
+                    if (string.Equals((string)progId, progid, StringComparison.OrdinalIgnoreCase))
+                        Registry.ClassesRoot.DeleteSubKeyTree((string)progId);
                 }
 
                 // The extension key is removed after its progid because the progid is read from it
