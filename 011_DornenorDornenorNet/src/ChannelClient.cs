@@ -53,11 +53,11 @@ namespace Dornenor.DornenorNet {
 			string responseBody;
 			DornenorNetHelper.ReceiveCommand(buffer, _tcpSocket.Client, out responseCmd, out responseBody);
 
-			// Only "connected" hands over the socket; any other reply raises and the socket stays
-			// with this object.
+			// Only "connected" hands over the socket; any other reply closes it and raises.
 			if (responseCmd == "connected") {
 				return _tcpSocket;
 			}
+			_tcpSocket.Close();
 			if (responseCmd == "close") {
 				throw new DornenorNetException("Relay requested close. Reason:" + responseBody, responseBody);
 			}

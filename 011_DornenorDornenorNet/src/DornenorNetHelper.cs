@@ -64,6 +64,7 @@ namespace Dornenor.DornenorNet {
 		}
 
 		public static TcpClient MakeConnection(string address, int defaultPort) {
+			TcpClient client = null;
 			try {
 				bool hadScheme;
 				string scheme;
@@ -76,7 +77,7 @@ namespace Dornenor.DornenorNet {
 					throw new ArgumentException("Unsupported protocol '" + scheme + "'");
 				}
 
-				var client = new TcpClient(family);
+				client = new TcpClient(family);
 				if (family == AddressFamily.InterNetworkV6) {
 					// DualMode lets an IPv6 socket also reach IPv4-mapped addresses.
 					client.Client.DualMode = true;
@@ -86,6 +87,7 @@ namespace Dornenor.DornenorNet {
 
 				return client;
 			} catch (Exception ex) {
+				client?.Close();
 				throw new Exception("Failed to connect to: '" + address + "' " + ex.Message);
 			}
 		}
@@ -101,7 +103,7 @@ namespace Dornenor.DornenorNet {
 			buffer.Position = 0;
 			var bytesTotal = (int)buffer.Length;
 			var offset = 0;
-			while (offset < bytesTotal) {
+			while (bytesTotal > 0) {
 				var bytesSent = socket.Send(buffer.GetBuffer(), offset, bytesTotal, SocketFlags.None);
 				if (bytesSent < 0) {
 					throw new Exception("Error while sending.");
@@ -122,7 +124,7 @@ namespace Dornenor.DornenorNet {
 			// First reads exactly the four-byte length prefix, looping since Receive may return
 			// fewer bytes.
 			buffer.SetLength(bytesTotal);
-			while (offset < bytesTotal) {
+			while (bytesTotal > 0) {
 				var bytesGotten = socket.Receive(buffer.GetBuffer(), offset, bytesTotal, SocketFlags.None);
 				if (bytesGotten < 0) {
 					throw new Exception("Error while receiving.");
@@ -143,7 +145,7 @@ namespace Dornenor.DornenorNet {
 			buffer.SetLength(bytesTotal);
 
 			offset = 0;
-			while (offset < bytesTotal) {
+			while (bytesTotal > 0) {
 				var bytesGotten = socket.Receive(buffer.GetBuffer(), offset, bytesTotal, SocketFlags.None);
 				if (bytesGotten < 0) {
 					throw new Exception("Error while receiving.");

@@ -93,6 +93,16 @@ namespace Dornenor.Tests
                     Assert.Equal("close", command);
                     Assert.Equal("x", body);
 
+                    // A frame arriving in pieces (the length prefix two bytes at a time, the body in halves) is read whole.
+                    var frame = new byte[] { 8, 0, 0, 0, 5, (byte)'c', (byte)'l', (byte)'o', (byte)'s', (byte)'e', 1, (byte)'y' };
+                    peer.NoDelay = true;
+                    var writer = new Thread(() => { foreach (var at in new[] { 0, 2, 4, 8 }) { Thread.Sleep(100); peer.GetStream().Write(frame, at, at < 4 ? 2 : 4); } });
+                    writer.Start();
+                    DornenorNetHelper.ReceiveCommand(buffer, client.Client, out command, out body);
+                    writer.Join();
+                    Assert.Equal("close", command);
+                    Assert.Equal("y", body);
+
                     // A length above MaxMessageSize (here 2^17) is refused before anything more is read.
                     peer.GetStream().Write(new byte[] { 0, 0, 2, 0 }, 0, 4);
                     var malformed = Assert.Throws<Exception>(() => DornenorNetHelper.ReceiveCommand(buffer, client.Client, out command, out body));
