@@ -1205,7 +1205,7 @@ namespace Dornenor.ModManager
                     var files = manifestBlob.FetchBlob("files");
                     // Entries are snapshotted because CreateEntry below adds to the archive.
                     foreach(ZipArchiveEntry entry in package.Entries.ToList()) {
-                        files.FetchBlob(FileSystem.NormalizePath(entry.FullName)).SetString("hash", AssetBundle.Hash(entry.Open()));
+                        using(Stream entryStream = entry.Open()) files.FetchBlob(FileSystem.NormalizePath(entry.FullName)).SetString("hash", AssetBundle.Hash(entryStream));
                     }
                     manifestEntry = package.CreateEntry("manifest");
                     using(MemoryStream ms = new MemoryStream()) {
@@ -1290,6 +1290,8 @@ namespace Dornenor.ModManager
                 if(newPackage) fullModPath = FileSystem.CombineWithNoParentTraversel(_unpackDirectoryPath, manifestBlob.GetString("name"));
                 else fullModPath = GetModPathFromPackage(package);
 
+                // Listed before any entry is deleted, so a missing folder throws with the package untouched.
+                string[] modFiles = PathFacade.DirectoryGetFiles(fullModPath, "*.*", SearchOption.AllDirectories);
                 // ToArray is needed because deleting entries changes Entries during the loop.
                 foreach(ZipArchiveEntry entry in package.Entries.ToArray()) entry.Delete();
                 Blob newManifestBlob = FillModDetailsBlob(BlobAllocator.Blob(true), GetModDetails(manifestBlob));
@@ -1298,7 +1300,7 @@ namespace Dornenor.ModManager
                 newManifestBlob.SetLong("userID", manifestBlob.GetLong("userID", 0));
 
                 Blob files = newManifestBlob.FetchBlob("files");
-                foreach(string file in PathFacade.DirectoryGetFiles(fullModPath, "*.*", SearchOption.AllDirectories)) {
+                foreach(string file in modFiles) {
                     // The entry name is the path relative to mods, so it starts with the mod
                     // folder, e.g. "MyMod\tiles\a.png". Entries are written with '\'.
                     string filePath = file.Remove(0, _unpackDirectoryPath.Length + 1);
@@ -1381,7 +1383,7 @@ namespace Dornenor.ModManager
 
             // Counts the open modeless dialogs. Only the last one to close re-enables the controls
             // and reloads.
-            int windowCount = lvMods.SelectedItems.Count;
+            int windowCount = 0;
 
             List<object[]> errors = new List<object[]>();
 
@@ -1453,6 +1455,7 @@ namespace Dornenor.ModManager
                         // Show is modeless. The package is closed again before the user edits, and
                         // the Closing handler reopens it for writing.
                         dialog.Show(this, GetModDetails(manifestBlob));
+                        windowCount++;
                     }
                 } catch(Exception error) {
                     errors.Add(new object[] { path, error.Message });
@@ -1577,7 +1580,7 @@ namespace Dornenor.ModManager
                 ext = string.IsNullOrEmpty(ext) ? "" : ext.Substring(1);
                 // Only the extension is tested here, case-insensitively. AddExistingPackages then
                 // checks the contents.
-                if(_validPackageExtensions.Any(valid => CultureInfo.InvariantCulture.CompareInfo.IndexOf(valid, ext, CompareOptions.IgnoreCase) >= 0)) validFiles.Add(file);
+                if(_validPackageExtensions.Any(valid => CultureInfo.InvariantCulture.CompareInfo.Compare(valid, ext, CompareOptions.IgnoreCase) == 0)) validFiles.Add(file);
                 else errors.Add(new object[] { file, "Invalid package file." });
             }
             AddExistingPackages(validFiles);

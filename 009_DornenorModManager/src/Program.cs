@@ -43,10 +43,13 @@ namespace Dornenor.ModManager
 					if (cp.Parameters.TryGetValue("path", out path))
 						path = FileSystem.NormalizePath(path);
 
-					// bool.Parse throws on anything but "true" or "false" (case-insensitive),
-					// which lands in the argument error box below.
+					// Anything but "true" or "false" (case-insensitive) is reported in the argument
+					// error box and leaves the default, while the other switches are still parsed.
 					if (cp.Parameters.TryGetValue("buildOnInstall", out string buildOnInstallValue))
-						buildOnInstall = bool.Parse(buildOnInstallValue);
+					{
+						if (bool.TryParse(buildOnInstallValue, out bool buildOnInstallParsed)) buildOnInstall = buildOnInstallParsed;
+						else MessageBox.Show("/buildOnInstall takes true or false, not '" + buildOnInstallValue + "'.", "Program Arguments Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					}
 
 					// Without a path switch, the content root's full path is used.
 					if (path.IsNullOrEmpty())

@@ -423,16 +423,28 @@ namespace Dornenor.Tests
         public void ChangeDetailsRewritesThePackageAndInstallManifests()
         {
             var package = CreateMod("MyMod", "MyMod/a.txt");
+            // Selected too: a package another user uploaded, which opens no dialog.
+            using (var zip = ZipFile.Open(CreateMod("Theirs", "Theirs/a.txt"), ZipArchiveMode.Update))
+            {
+                string manifest;
+                using (var reader = new StreamReader(zip.GetEntry("manifest").Open()))
+                    manifest = reader.ReadToEnd();
+                zip.GetEntry("manifest").Delete();
+                using (var writer = new StreamWriter(zip.CreateEntry("manifest").Open()))
+                    writer.Write(manifest.Replace("\"userID\": 0", "\"userID\": 2"));
+            }
 
             ModManagerUi.WithForm(Root, form =>
             {
-                ModManagerUi.Select(form, "MyMod.sxlmod");
+                ModManagerUi.Select(form, "MyMod.sxlmod", "Theirs.sxlmod");
                 ModManagerUi.Click(form, "miModUpdatePackage");
                 var dialog = Application.OpenForms.OfType<CreateModDialog>().Single();
                 Assert.Equal("Tester", dialog.Controls["tbAuthor"].Text);
                 dialog.Controls["tbAuthor"].Text = "New Author";
                 ((Button)dialog.Controls["btnOk"]).PerformClick();
                 Assert.Equal(PackageInstallationState.Local, State(form, "MyMod"));
+                // The one dialog closed: the menus work again.
+                Assert.True(((Control)ModManagerUi.Field(form, "mainMenu")).Enabled);
             });
 
             Assert.Contains("\"New Author\"", EntryText(package, "manifest"));
@@ -488,6 +500,15 @@ namespace Dornenor.Tests
             });
 
             Assert.All(ModManagerUi.Seen, caption => Assert.Equal("Error while opening Directory", caption));
+
+            // A package not installed is reported by name: the folder looked up is mods/<name>, not mods/ itself.
+            File.Move(MakePackage("Other", "Other/a.txt"), Path.Combine(Packages, "Other.sxlmod"));
+            var texts = new List<string>();
+            ModManagerUi.Answer = dialog => { texts.AddRange(dialog.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Select(c => c.Text)); return false; };
+            try { ModManagerUi.WithForm(Root, form => { ModManagerUi.Select(form, "Other.sxlmod"); ModManagerUi.Click(form, "cmsModOpenModDirs"); }); }
+            finally { ModManagerUi.Answer = null; }
+            Assert.Equal("Error while opening Directory", ModManagerUi.Seen.Last());
+            Assert.DoesNotContain("An error occurred while opening the mod's directory:", texts);
         }
 
         [Fact]
