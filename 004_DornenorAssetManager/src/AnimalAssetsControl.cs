@@ -512,6 +512,9 @@ namespace Dornenor.AssetManager {
 			if (disposing && components != null) {
 				components.Dispose();
 			}
+			// The item menu is in no container and not among the controls.
+			if (disposing)
+				aiMenu.Dispose();
 			base.Dispose(disposing);
 		}
 

@@ -52,7 +52,7 @@ namespace Dornenor.AssetManager
 
                 // The Import submenu stays only if at least one handler was added; an empty one is
                 // taken out of the Asset menu.
-                if (!miAssetImport.DropDownItems.Empty()) return;
+                if (miAssetImport == null || !miAssetImport.DropDownItems.Empty()) return;
                 assetToolStripMenuItem.DropDownItems.Remove(miAssetImport);
                 miAssetImport = null;
             };
@@ -148,7 +148,7 @@ namespace Dornenor.AssetManager
         /// <summary>
         /// A close that is already cancelled is left alone. The prompt appears once, at the first
         /// unsaved asset. Yes saves every unsaved asset, No closes without saving, and Cancel or
-        /// any other result cancels the close.
+        /// any other result cancels the close. A save that fails also cancels it.
         /// </summary>
         public void AssetControlClosing(object sender, FormClosingEventArgs e)
         {
@@ -185,14 +185,19 @@ namespace Dornenor.AssetManager
                         }
                     }
 
-                    // A failed save is reported per asset and the loop goes on with the rest.
+                    // A failed save is reported per asset and the loop goes on with the rest; the
+                    // window stays open.
                     if (!SaveAsset(asset))
+                    {
                         SimpleFailMessage("Asset has an error and cannot be saved: " + code + @" - " +
                             asset.StatusMessage);
+                        e.Cancel = true;
+                    }
                 }
                 catch (Exception ex)
                 {
                     ComplexFailMessage("An error occured while saving an asset:", ex.Message);
+                    e.Cancel = true;
                 }
             }
         }
@@ -448,13 +453,14 @@ namespace Dornenor.AssetManager
                     }
                 }
 
-                // $(fpath) in the editor arguments is replaced by the source path, e.g. "-n
-                // $(fpath)" with Source "a.xml" gives "-n a.xml". Empty arguments pass just the
+                // $(fpath) in the editor arguments is replaced by the quoted source path, e.g. "-n
+                // $(fpath)" with Source "a.xml" gives "-n \"a.xml\"". Empty arguments pass just the
                 // path.
-                var args = string.IsNullOrEmpty(Preferences.EditorArgs) ? asset.Source : Preferences.EditorArgs.Replace("$(fpath)", asset.Source);
+                var source = "\"" + asset.Source + "\"";
+                var args = string.IsNullOrEmpty(Preferences.EditorArgs) ? source : Preferences.EditorArgs.Replace("$(fpath)", source);
                 // An editor path that points to no file falls back to notepad.exe.
                 if (string.IsNullOrEmpty(Preferences.EditorPath) || !PathFacade.FileExists(Preferences.EditorPath))
-                    Process.Start(@"notepad.exe", asset.Source);
+                    Process.Start(@"notepad.exe", source);
                 else
                     Process.Start(Preferences.EditorPath, args);
             }

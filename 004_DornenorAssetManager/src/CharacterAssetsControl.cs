@@ -43,9 +43,9 @@ namespace Dornenor.AssetManager
                 if(args.Rebind) {
                     RefreshAssetView();
                 }
-                else {
+                else if(((CharacterAssetControlData.CharacterAsset)args.Asset).OwningNode != null) {
                     // A change that does not alter the tree shape only repaints the asset's own
-                    // node instead of rebuilding.
+                    // node instead of rebuilding; an asset listed under no node has none to repaint.
                     tvAssets.Invalidate(((CharacterAssetControlData.CharacterAsset)args.Asset).OwningNode.Bounds);
                 }
             };
@@ -659,6 +659,9 @@ namespace Dornenor.AssetManager
             if(disposing && (components != null)) {
                 components.Dispose();
             }
+            // The item menu is in no container and not among the controls.
+            if(disposing)
+                aiMenu.Dispose();
 
             base.Dispose(disposing);
         }

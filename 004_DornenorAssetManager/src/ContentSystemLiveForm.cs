@@ -126,6 +126,11 @@ namespace Dornenor.AssetManager {
             node.Tag = (isDir ? args.FullPath : args.ContentSystemPath).Replace('/', PathFacade.DirectorySeparatorChar);
             node.ToolTipText = isDir ? args.FullPath : args.ContentSystemPath;
             node.IsDirectory = isDir;
+            // A renamed directory's children are built again, so their tags hold the new path.
+            if (isDir) {
+                node.Nodes.Clear();
+                SetupContentTree(_contentSystem, node);
+            }
             parentNode.Nodes.Add(node);
             AddMessage((isDir ? "Directory" : "File") + " renamed: " + args.OldContentSystemPath + " -> " +
                        args.ContentSystemPath);
@@ -211,9 +216,9 @@ namespace Dornenor.AssetManager {
             // A right-click does not select a TreeView node by itself. The menu handlers act on
             // SelectedNode, so it is set here.
             tvContent.SelectedNode = e.Node;
-            // "Delete Directory" stays visible on files and then removes the file's containing
-            // folder.
+            // Each delete entry shows only on its own kind of node.
             miPathDeleteFile.Visible = !((PathNode)e.Node).IsDirectory;
+            miPathDeleteDir.Visible = ((PathNode)e.Node).IsDirectory;
             cmsPath.Show(tvContent, e.Location);
         }
 

@@ -101,13 +101,13 @@ namespace Dornenor.AssetManager {
             case 0x0003: //WM_MOVE
                 if (!Preferences.RestrictWindowBounds)
                     break;
-                r.Left = (int)m.LParam >> 16;
-                r.Top = (short)(int)m.LParam;
+                r.Left = (short)(int)m.LParam;
+                r.Top = (int)m.LParam >> 16;
                 r.Right = r.Left + Size.Width;
                 r.Bottom = r.Top + Size.Height;
                 /* WM_MOVE doesn't restrict to parent, can only set location, so clamp it. */
                 ClampRect(ref r, parentRect);
-                m.LParam = new IntPtr((r.Left << 0x10) | r.Top);
+                m.LParam = new IntPtr((r.Top << 0x10) | (r.Left & 0xFFFF));
                 break;
             case 0x0005: //WM_SIZE
                 if (!Preferences.RestrictWindowBounds)

@@ -543,7 +543,10 @@ namespace Dornenor.ContentBuilder
                         TreasureDatabase.TreasurePool.TreasureEntry bestEntry = null;
                         foreach (var entry in pool.GetEntries())
                         {
-                            totalWeight = Math.Max(totalWeight, entry.GetWeight());
+                            // The heaviest entry is the harvested item; the first wins a tie.
+                            if (bestEntry != null && entry.GetWeight() <= totalWeight)
+                                continue;
+                            totalWeight = entry.GetWeight();
                             bestEntry = entry;
                         }
                         var stack = bestEntry.GetStacks().First();

@@ -357,6 +357,19 @@ namespace Dornenor.Tests
                 Assert.Equal(new[] { "pear.item", "plum.item" }, itemNames());
                 Assert.Contains("File created: items/pear.item", Field<ListBox>(live, "lbMessages").Items.Cast<string>());
 
+                // A file's menu offers no Delete Directory.
+                typeof(TreeView).GetMethod("OnNodeMouseClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(items.Nodes["pear.item"], MouseButtons.Right, 1, 0, 0) });
+                var menu = Field<ContextMenuStrip>(live, "cmsPath");
+                Assert.Equal(new[] { "Create File...", "Create Directory...", "Delete File" }, menu.Items.Cast<ToolStripItem>().Where(i => i.Available).Select(i => i.Text));
+                menu.Close();
+
+                // In a renamed folder, Delete File deletes the file under its new path.
+                Directory.Move(Path.Combine(Root, "items"), Path.Combine(Root, "fruit"));
+                ContentBuilderTests.PumpUntil(() => root.Nodes["fruit"] != null);
+                tree.SelectedNode = root.Nodes["fruit"].Nodes["pear.item"];
+                ModManagerUi.Click(live, "miPathDeleteFile");
+                Assert.False(File.Exists(Path.Combine(Root, "fruit", "pear.item")));
+
                 // A folder made while open shows the files made in it; Delete Directory deletes it under the root only.
                 Directory.CreateDirectory(Path.Combine(ProgramDir, "fresh"));
                 Directory.CreateDirectory(Path.Combine(Root, "fresh"));
@@ -369,7 +382,7 @@ namespace Dornenor.Tests
                 Assert.True(Directory.Exists(Path.Combine(ProgramDir, "fresh")));
                 Directory.Delete(Path.Combine(ProgramDir, "fresh"));
             });
-            Assert.Equal(new[] { "Delete File", "Delete Directory" }, ModManagerUi.Seen);
+            Assert.Equal(new[] { "Delete File", "Delete File", "Delete Directory" }, ModManagerUi.Seen);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Drawing.Design;
 using System.IO;
 using System.Linq;
@@ -148,6 +149,7 @@ namespace Dornenor.Tests
         [Fact]
         public void CharacterTreeFollowsAChangedBodyTypeAndTheFileGetsIt()
         {
+            Write("characters/orc.species", "{\"code\": \"orc\", \"male\": {\"bodyType\": \"goblin\"}, \"female\": {\"bodyType\": \"goblin\"}}");
             AssetManagerTests.WithWindow(Root, form =>
             {
                 var control = Open(form, AssetForm.AssetWindowType.CharacterAssets);
@@ -169,6 +171,12 @@ namespace Dornenor.Tests
 
                 Assert.Equal("villager", tree.SelectedNode.Text);
                 Click(control, "miSaveAsset");
+
+                // A species under no body type loses its file: the window takes it, and Content System Live (opened after) follows.
+                ModManagerUi.Click(form, "miContentSystemLive");
+                var characters = Field<TreeView>(Field<ContentSystemLiveForm>(form, "_contentSystemLive"), "tvContent").Nodes[0].Nodes["characters"];
+                File.Delete(Path.Combine(Root, "characters/orc.species"));
+                ContentBuilderTests.PumpUntil(() => characters.Nodes["orc.species"] == null);
             });
             var male = Read("characters/villager.species")["male"];
             Assert.Equal("elf", (string)male["bodyType"]);
@@ -198,17 +206,48 @@ namespace Dornenor.Tests
                 Click(control, "miAssetRemove");
                 Assert.Equal(new[] { "calf", "cow", "sheep" }, Codes(list));
 
-                // An unsaved edit: closing the window asks, and Yes saves it.
+                // An unsaved edit: closing the window asks, and Yes saves it; an asset that cannot be saved keeps the window open.
+                Select(list, "calf");
+                SetInGrid(Field<PropertyGrid>(control, "pgFarmAnimal"), "Code", "cow");
                 Select(list, "sheep");
                 SetInGrid(Field<PropertyGrid>(control, "pgFarmAnimal"), "Model", "ovine");
                 control.Owner.Close();
                 Application.DoEvents();
+                Assert.False(control.IsDisposed);
+                Select(list, "calf");
+                SetInGrid(Field<PropertyGrid>(control, "pgFarmAnimal"), "Code", "calf");
+                control.Owner.Close();
+                Application.DoEvents();
             });
-            Assert.Equal(new[] { "Remove Animal", "Save Animals" }, ModManagerUi.Seen);
+            Assert.Equal(new[] { "Remove Animal", "Save Animals", "Error", "Save Animals" }, ModManagerUi.Seen);
             Assert.False(File.Exists(Path.Combine(Root, "animals/goat.farmanimal")));
             var calf = Read("animals/calf.farmanimal");
             Assert.Equal(new[] { "calf", "cattle", "moo" }, new[] { "code", "model", "sound" }.Select(key => (string)calf[key]));
             Assert.Equal("ovine", (string)Read("animals/sheep.farmanimal")["model"]);
+        }
+
+        [Fact]
+        public void ViewSourceFileGivesTheEditorThePathAsOneArgument()
+        {
+            var root = Path.Combine(_dir, "my content");
+            var file = Path.Combine(root, "animals", "cow.farmanimal");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "{\"code\": \"cow\"}");
+            var editor = Path.Combine(_dir, "editor");
+            var output = Path.Combine(_dir, "args.txt");
+            File.WriteAllText(editor, "#!/bin/sh\nprintf '%s\\n' \"$@\" > '" + output + ".part' && mv '" + output + ".part' '" + output + "'\n");
+            Process.Start("chmod", "+x " + editor).WaitForExit();
+            AssetManagerTests.WithWindow(root, form =>
+            {
+                Preferences.EditorPath = editor;
+                Preferences.EditorArgs = "";
+                var control = Open(form, AssetForm.AssetWindowType.AnimalAssets);
+                Select(Field<ListBox>(control, "lbAssets"), "cow");
+                Click(control, "miSourceFile");
+            });
+            for (var i = 0; i < 100 && !File.Exists(output); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal(new[] { file }, File.ReadAllLines(output));
         }
 
         [Fact]
