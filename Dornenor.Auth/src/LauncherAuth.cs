@@ -108,11 +108,11 @@ namespace Dornenor.Auth {
         /// ApiErrors, falling back to the raw code.
         /// </summary>
         public bool ValidateLoginClaimWithAuthServer(out string error) {
-            string byieldResultMessage;
+            string resultCode;
             if (!_privateCredentials.Valid) {
-                byieldResultMessage = "error.validation.invalid";
-                if (!AuthPublicConstants.ApiErrors.TryGetValue(byieldResultMessage, out error)) {
-                    error = byieldResultMessage;
+                resultCode = "error.validation.invalid";
+                if (!AuthPublicConstants.ApiErrors.TryGetValue(resultCode, out error)) {
+                    error = resultCode;
                 }
                 return false;
             }
@@ -143,11 +143,11 @@ namespace Dornenor.Auth {
                 return false;
             }
 
-            byieldResultMessage = response.ReadString();
-            if (byieldResultMessage != "result.ok") {
+            resultCode = response.ReadString();
+            if (resultCode != "result.ok") {
                 this._privateCredentials.Invalidate();
-                if (!AuthPublicConstants.ApiErrors.TryGetValue(byieldResultMessage, out error)) {
-                    error = byieldResultMessage;
+                if (!AuthPublicConstants.ApiErrors.TryGetValue(resultCode, out error)) {
+                    error = resultCode;
                 }
                 return false;
             }
@@ -185,10 +185,10 @@ namespace Dornenor.Auth {
                 return false;
             }
 
-            var byieldResultMessage = response.ReadString();
-            if (byieldResultMessage != "result.ok") {
-                if (!AuthPublicConstants.ApiErrors.TryGetValue(byieldResultMessage, out error)) {
-                    error = byieldResultMessage;
+            var resultCode = response.ReadString();
+            if (resultCode != "result.ok") {
+                if (!AuthPublicConstants.ApiErrors.TryGetValue(resultCode, out error)) {
+                    error = resultCode;
                 }
                 return false;
             }
@@ -265,10 +265,10 @@ namespace Dornenor.Auth {
                 return false;
             }
 
-            var byieldResultMessage = response.ReadString();
-            if (byieldResultMessage != "result.ok") {
-                if (!AuthPublicConstants.ApiErrors.TryGetValue(byieldResultMessage, out error)) {
-                    error = byieldResultMessage;
+            var resultCode = response.ReadString();
+            if (resultCode != "result.ok") {
+                if (!AuthPublicConstants.ApiErrors.TryGetValue(resultCode, out error)) {
+                    error = resultCode;
                 }
                 return false;
             }
@@ -305,10 +305,10 @@ namespace Dornenor.Auth {
                 return false;
             }
 
-            var byieldResultMessage = response.ReadString();
-            if (byieldResultMessage != "result.ok") {
-                if (!AuthPublicConstants.ApiErrors.TryGetValue(byieldResultMessage, out error)) {
-                    error = byieldResultMessage;
+            var resultCode = response.ReadString();
+            if (resultCode != "result.ok") {
+                if (!AuthPublicConstants.ApiErrors.TryGetValue(resultCode, out error)) {
+                    error = resultCode;
                 }
                 return false;
             }
@@ -343,10 +343,10 @@ namespace Dornenor.Auth {
                 return false;
             }
 
-            var byieldResultMessage = response.ReadString();
-            if (byieldResultMessage != "result.ok") {
-                if (!AuthPublicConstants.ApiErrors.TryGetValue(byieldResultMessage, out error)) {
-                    error = byieldResultMessage;
+            var resultCode = response.ReadString();
+            if (resultCode != "result.ok") {
+                if (!AuthPublicConstants.ApiErrors.TryGetValue(resultCode, out error)) {
+                    error = resultCode;
                 }
                 return false;
             }
@@ -383,10 +383,10 @@ namespace Dornenor.Auth {
                 return false;
             }
 
-            var byieldResultMessage = response.ReadString();
-            if (byieldResultMessage != "result.ok") {
-                if (!AuthPublicConstants.ApiErrors.TryGetValue(byieldResultMessage, out error)) {
-                    error = byieldResultMessage;
+            var resultCode = response.ReadString();
+            if (resultCode != "result.ok") {
+                if (!AuthPublicConstants.ApiErrors.TryGetValue(resultCode, out error)) {
+                    error = resultCode;
                 }
                 return false;
             }
