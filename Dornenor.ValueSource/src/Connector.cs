@@ -8,8 +8,6 @@ using System.Threading;
 using Lansatia.Base;
 using NetMQ;
 using NetMQ.Sockets;
-using NetMQExtensions = NetMQ.OutgoingSocketExtensions;
-using NetMQExtensions2 = NetMQ.ReceivingSocketExtensions;
 
 namespace Dornenor.ValueSource {
     internal sealed class Connector {
@@ -93,10 +91,10 @@ namespace Dornenor.ValueSource {
                             requestStream.SetLength(0);
                             responseStream.SetLength(0);
 
-                            var routing = NetMQExtensions2.ReceiveFrameBytes(server);
-                            var header = NetMQExtensions2.ReceiveFrameBytes(server);
+                            var routing = server.ReceiveFrameBytes();
+                            var header = server.ReceiveFrameBytes();
 
-                            var payload = NetMQExtensions2.ReceiveFrameBytes(server);
+                            var payload = server.ReceiveFrameBytes();
 
                             requestStream.Write(payload, 0, payload.Length);
                             try {
@@ -112,9 +110,9 @@ namespace Dornenor.ValueSource {
                             }
                             // Only this worker thread touches _known and _knownConsoles, so those
                             // lists need no lock.
-                            NetMQExtensions.SendMoreFrame(server, routing, routing.Length);
-                            NetMQExtensions.SendMoreFrame(server, header, header.Length);
-                            NetMQExtensions.SendFrame(server, responseStream.GetBuffer(), (int)responseStream.Length);
+                            server.SendMoreFrame(routing, routing.Length);
+                            server.SendMoreFrame(header, header.Length);
+                            server.SendFrame(responseStream.GetBuffer(), (int)responseStream.Length);
 
                         }
                     }
