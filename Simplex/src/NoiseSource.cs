@@ -36,7 +36,7 @@ namespace Simplex
             _xScale = 1f + (float)((source.NextDouble() - 0.5) * 2.0) * 0.01f;
             _yScale = 1f + (float)((source.NextDouble() - 0.5) * 2.0) * 0.01f;
             _zScale = 1f + (float)((source.NextDouble() - 0.5) * 2.0) * 0.01f;
-            // Random sources always use a single octave, so the harmonic normalisation in the
+            // Random sources always use a single octave, so the octave normalisation in the
             // other constructor is not needed and the amplitude stays 1.
             _octaves = 1;
             _amplitude = 1f;
