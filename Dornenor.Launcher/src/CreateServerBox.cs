@@ -531,7 +531,7 @@ namespace Dornenor.Launcher {
 		private bool ValidPortNumber(String text) {
 			if (text.Length != 0) {
 				int number;
-				if (!int.TryParse(text, out number) || number < 1025 || number > 65535) {
+				if (!int.TryParse(text, out number) || number < 1025 || number > IPEndPoint.MaxPort) {
 					errorProvider1.SetError(portTextBox, "Port number must be a number between 1025 and 65535");
 					return false;
 				}
