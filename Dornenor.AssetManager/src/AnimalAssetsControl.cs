@@ -192,9 +192,7 @@ namespace Dornenor.AssetManager {
 		/// cbViewMode_SelectedIndexChanged, which refills the list before the search below runs.
 		/// </summary>
 		protected override void SelectAsset(Asset asset) {
-			var type = ((AnimalAssetControlData.AnimalAsset) asset).Type;
-			
-			switch (type) {
+			switch (((AnimalAssetControlData.AnimalAsset) asset).Type) {
 				case AnimalAssetControlData.AnimalAssetType.FarmAnimal:
 					SetViewMode(ListViewMode.FarmAnimal);
 					break;

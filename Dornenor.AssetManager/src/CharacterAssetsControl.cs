@@ -154,8 +154,7 @@ namespace Dornenor.AssetManager
 
             tvAssets.Nodes.Clear();
 
-            TreeViewMode mode = GetViewMode();
-            switch(mode) {
+            switch(GetViewMode()) {
                 case TreeViewMode.BodyType: {
                     GetAllAssets(out var bodyTypes, out var species, out var accessories);
                     
@@ -164,13 +163,12 @@ namespace Dornenor.AssetManager
                         TreeNode speciesNode = bodyNode.Nodes.Add("Species");
                         TreeNode accessoriesNode = bodyNode.Nodes.Add("Accessories");
 
-                        var body = bodyTypeAsset;
                         // A species is listed under every body type named by its Male or Female
                         // entry. One species can appear under two body nodes, and a later match
                         // overwrites selectedNode.
                         var filteredSpecies = species.Where(speciesAsset =>
-                            speciesAsset.Definition.Male.BodyType == body.Definition.Code ||
-                            speciesAsset.Definition.Female.BodyType == body.Definition.Code);
+                            speciesAsset.Definition.Male.BodyType == bodyTypeAsset.Definition.Code ||
+                            speciesAsset.Definition.Female.BodyType == bodyTypeAsset.Definition.Code);
 
                         foreach(CharacterAssetControlData.SpeciesAsset speciesAsset in filteredSpecies) {
                             TreeNode node = CreateAssetNode(speciesAsset.Definition.Code, speciesAsset);
@@ -184,7 +182,7 @@ namespace Dornenor.AssetManager
                         // An accessory is listed under each body type for which its BodyType
                         // contains the code, so it can also appear in several places.
                         var filteredAccessories = accessories.Where(accessoryAsset =>
-                            accessoryAsset.Definition.BodyType.Contains(body.Definition.Code));
+                            accessoryAsset.Definition.BodyType.Contains(bodyTypeAsset.Definition.Code));
 
                         foreach(CharacterAssetControlData.AccessoryAsset accessoryAsset in filteredAccessories) {
                             TreeNode node = CreateAssetNode(accessoryAsset.Definition.Code, accessoryAsset);
@@ -306,8 +304,7 @@ namespace Dornenor.AssetManager
         
         protected override void SelectAsset(Asset asset)
         {
-            CharacterAssetControlData.CharacterAssetType type = ((CharacterAssetControlData.CharacterAsset)asset).Type;
-            switch(type) {
+            switch(((CharacterAssetControlData.CharacterAsset)asset).Type) {
                 case CharacterAssetControlData.CharacterAssetType.BodyType:
                     SetViewMode(TreeViewMode.BodyType);
                     break;
@@ -323,8 +320,7 @@ namespace Dornenor.AssetManager
 
             // Only root nodes are searched. Switching the mode first places each asset kind at the
             // root, but the tree is rebuilt only if the index actually changes.
-            IEnumerable<TreeNode> nodes = tvAssets.Nodes.Cast<TreeNode>();
-            foreach(TreeNode node in nodes.Where(node => node.Tag == asset)) {
+            foreach(TreeNode node in tvAssets.Nodes.Cast<TreeNode>().Where(node => node.Tag == asset)) {
                 tvAssets.SelectedNode = node;
                 break;
             }
@@ -524,10 +520,9 @@ namespace Dornenor.AssetManager
             }
 
             tvAssets.SelectedNode = node;
-            Asset asset = node.GetAsset();
             // The menu holds only the code. Each handler looks the asset up again and does nothing
             // if the code no longer resolves.
-            aiMenu.AssetCode = asset.Code;
+            aiMenu.AssetCode = node.GetAsset().Code;
             aiMenu.Show(tvAssets.PointToScreen(e.Location));
         }
 

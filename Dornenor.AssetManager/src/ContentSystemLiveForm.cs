@@ -145,8 +145,7 @@ namespace Dornenor.AssetManager {
             var dirPath = PathFacade.GetDirectoryName(path);
             var dirName = PathFacade.GetFileName(dirPath);
             var findNodes = tvContent.Nodes.Find(dirName, true);
-            var result = findNodes.FirstOrDefault(x => ((PathNode)x).IsDirectory && (string)x.Tag == dirPath);
-            return result;
+            return findNodes.FirstOrDefault(x => ((PathNode)x).IsDirectory && (string)x.Tag == dirPath);
         }
 
         private void AddMessage(string message) {
@@ -167,7 +166,6 @@ namespace Dornenor.AssetManager {
             while (processing.Count > 0) {
                 var children = new List<TreeNode>();
                 foreach (var node in processing) {
-                    string localPath;
                     var pathTag = (string)node.Tag;
                     // Skips a directory that no longer exists on disk.
                     if (pathTag == null || !PathFacade.DirectoryExists(pathTag))
@@ -176,7 +174,7 @@ namespace Dornenor.AssetManager {
                     // Converts the full path to a content-relative one, e.g. root
                     // "C:\game\content" and tag "C:\game\content\items\tools" give "items\tools";
                     // the root itself gives "".
-                    localPath = pathTag.Remove(0, rootName.Length);
+                    var localPath = pathTag.Remove(0, rootName.Length);
                     if (localPath.StartsWith(PathFacade.DirectorySeparatorChar.ToString()))
                         localPath = localPath.Remove(0, 1);
 

@@ -145,8 +145,7 @@ namespace Dornenor.AssetManager {
                 // the state is tracked here and left to subscribers to show.
                 if (MinimizeStateChanged == null)
                     return;
-                int minimized = (int)m.LParam;
-                _minimized = minimized != 0;
+                _minimized = (int)m.LParam != 0;
                 if (_minimized) {
                     // Bounds are saved on minimize and put back on restore, so a restore without
                     // an earlier minimize applies an empty rectangle.

@@ -9,11 +9,9 @@ namespace Dornenor.AssetManager.Bindings.Design {
 			// kinds.
 			var assets = AssetManagerForm.GetAssetsForWindowType(AssetForm.AssetWindowType.StructureAssets).Where(asset => asset is StructureAssetControlData.StructureTemplateAsset);
 			// One heading holds every code, so an empty list still yields the heading.
-			var _displayItems = new Dictionary<string,List<ListItem>> {
+			return new Dictionary<string,List<ListItem>> {
 				{"Structure Template Codes", new List<ListItem>(assets.Select(asset => new ListItem(asset.Code, null)))}
 			};
-			return _displayItems;
-
 		}
 	}
 	/// <summary>
