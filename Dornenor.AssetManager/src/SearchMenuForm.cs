@@ -70,7 +70,7 @@ namespace Dornenor.AssetManager {
             _codes.Clear();
             if (_ownerType != null)
                 _codes.AddRange(assetCodes.Select(code => new ListItem { Code = code, Type = (AssetForm.AssetWindowType)_ownerType }));
-            else foreach (AssetForm.AssetWindowType type in Enum.GetValues(typeof(AssetForm.AssetWindowType)).Cast<AssetForm.AssetWindowType>()) {
+            else foreach (AssetForm.AssetWindowType type in Enum.GetValues(typeof(AssetForm.AssetWindowType))) {
                 _codes.AddRange(AssetManagerForm.GetAssetsForWindowType(type).Select(asset => new ListItem { Code = asset.Code, Type = type }));
             }
             // ListItem compares only its arguments, so a default instance can serve as the

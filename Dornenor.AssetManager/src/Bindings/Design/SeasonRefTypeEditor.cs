@@ -14,9 +14,7 @@ namespace Dornenor.AssetManager.Bindings.Design
     {
         protected override Dictionary<string, List<ListItem>> GetAssets(System.ComponentModel.ITypeDescriptorContext context)
         {
-            // The cast to Season[] already gives typed values, so the Cast call does no
-            // conversion.
-            IEnumerable<Season> assets = ((Season[])System.Enum.GetValues(typeof(Season))).Cast<Season>();
+            IEnumerable<Season> assets = (Season[])System.Enum.GetValues(typeof(Season));
             // Season.None is excluded so it cannot be picked. Items use the enum names in
             // declaration order.
             return new Dictionary<string, List<ListItem>> {{"Seasons", new List<ListItem>(assets.Where(season => season != Season.None).Select(season => new ListItem(season.ToString())))}};
