@@ -100,7 +100,7 @@ namespace Dornenor.AssetManager {
 			var previouslySelectedItems = lbAssets.SelectedItems.ToArray();
 			// Keys are captured before the list is cleared so the selection can still be matched
 			// after a reload produces new pair instances for the same keys.
-			var set = previouslySelectedItems.Select(pair => pair.Key).ToSet();
+			var previousKeys = previouslySelectedItems.Select(pair => pair.Key).ToSet();
 			IEnumerable<KeyValuePair<string, Asset>> list;
 
 			switch (GetViewMode()) {
@@ -146,7 +146,7 @@ namespace Dornenor.AssetManager {
 			// Key matching covers assets that were reloaded, where the old pairs no longer compare
 			// equal to the new ones.
 			for (int i = 0; i < lbAssets.Items.Count; i++) {
-				if (set.Contains(lbAssets.ItemAt(i).Key)) lbAssets.SelectedIndices.Add(i);
+				if (previousKeys.Contains(lbAssets.ItemAt(i).Key)) lbAssets.SelectedIndices.Add(i);
 			}
 
 			if (!lbAssets.HasSelectedItem) {

@@ -158,10 +158,10 @@ namespace Dornenor.AssetManager
             var bSaveCheck = false;
             var assetTypeName = AssetData.GetAssetTypeName();
 
-            foreach (var e1 in AssetData.Assets)
+            foreach (var pair in AssetData.Assets)
             {
-                var code = e1.Key;
-                var asset = e1.Value;
+                var code = pair.Key;
+                var asset = pair.Value;
                 if (!asset.RequiresSaving)
                     continue;
 
@@ -212,11 +212,11 @@ namespace Dornenor.AssetManager
             var assetTypeName = AssetData.GetAssetTypeName();
 
             var errors = new List<object[]>();
-            foreach (var asset in AssetData.Assets)
+            foreach (var pair in AssetData.Assets)
             {
-                var code = asset.Key;
-                var assetValue = asset.Value;
-                if (!assetValue.RequiresSaving)
+                var code = pair.Key;
+                var asset = pair.Value;
+                if (!asset.RequiresSaving)
                     continue;
 
                 try
@@ -254,8 +254,8 @@ namespace Dornenor.AssetManager
                             break;
                     }
 
-                    if (!SaveAsset(assetValue))
-                        errors.Add(new object[] { code, @"Error - " + assetValue.StatusMessage });
+                    if (!SaveAsset(asset))
+                        errors.Add(new object[] { code, @"Error - " + asset.StatusMessage });
                 }
                 catch (Exception ex)
                 {

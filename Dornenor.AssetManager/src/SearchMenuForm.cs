@@ -35,9 +35,9 @@ namespace Dornenor.AssetManager {
                 // Moves the popup by the owner's offset. For example, an owner moving from
                 // (100,100) to (130,90) shifts the popup by (30,-10).
                 _owner.LocationChanged += (sender, args) => {
-                    var n = new Point(_owner.Location.X - _prevLocation.X, _owner.Location.Y - _prevLocation.Y);
+                    var offset = new Point(_owner.Location.X - _prevLocation.X, _owner.Location.Y - _prevLocation.Y);
                     _prevLocation = _owner.Location;
-                    Location = new Point(Location.X + n.X, Location.Y + n.Y);
+                    Location = new Point(Location.X + offset.X, Location.Y + offset.Y);
                 };
             }
         }
