@@ -56,7 +56,7 @@ namespace Dornenor.AssetManager {
 			// Alpha 127 of 255 makes this brush about half transparent, so whatever is under it
 			// still shows through. It is created once here and never disposed, so every caller
 			// shares the same instance for the whole process.
-			AssetSourceBrush = new SolidBrush(Color.FromArgb(127, 147, 112, 219));
+			AssetSourceBrush = new SolidBrush(Color.FromArgb(127, Color.MediumPurple));
 		}
 	}
 }
