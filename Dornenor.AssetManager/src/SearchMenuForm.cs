@@ -35,9 +35,9 @@ namespace Dornenor.AssetManager {
                 // Moves the popup by the owner's offset. For example, an owner moving from
                 // (100,100) to (130,90) shifts the popup by (30,-10).
                 _owner.LocationChanged += (sender, args) => {
-                    var n = new Point(_owner.Location.X - _prevLocation.X, _owner.Location.Y - _prevLocation.Y);
+                    var offset = new Point(_owner.Location.X - _prevLocation.X, _owner.Location.Y - _prevLocation.Y);
                     _prevLocation = _owner.Location;
-                    Location = new Point(Location.X + n.X, Location.Y + n.Y);
+                    Location = new Point(Location.X + offset.X, Location.Y + offset.Y);
                 };
             }
         }
@@ -70,7 +70,7 @@ namespace Dornenor.AssetManager {
             _codes.Clear();
             if (_ownerType != null)
                 _codes.AddRange(assetCodes.Select(code => new ListItem { Code = code, Type = (AssetForm.AssetWindowType)_ownerType }));
-            else foreach (AssetForm.AssetWindowType type in Enum.GetValues(typeof(AssetForm.AssetWindowType)).Cast<AssetForm.AssetWindowType>()) {
+            else foreach (AssetForm.AssetWindowType type in Enum.GetValues(typeof(AssetForm.AssetWindowType))) {
                 _codes.AddRange(AssetManagerForm.GetAssetsForWindowType(type).Select(asset => new ListItem { Code = asset.Code, Type = type }));
             }
             // ListItem compares only its arguments, so a default instance can serve as the
