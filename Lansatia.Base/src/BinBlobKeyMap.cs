@@ -225,25 +225,25 @@ namespace Lansatia.Base {
             if (newSize < _sizeHint) newSize = _sizeHint;
             // An equal size would only rebuild the same chains, so it is skipped.
             if (_buckets != null && _entries.Length == newSize) return;
-            int[] numArray = new int[newSize];
-            for (int index = 0; index < numArray.Length; ++index)
-                numArray[index] = -1;
+            int[] newBuckets = new int[newSize];
+            for (int index = 0; index < newBuckets.Length; ++index)
+                newBuckets[index] = -1;
             Entry[] tmpEntries = new Entry[newSize];
             // Slot indices are kept, so free-list links stored in dead entries stay valid; only
             // live entries are rehashed into the new buckets.
             Array.Copy(_entries, 0, tmpEntries, 0, _count);
-            for (int index1 = 0; index1 < _count; ++index1)
+            for (int index = 0; index < _count; ++index)
             {
-                if (tmpEntries[index1].Live)
+                if (tmpEntries[index].Live)
                 {
-                    var key = tmpEntries[index1].Key;
-                    int num2 = (int)((key ^ (key >> 31)) & 0x7fffffff);
-                    int num3 = num2 % newSize;
-                    tmpEntries[index1].Next = numArray[num3];
-                    numArray[num3] = index1;
+                    var key = tmpEntries[index].Key;
+                    int hashCode = (int)((key ^ (key >> 31)) & 0x7fffffff);
+                    int targetBucket = hashCode % newSize;
+                    tmpEntries[index].Next = newBuckets[targetBucket];
+                    newBuckets[targetBucket] = index;
                 }
             }
-            _buckets = numArray;
+            _buckets = newBuckets;
             _entries = tmpEntries;
         }
 
@@ -258,19 +258,19 @@ namespace Lansatia.Base {
             if (_buckets != null)
             {
                 var hash = (int)((key ^ (key >> 31)) & 0x7fffffff);
-                int num1 = hash % _buckets.Length;
-                int num2 = -1;
-                int index1;
-                for (index1 = _buckets[num1]; index1 >= 0; index1 = _entries[index1].Next)
+                int bucket = hash % _buckets.Length;
+                int previous = -1;
+                int index;
+                for (index = _buckets[bucket]; index >= 0; index = _entries[index].Next)
                 {
-                    if (_entries[index1].Key == key)
+                    if (_entries[index].Key == key)
                     {
                         // A negative predecessor means the match is the chain head, so the bucket
                         // itself must point past it.
-                        if (num2 < 0)
-                            _buckets[num1] = _entries[index1].Next;
+                        if (previous < 0)
+                            _buckets[bucket] = _entries[index].Next;
                         else
-                            _entries[num2].Next = _entries[index1].Next;
+                            _entries[previous].Next = _entries[index].Next;
                         // The dead slot is cleared and pushed onto the free list, with Next reused
                         // as the free-list link. _count is not lowered, so Count subtracts
                         // _freeCount.
@@ -279,13 +279,13 @@ namespace Lansatia.Base {
                         entry.Key = 0ul;
                         entry.Value = 0;
                         entry.Live = false;
-                        _entries[index1] = entry;
-                        _freeList = index1;
+                        _entries[index] = entry;
+                        _freeList = index;
                         ++_freeCount;
                         ++_version;
                         return true;
                     }
-                    num2 = index1;
+                    previous = index;
                 }
             }
             return false;

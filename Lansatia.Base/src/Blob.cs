@@ -355,36 +355,36 @@ namespace Lansatia.Base
             if (value == null) throw new ArgumentNullException("value");
             if (ObjectPooled)
                 ThrowObjectDisposedException();
-            BlobEntry value2;
-            if (_entries.TryGetValue(key, out value2) == false)
+            BlobEntry entry;
+            if (_entries.TryGetValue(key, out entry) == false)
             {
                 int abbreviation;
                 if (Abbrev.TryGetValue(key, out abbreviation) == false)
                     NewKey(key);
 
-                value2 = BlobAllocator.BlobEntry(abbreviation);
-                value2.Master = Master;
-                value2.Parent = ParentBlobEntry;
-                value2.MarkChanged();
-                _entries.Add(key, value2);
+                entry = BlobAllocator.BlobEntry(abbreviation);
+                entry.Master = Master;
+                entry.Parent = ParentBlobEntry;
+                entry.MarkChanged();
+                _entries.Add(key, entry);
                 _entriesCacheLength = -1;
             }
 
-            if (value2.Kind == BlobEntryKind.Invalid || value2.Kind == BlobEntryKind.Deleted)
+            if (entry.Kind == BlobEntryKind.Invalid || entry.Kind == BlobEntryKind.Deleted)
             {
-                value2.Kind = BlobEntryKind.String;
-                if (value2.Changed == false)
-                    value2.MarkChanged();
+                entry.Kind = BlobEntryKind.String;
+                if (entry.Changed == false)
+                    entry.MarkChanged();
             }
 
-            if (value2.Kind != BlobEntryKind.String)
-                BlobEntry.ThrowIncorrectAccess(value2.Kind, BlobEntryKind.String);
+            if (entry.Kind != BlobEntryKind.String)
+                BlobEntry.ThrowIncorrectAccess(entry.Kind, BlobEntryKind.String);
 
-            if (value2.O == null || value != (string) value2.O)
+            if (entry.O == null || value != (string) entry.O)
             {
-                value2.O = value;
-                if (value2.Changed == false)
-                    value2.MarkChanged();
+                entry.O = value;
+                if (entry.Changed == false)
+                    entry.MarkChanged();
             }
         }
 
@@ -454,7 +454,7 @@ namespace Lansatia.Base
                 return;
             }
 
-            uint _entryCount = 0;
+            uint entryCount = 0;
             foreach (KeyValuePair<string, BlobEntry> kv in _entries)
             {
                 BlobEntry value = kv.Value;
@@ -463,23 +463,23 @@ namespace Lansatia.Base
                 if (value.Kind == BlobEntryKind.Invalid)
                     throw new ArgumentException("Invalid entry.");
                 if (all || value.Changed || value.Kind == BlobEntryKind.List)
-                    _entryCount++;
+                    entryCount++;
             }
 
-            if (_entryCount == 0)
+            if (entryCount == 0)
             {
                 s.WriteByte((byte) BlobTags.BlobEmpty);
                 return;
             }
 
 
-            var blobTag = _entryCount + 130;
+            var blobTag = entryCount + 130;
             if (blobTag <= 255)
                 s.WriteByte((byte) blobTag);
             else
             {
                 s.WriteByte((byte) BlobTags.BlobStartV1);
-                s.WriteVlqu(_entryCount);
+                s.WriteVlqu(entryCount);
             }
 
 
@@ -661,10 +661,10 @@ namespace Lansatia.Base
                     key = AbbrevReverse[-tokenOrLength];
                 else
                     key = ReadString(stream, tokenOrLength);
-                BlobEntry key_entry = Bind(key, allocator);
+                BlobEntry entry = Bind(key, allocator);
                 try
                 {
-                    ReadInnerEntry(stream, key_entry, allocator);
+                    ReadInnerEntry(stream, entry, allocator);
                 }
                 catch (Exception exception)
                 {

@@ -44,28 +44,28 @@ namespace Lansatia.Base {
 			double boundY = IntBound(startPos.Y, dirY);
 			double boundZ = IntBound(startPos.Z, dirZ);
 
-			double stepX1;
+			double deltaX;
 			if (dirX == 0) {
-				stepX1 = Double.MaxValue;
+				deltaX = Double.MaxValue;
 			}
 			else {
 				// Distance along the ray between successive crossings on this axis, e.g. dirX =
 				// 0.5 gives 2.
-				stepX1 = (double) stepDirX / dirX;
+				deltaX = (double) stepDirX / dirX;
 			}
-			double stepY1;
+			double deltaY;
 			if (dirY == 0) {
-				stepY1 = Double.MaxValue;
+				deltaY = Double.MaxValue;
 			}
 			else {
-				stepY1 = (double) stepDirY / dirY;
+				deltaY = (double) stepDirY / dirY;
 			}
-			double stepZ1;
+			double deltaZ;
 			if (dirZ == 0) {
-				stepZ1 = Double.MaxValue;
+				deltaZ = Double.MaxValue;
 			}
 			else {
-				stepZ1 = (double) stepDirZ / dirZ;
+				deltaZ = (double) stepDirZ / dirZ;
 			}
 
 			if (includeFrom) {
@@ -82,14 +82,14 @@ namespace Lansatia.Base {
 							break;
 						}
 						stepX += stepDirX;
-						boundX += stepX1;
+						boundX += deltaX;
 					}
 					else {
 						if (boundZ > maxDist) {
 							break;
 						}
 						stepZ += stepDirZ;
-						boundZ += stepZ1;
+						boundZ += deltaZ;
 					}
 				}
 				else {
@@ -98,14 +98,14 @@ namespace Lansatia.Base {
 							break;
 						}
 						stepY += stepDirY;
-						boundY += stepY1;
+						boundY += deltaY;
 					}
 					else {
 						if (boundZ > maxDist) {
 							break;
 						}
 						stepZ += stepDirZ;
-						boundZ += stepZ1;
+						boundZ += deltaZ;
 					}
 				}
 

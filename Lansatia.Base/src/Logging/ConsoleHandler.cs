@@ -30,9 +30,9 @@ namespace Lansatia.Base.Logging
 			AllocConsole();
 			// Reopen the console's output buffer directly, because Console's writers are not tied
 			// to the console that AllocConsole just created.
-			var intPtr = CreateFile("CONOUT$", GENERIC_WRITE, FILE_SHARE_WRITE, 0, OPEN_EXISTING, 0, 0);
+			var rawHandle = CreateFile("CONOUT$", GENERIC_WRITE, FILE_SHARE_WRITE, 0, OPEN_EXISTING, 0, 0);
 			// The SafeFileHandle owns the raw handle and closes it when the stream is released.
-			var handle = new SafeFileHandle(intPtr, true);
+			var handle = new SafeFileHandle(rawHandle, true);
 
             var fileStream = new FileStream(handle, FileAccess.Write);
             var standardOutput = new StreamWriter(fileStream, Console.OutputEncoding);
