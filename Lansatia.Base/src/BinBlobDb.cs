@@ -701,7 +701,7 @@ namespace Lansatia.Base
 			}
 			// fillFactor is records replayed divided by live keys, both biased. Removals and
 			// overwrites count in totalEntries but not in the live keys.
-			fillFactor = ((double)totalEntries + FillFactorBias) / ((double)actualEntryCount + FillFactorBias);
+			fillFactor = (totalEntries + FillFactorBias) / (actualEntryCount + FillFactorBias);
 		}
 
 		public void Flush()

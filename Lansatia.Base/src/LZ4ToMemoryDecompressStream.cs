@@ -95,7 +95,7 @@ namespace Lansatia.Base
 				LZ4ToMemoryDecompressStream.ChunkFlags chunkFlags = (LZ4ToMemoryDecompressStream.ChunkFlags)header;
 				bool compressed = (chunkFlags & LZ4ToMemoryDecompressStream.ChunkFlags.Compressed) == LZ4ToMemoryDecompressStream.ChunkFlags.Compressed;
 				ulong decodedValue = LZ4ToMemoryDecompressStream.ReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder);
-				if (decodedValue > (ulong)int.MaxValue)
+				if (decodedValue > int.MaxValue)
 				{
 					throw new Exception("Check failed, block length out of range");
 				}
@@ -104,7 +104,7 @@ namespace Lansatia.Base
 				if (compressed)
 				{
 					ulong encodedValue = LZ4ToMemoryDecompressStream.ReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder);
-					if (encodedValue > (ulong)int.MaxValue)
+					if (encodedValue > int.MaxValue)
 					{
 						throw new Exception("Check failed, block length out of range");
 					}
@@ -114,15 +114,15 @@ namespace Lansatia.Base
 				{
 					throw new Exception("Check failed, block found that is larger than remaining reported size");
 				}
-				if (output.Position + (long)decodedLength > (long)int.MaxValue)
+				if (output.Position + decodedLength > int.MaxValue)
 				{
 					throw new Exception("Check failed, block length out of range");
 				}
 				// The output grows to fit the chunk before the payload is written directly into
 				// its backing array.
-				if (output.Length - output.Position < (long)decodedLength)
+				if (output.Length - output.Position < decodedLength)
 				{
-					output.SetLength(output.Position + (long)decodedLength);
+					output.SetLength(output.Position + decodedLength);
 					buffer = output.GetBuffer();
 					bufferOffset = output.Seek(0L, SeekOrigin.Current) - output.Position;
 				}
@@ -150,7 +150,7 @@ namespace Lansatia.Base
 				}
 				inputOrigin += encodedLength;
 				inputRemainder -= encodedLength;
-				output.Position += (long)decodedLength;
+				output.Position += decodedLength;
 				// A chunk whose decoded length is zero is the end marker, so any bytes after it
 				// are left unread.
 				if (decodedLength == 0)

@@ -32,7 +32,7 @@ namespace Lansatia.Base
 		{
 			// The time is checked first, so the cycle count goes up only while time remains; with
 			// limitCycles 3, Check passes three times and then fails.
-			return this._stopwatch.ElapsedMilliseconds < (long)this._limitMilliseconds && this._cycles++ < this._limitCycles;
+			return this._stopwatch.ElapsedMilliseconds < this._limitMilliseconds && this._cycles++ < this._limitCycles;
 		}
 	}
 }

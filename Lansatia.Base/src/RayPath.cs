@@ -51,21 +51,21 @@ namespace Lansatia.Base {
 			else {
 				// Distance along the ray between successive crossings on this axis, e.g. dirX =
 				// 0.5 gives 2.
-				deltaX = (double) stepDirX / dirX;
+				deltaX = stepDirX / dirX;
 			}
 			double deltaY;
 			if (dirY == 0) {
 				deltaY = Double.MaxValue;
 			}
 			else {
-				deltaY = (double) stepDirY / dirY;
+				deltaY = stepDirY / dirY;
 			}
 			double deltaZ;
 			if (dirZ == 0) {
 				deltaZ = Double.MaxValue;
 			}
 			else {
-				deltaZ = (double) stepDirZ / dirZ;
+				deltaZ = stepDirZ / dirZ;
 			}
 
 			if (includeFrom) {

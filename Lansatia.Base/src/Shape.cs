@@ -435,7 +435,7 @@ namespace Lansatia.Base
 			double zmax = Center.Z + Radius.Z;
 
 			// Sentinel for no face hit; a face 99999 or more along the ray counts as missed.
-			const double positiveInfinity = (double)99999.0;
+			const double positiveInfinity = 99999.0;
 			double xplane0Dist = positiveInfinity;
 			double xplane1Dist = positiveInfinity;
 			double yplane0Dist = positiveInfinity;
@@ -631,7 +631,7 @@ namespace Lansatia.Base
 			double zmin = Center.Z - Radius.Z;
 			double zmax = Center.Z + Radius.Z;
 
-			const double positiveInfinity = (double)99999.0;
+			const double positiveInfinity = 99999.0;
 			double xplane0Dist = positiveInfinity;
 			double xplane1Dist = positiveInfinity;
 			double yplane0Dist = positiveInfinity;
@@ -893,7 +893,7 @@ namespace Lansatia.Base
 				}
 			}
 
-			const double positiveInfinity = (double)99999.0;
+			const double positiveInfinity = 99999.0;
 			double dist = positiveInfinity;
 			{
 				if (rayDirX < 0)

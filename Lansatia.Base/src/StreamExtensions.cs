@@ -918,7 +918,7 @@ namespace Lansatia.Base
                 stream.SetLength(stream.Position + 8);
             var written = stream.Seek(8 + stream.Position, SeekOrigin.Begin) - 8;
             fixed (byte* ptr = &stream.GetBuffer()[written])
-                *((long*)ptr) = (long)value;
+                *((long*)ptr) = value;
         }
 
         public static void WriteLong(this Stream stream, long value, byte[] eightBuffer)
@@ -1163,7 +1163,7 @@ namespace Lansatia.Base
 
         public static byte[] ReadBytes(this MemoryStream stream)
         {
-            var len = (ulong)ReadVlqu(stream);
+            var len = ReadVlqu(stream);
 
             var data = new byte[len];
             ReadFull(stream, data, 0, data.Length);
@@ -1211,7 +1211,7 @@ namespace Lansatia.Base
 
         public static MemoryStream ReadSubStream(this MemoryStream stream)
         {
-            var len = (ulong)ReadVlqu(stream);
+            var len = ReadVlqu(stream);
             var data = new byte[len];
             ReadFull(stream, data, 0, data.Length);
             return new MemoryStream(data, 0, data.Length, true, true);
@@ -1388,7 +1388,7 @@ namespace Lansatia.Base
                 var targetBuffer = target.GetBuffer();
                 while (length > 0)
                 {
-                    var read = stream.Read(targetBuffer, offset, (int)length);
+                    var read = stream.Read(targetBuffer, offset, length);
                     if (read <= 0)
                         throw new EndOfStreamException("Source stream ended before requested number of bytes were read");
                     offset += read;

@@ -12,9 +12,9 @@ namespace Lansatia.Base.Platform
         /// </summary>
         public static void Copy(void* source, int sourceOffset, int sourceLength, int sourceElementSize, void* target, int targetOffset, int targetLength, int targetElementSize, int count)
         {
-            if (sourceOffset < 0 || count < 0 || (long)(sourceOffset + count) > (long)sourceLength * sourceElementSize)
+            if (sourceOffset < 0 || count < 0 || sourceOffset + count > (long)sourceLength * sourceElementSize)
                 throw new ArgumentOutOfRangeException(nameof(sourceOffset));
-            if (targetOffset < 0 || (long)(targetOffset + count) > (long)targetLength * targetElementSize)
+            if (targetOffset < 0 || targetOffset + count > (long)targetLength * targetElementSize)
                 throw new ArgumentOutOfRangeException(nameof(targetOffset));
             Buffer.MemoryCopy((byte*)source + sourceOffset, (byte*)target + targetOffset, count, count);
         }
