@@ -1003,8 +1003,7 @@ namespace Lansatia.Base
 		{
 			byte* buffer = stackalloc byte[4];
 			Read(offset, buffer, 4);
-			int retVal = (buffer[0] | buffer[1] << 8 | buffer[2] << 16 | buffer[3] << 24);
-			return retVal;
+			return buffer[0] | buffer[1] << 8 | buffer[2] << 16 | buffer[3] << 24;
 		}
 
 		/// <summary>

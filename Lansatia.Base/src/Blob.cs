@@ -585,8 +585,7 @@ namespace Lansatia.Base
                     break;
                 }
                 case BlobEntryKind.Blob:
-                    var blob1 = (Blob) blob.O;
-                    blob1.WriteInnerBlob(s, all);
+                    ((Blob) blob.O).WriteInnerBlob(s, all);
                     break;
                 case BlobEntryKind.List:
                     s.WriteByte((byte) BlobTags.BlobList);
@@ -683,8 +682,7 @@ namespace Lansatia.Base
                                                " Length: " + stream.Length);
             stream.Seek(length, SeekOrigin.Current);
             byte[] buffer = stream.GetBuffer();
-            string result = Encoding.UTF8.GetString(buffer, (int) position, (int) length);
-            return result;
+            return Encoding.UTF8.GetString(buffer, (int) position, (int) length);
         }
 
         public void ReadInnerEntry(MemoryStream stream, BlobEntry entry, BlobAllocator allocator)
