@@ -270,7 +270,7 @@ namespace Lansatia.Base
 										}
 										else
 										{
-											if(openErrorTimer.ElapsedMilliseconds > 15000) throw;
+											if(openErrorTimer.ElapsedMilliseconds > AtomicFile.FileLockedRetryTimeout) throw;
 										}
 										Thread.Sleep(10);
 									}
@@ -279,7 +279,7 @@ namespace Lansatia.Base
 								// The keys are split across 16 maps by the low 4 bits, and each
 								// map stores key >> 4. OR-ing the map index back in rebuilds the
 								// full key.
-								for(int i = 0; i < 16; ++i)
+								for(int i = 0; i < KeyCount; ++i)
 								{
 									foreach(KeyValuePair<ulong, long> entry in _keys[i].Value)
 									{
@@ -359,7 +359,7 @@ namespace Lansatia.Base
 						}
 						else
 						{
-							if(keyErrorTimer.ElapsedMilliseconds > 15000) throw;
+							if(keyErrorTimer.ElapsedMilliseconds > AtomicFile.FileLockedRetryTimeout) throw;
 						}
 						Thread.Sleep(10);
 					}
@@ -387,7 +387,7 @@ namespace Lansatia.Base
 							}
 							else
 							{
-								if(errorTimer.ElapsedMilliseconds > 15000) throw;
+								if(errorTimer.ElapsedMilliseconds > AtomicFile.FileLockedRetryTimeout) throw;
 							}
 							Thread.Sleep(10);
 						}

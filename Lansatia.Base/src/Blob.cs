@@ -473,7 +473,7 @@ namespace Lansatia.Base
             }
 
 
-            var blobTag = entryCount + 130;
+            var blobTag = entryCount + (byte) BlobTags.BlobEmpty;
             if (blobTag <= 255)
                 s.WriteByte((byte) blobTag);
             else
@@ -648,7 +648,7 @@ namespace Lansatia.Base
             if (preamble == BlobTags.BlobStartV1)
                 localCount = (int) stream.ReadVlqu();
             else if ((byte) preamble >= 131) // Small block
-                localCount = ((byte) preamble) - 130;
+                localCount = ((byte) preamble) - (byte) BlobTags.BlobEmpty;
             else
                 throw new Exception("Blob stream incorrect format");
 
@@ -699,7 +699,7 @@ namespace Lansatia.Base
 
             entry.MarkChanged();
 
-            if ((byte) token >= 130) // Small block
+            if ((byte) token >= (byte) BlobTags.BlobEmpty) // Small block
             {
                 entry.Blob(allocator).ReadInnerObject(stream, token, allocator);
                 return;
@@ -770,7 +770,7 @@ namespace Lansatia.Base
         {
             if (entry.Kind == BlobEntryKind.Invalid || entry.Kind == BlobEntryKind.Deleted)
                 return; // Free pass
-            if ((byte) tag >= 130) // Small block
+            if ((byte) tag >= (byte) BlobTags.BlobEmpty) // Small block
             {
                 if (entry.Kind == BlobEntryKind.Blob)
                     return;

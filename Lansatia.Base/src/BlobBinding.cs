@@ -147,7 +147,7 @@ namespace Lansatia.Base
                     }
                     else
                     {
-                        if (stopwatch.ElapsedMilliseconds > 15000)
+                        if (stopwatch.ElapsedMilliseconds > AtomicFile.FileLockedRetryTimeout)
                         {
                             throw;
                         }
