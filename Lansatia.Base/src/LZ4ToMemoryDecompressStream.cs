@@ -51,7 +51,7 @@ namespace Lansatia.Base
 		private static ulong ReadVarInt(byte[] source, ref int offset, ref int inputRemainder)
 		{
 			ulong result;
-			if (!LZ4ToMemoryDecompressStream.TryReadVarInt(source, ref offset, ref inputRemainder, out result))
+			if (!TryReadVarInt(source, ref offset, ref inputRemainder, out result))
 			{
 				throw new Exception("Failed to read VarInt");
 			}
@@ -72,7 +72,7 @@ namespace Lansatia.Base
 			// Decoding starts at the stream's current position, not at the start of its buffer.
 			int inputOrigin = (int)input.Seek(0L, SeekOrigin.Current);
 			int inputRemainder = (int)input.Remainder();
-			LZ4ToMemoryDecompressStream.Decompress(buffer, inputOrigin, inputRemainder, output);
+			Decompress(buffer, inputOrigin, inputRemainder, output);
 		}
 
 		public static void Decompress(byte[] inputBuffer, int inputOrigin, int inputRemainder, MemoryStream output)
@@ -90,11 +90,11 @@ namespace Lansatia.Base
 			// be recomputed whenever SetLength may have reallocated that array.
 			long bufferOffset = output.Seek(0L, SeekOrigin.Current) - output.Position;
 			ulong header;
-			while (LZ4ToMemoryDecompressStream.TryReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder, out header))
+			while (TryReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder, out header))
 			{
-				LZ4ToMemoryDecompressStream.ChunkFlags chunkFlags = (LZ4ToMemoryDecompressStream.ChunkFlags)header;
-				bool compressed = (chunkFlags & LZ4ToMemoryDecompressStream.ChunkFlags.Compressed) == LZ4ToMemoryDecompressStream.ChunkFlags.Compressed;
-				ulong decodedValue = LZ4ToMemoryDecompressStream.ReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder);
+				ChunkFlags chunkFlags = (ChunkFlags)header;
+				bool compressed = (chunkFlags & ChunkFlags.Compressed) == ChunkFlags.Compressed;
+				ulong decodedValue = ReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder);
 				if (decodedValue > int.MaxValue)
 				{
 					throw new Exception("Check failed, block length out of range");
@@ -103,7 +103,7 @@ namespace Lansatia.Base
 				int encodedLength = decodedLength;
 				if (compressed)
 				{
-					ulong encodedValue = LZ4ToMemoryDecompressStream.ReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder);
+					ulong encodedValue = ReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder);
 					if (encodedValue > int.MaxValue)
 					{
 						throw new Exception("Check failed, block length out of range");

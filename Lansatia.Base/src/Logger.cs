@@ -35,7 +35,7 @@ namespace Lansatia.Base
 
 		private static string _serverWorldDesciptor;
 
-		public static Logger.OutOfMemoryExceptionHandlerDelegate OutOfMemoryExceptionHandler;
+		public static OutOfMemoryExceptionHandlerDelegate OutOfMemoryExceptionHandler;
 
 		public static void AppendContextDescriptor(string descriptor)
 		{
@@ -53,13 +53,13 @@ namespace Lansatia.Base
 
 		public static void SetOptionsString(string options)
 		{
-			Logger._optionsString = options;
+			_optionsString = options;
 			LogFileWriter.WriteLine("SetOptionsString: " + options);
 		}
 
 		public static void SetServerWorldDescriptor(string server)
 		{
-			Logger._serverWorldDesciptor = server;
+			_serverWorldDesciptor = server;
 			LogFileWriter.WriteLine("SetServerWorldDescriptor: " + server);
 		}
 
@@ -69,25 +69,25 @@ namespace Lansatia.Base
 		/// </summary>
 		static Logger()
 		{
-			Logger.WriteCriticalExceptionsToFile = true;
-			Logger.SuppressConsoleWrite = false;
-			Logger._history = new Queue<string>();
-			Logger._contextDescriptor = "";
-			Logger._currentModContext = "";
-			Logger._optionsString = "";
-			Logger._serverWorldDesciptor = "";
-			Logger.OutOfMemoryExceptionHandler = null;
+			WriteCriticalExceptionsToFile = true;
+			SuppressConsoleWrite = false;
+			_history = new Queue<string>();
+			_contextDescriptor = "";
+			_currentModContext = "";
+			_optionsString = "";
+			_serverWorldDesciptor = "";
+			OutOfMemoryExceptionHandler = null;
 			try
 			{
 				// A machine-wide named mutex serializes crash file writes across processes; if it
 				// cannot be created, a local one built from null is used so logging keeps working.
-				Logger.Mutex = new GlobalMutex("Global\\Lansatia_110452E5-439E-4A4B-B263-B7A78F46E3A8");
+				Mutex = new GlobalMutex("Global\\Lansatia_110452E5-439E-4A4B-B263-B7A78F46E3A8");
 			}
 			catch (Exception e)
 			{
 				Console.Error.WriteLine("Failed to setup logging system, is another copy of Dornenor running on another user account ?");
 				Console.Error.WriteLine(e);
-				Logger.Mutex = new GlobalMutex(null);
+				Mutex = new GlobalMutex(null);
 			}
 			DateTime utcNow = DateTime.UtcNow;
 			string fullPath = PathFacade.GetFullPath("crashlogs");
@@ -106,7 +106,7 @@ namespace Lansatia.Base
 		{
 			try
 			{
-				Logger.Mutex.Acquire();
+				Mutex.Acquire();
 				try
 				{
 					DateTime utcNow = DateTime.UtcNow;
@@ -118,32 +118,32 @@ namespace Lansatia.Base
 						// Format tag for the reader; the context, server and options slots are always
 						// written, an empty string where unset, so the reader finds each in its place.
 						memoryStream.WriteString("pbcl1h");
-						if (!string.IsNullOrEmpty(Logger._contextDescriptor))
+						if (!string.IsNullOrEmpty(_contextDescriptor))
 						{
-							memoryStream.WriteString(Logger._contextDescriptor);
+							memoryStream.WriteString(_contextDescriptor);
 						}
 						else
 						{
 							memoryStream.WriteString("");
 						}
-						if (!string.IsNullOrEmpty(Logger._serverWorldDesciptor))
+						if (!string.IsNullOrEmpty(_serverWorldDesciptor))
 						{
-							memoryStream.WriteString(Logger._serverWorldDesciptor);
+							memoryStream.WriteString(_serverWorldDesciptor);
 						}
 						else
 						{
 							memoryStream.WriteString("");
 						}
-						if (!string.IsNullOrEmpty(Logger._optionsString))
+						if (!string.IsNullOrEmpty(_optionsString))
 						{
-							memoryStream.WriteString(Logger._optionsString);
+							memoryStream.WriteString(_optionsString);
 						}
 						else
 						{
 							memoryStream.WriteString("");
 						}
-						memoryStream.WriteInt(Logger._history.Count);
-						Queue<string>.Enumerator enumerator = Logger._history.GetEnumerator();
+						memoryStream.WriteInt(_history.Count);
+						Queue<string>.Enumerator enumerator = _history.GetEnumerator();
 						try
 						{
 							while (enumerator.MoveNext())
@@ -167,7 +167,7 @@ namespace Lansatia.Base
 				}
 				finally
 				{
-					Logger.Mutex.Release();
+					Mutex.Release();
 				}
 				LogFileWriter.Flush();
 			}
@@ -182,9 +182,9 @@ namespace Lansatia.Base
 			{
 				// The handler may replace both the message and the exception, for example to free
 				// memory before the report is built; any error it throws is ignored.
-				if (e is OutOfMemoryException && Logger.OutOfMemoryExceptionHandler != null)
+				if (e is OutOfMemoryException && OutOfMemoryExceptionHandler != null)
 				{
-					Logger.OutOfMemoryExceptionHandler(ref message, ref e);
+					OutOfMemoryExceptionHandler(ref message, ref e);
 				}
 			}
 			catch
@@ -192,7 +192,7 @@ namespace Lansatia.Base
 			}
 			// At most 20 crash reports per process; after that, critical exceptions are not
 			// written to the console or the log file either.
-			if (Logger.WriteCriticalExceptionsToFile && Logger._limiter < 20)
+			if (WriteCriticalExceptionsToFile && _limiter < 20)
 			{
 				// Known noisy content errors return early and leave no log output or crash file.
 				if (e.Message.Contains("Unknown accessory: mods."))
@@ -276,7 +276,7 @@ namespace Lansatia.Base
 					}
 				}
 				DateTime utcNow = DateTime.UtcNow;
-				if (!Logger.SuppressConsoleWrite)
+				if (!SuppressConsoleWrite)
 				{
 					ConsoleWriter.Flush();
 					Console.Out.Flush();
@@ -292,14 +292,14 @@ namespace Lansatia.Base
 				LogFileWriter.WriteLine("");
 				try
 				{
-					Logger.Mutex.Acquire();
+					Mutex.Acquire();
 					try
 					{
 						// The limit is checked again under the mutex because another thread may
 						// have raised the count after the unlocked check.
-						if (Logger._limiter < 20)
+						if (_limiter < 20)
 						{
-							Logger._limiter++;
+							_limiter++;
 							string fullPath = PathFacade.GetFullPath("crashlogs");
 							PathFacade.CreateDirectory(fullPath);
 							string crashFile = fullPath + PathFacade.DirectorySeparatorChar + utcNow.ToString("yyyyMMdd_HHmm_ssfff", CultureInfo.InvariantCulture) + ".crash";
@@ -309,9 +309,9 @@ namespace Lansatia.Base
 								// type, exception message, stack, full text, inner text, an empty
 								// slot, then the counted history.
 								memoryStream.WriteString("pbcl1lce6");
-								memoryStream.WriteString(Logger._contextDescriptor ?? "");
-								memoryStream.WriteString(Logger._serverWorldDesciptor ?? "");
-								memoryStream.WriteString(Logger._currentModContext ?? "");
+								memoryStream.WriteString(_contextDescriptor ?? "");
+								memoryStream.WriteString(_serverWorldDesciptor ?? "");
+								memoryStream.WriteString(_currentModContext ?? "");
 								memoryStream.WriteString(message);
 								string typeName = null;
 								try
@@ -351,8 +351,8 @@ namespace Lansatia.Base
 									memoryStream.WriteString("");
 								}
 								memoryStream.WriteString("");
-								memoryStream.WriteInt(Logger._history.Count);
-								Queue<string>.Enumerator enumerator = Logger._history.GetEnumerator();
+								memoryStream.WriteInt(_history.Count);
+								Queue<string>.Enumerator enumerator = _history.GetEnumerator();
 								try
 								{
 									while (enumerator.MoveNext())
@@ -377,12 +377,12 @@ namespace Lansatia.Base
 						}
 						// The crash is added to the history after the report is written, so later
 						// reports include it but this one does not.
-						Logger.AddHistory(message);
-						Logger.AddHistory(exceptionText);
+						AddHistory(message);
+						AddHistory(exceptionText);
 					}
 					finally
 					{
-						Logger.Mutex.Release();
+						Mutex.Release();
 					}
 				}
 				catch
@@ -399,53 +399,53 @@ namespace Lansatia.Base
 		/// </summary>
 		private static void AddHistory(string msg)
 		{
-			Logger._history.Enqueue(msg);
-			if (Logger._history.Count > 500)
+			_history.Enqueue(msg);
+			if (_history.Count > 500)
 			{
-				Logger._history.Dequeue();
+				_history.Dequeue();
 			}
 		}
 
 		public static void WriteLine(string message)
 		{
-			if (!Logger.SuppressConsoleWrite)
+			if (!SuppressConsoleWrite)
 			{
 				ConsoleWriter.WriteLine(message);
 			}
 			LogFileWriter.WriteLine(message);
-			Logger.Mutex.Acquire();
+			Mutex.Acquire();
 			try
 			{
-				Logger.AddHistory(message);
+				AddHistory(message);
 			}
 			finally
 			{
-				Logger.Mutex.Release();
+				Mutex.Release();
 			}
 		}
 
 		public static void LogLineSilently(string message)
 		{
 			LogFileWriter.WriteLine(message);
-			Logger.Mutex.Acquire();
+			Mutex.Acquire();
 			try
 			{
-				Logger.AddHistory(message);
+				AddHistory(message);
 			}
 			finally
 			{
-				Logger.Mutex.Release();
+				Mutex.Release();
 			}
 		}
 
 		public static void LogException(Exception exception)
 		{
-			Logger.LogCriticalException("", exception);
+			LogCriticalException("", exception);
 		}
 
 		public static void LogException(string message, Exception exception)
 		{
-			Logger.LogCriticalException(message, exception);
+			LogCriticalException(message, exception);
 		}
 
 		/// <summary>
@@ -453,7 +453,7 @@ namespace Lansatia.Base
 		/// </summary>
 		public static void LogUnimportantException(string message, Exception exception)
 		{
-			Logger.WriteLine(message + ": " + exception);
+			WriteLine(message + ": " + exception);
 		}
 	}
 }

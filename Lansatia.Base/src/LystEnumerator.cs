@@ -58,7 +58,7 @@ namespace Lansatia.Base
 		{
 			if (this._version != this._lyst._version)
 			{
-				LystEnumerator<T>.ThrowInvalidOperationException();
+				ThrowInvalidOperationException();
 			}
 			bool result;
 			// Stops when the index is already at the last element (Count - 1); on an empty list,
@@ -88,7 +88,7 @@ namespace Lansatia.Base
 		{
 			if (this._version != this._lyst._version)
 			{
-				LystEnumerator<T>.ThrowInvalidOperationException();
+				ThrowInvalidOperationException();
 			}
 			this._lyst.RemoveAt(this._index);
 			this._version = this._lyst._version;
