@@ -147,11 +147,11 @@ namespace Lansatia.Base
         {
             // Each component addition wraps modulo 256 in the default unchecked context. For
             // example, 200 + 100 stores 44 rather than throwing.
-            var local = left;
-            local.X += right.X;
-            local.Y += right.Y;
-            local.Z += right.Z;
-            return local;
+            var result = left;
+            result.X += right.X;
+            result.Y += right.Y;
+            result.Z += right.Z;
+            return result;
         }
 
         #region Public Members
