@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
-using Lansatia.Base;
 
 namespace Lansatia.Base
 {
