@@ -17,7 +17,7 @@ namespace Lansatia.Base
         public static List<Tri3F> BuildTriangleSphere(int subdivision)
         {
             var vertices = new List<Vector3F>();
-            var tris = new List<T>();
+            var tris = new List<TriIndices>();
 
             List<Tri3F> result;
 
@@ -50,29 +50,29 @@ namespace Lansatia.Base
             }
 
             // 20 Triangles
-            tris.Add(new T(5, 11, 0));
-            tris.Add(new T(1, 5, 0));
-            tris.Add(new T(7, 1, 0));
-            tris.Add(new T(10, 7, 0));
-            tris.Add(new T(11, 10, 0));
+            tris.Add(new TriIndices(5, 11, 0));
+            tris.Add(new TriIndices(1, 5, 0));
+            tris.Add(new TriIndices(7, 1, 0));
+            tris.Add(new TriIndices(10, 7, 0));
+            tris.Add(new TriIndices(11, 10, 0));
 
-            tris.Add(new T(9, 5, 1));
-            tris.Add(new T(4, 11, 5));
-            tris.Add(new T(2, 10, 11));
-            tris.Add(new T(6, 7, 10));
-            tris.Add(new T(8, 1, 7));
+            tris.Add(new TriIndices(9, 5, 1));
+            tris.Add(new TriIndices(4, 11, 5));
+            tris.Add(new TriIndices(2, 10, 11));
+            tris.Add(new TriIndices(6, 7, 10));
+            tris.Add(new TriIndices(8, 1, 7));
 
-            tris.Add(new T(4, 9, 3));
-            tris.Add(new T(2, 4, 3));
-            tris.Add(new T(6, 2, 3));
-            tris.Add(new T(8, 6, 3));
-            tris.Add(new T(9, 8, 3));
+            tris.Add(new TriIndices(4, 9, 3));
+            tris.Add(new TriIndices(2, 4, 3));
+            tris.Add(new TriIndices(6, 2, 3));
+            tris.Add(new TriIndices(8, 6, 3));
+            tris.Add(new TriIndices(9, 8, 3));
 
-            tris.Add(new T(5, 9, 4));
-            tris.Add(new T(11, 4, 2));
-            tris.Add(new T(10, 2, 6));
-            tris.Add(new T(7, 6, 8));
-            tris.Add(new T(1, 8, 9));
+            tris.Add(new TriIndices(5, 9, 4));
+            tris.Add(new TriIndices(11, 4, 2));
+            tris.Add(new TriIndices(10, 2, 6));
+            tris.Add(new TriIndices(7, 6, 8));
+            tris.Add(new TriIndices(1, 8, 9));
 
             #endregion
 
@@ -82,7 +82,7 @@ namespace Lansatia.Base
             for (var i = 0; i < subdivision; i++)
             {
                 // For each triangle, interpolate more vertices.
-                var vnext = new List<T>();
+                var vnext = new List<TriIndices>();
                 foreach (var tri in tris)
                 {
                     var v1 = Vector3F.Lerp(vertices[tri.A], vertices[tri.B], 0.5f);
@@ -104,10 +104,10 @@ namespace Lansatia.Base
 
                     // The four children keep the parent's winding: three corner triangles plus the
                     // centre one formed by the three midpoints.
-                    vnext.Add(new T(tri.A, ia, ia + 2));
-                    vnext.Add(new T(ia, ia + 1, ia + 2));
-                    vnext.Add(new T(ia + 2, ia + 1, tri.C));
-                    vnext.Add(new T(ia, tri.B, ia + 1));
+                    vnext.Add(new TriIndices(tri.A, ia, ia + 2));
+                    vnext.Add(new TriIndices(ia, ia + 1, ia + 2));
+                    vnext.Add(new TriIndices(ia + 2, ia + 1, tri.C));
+                    vnext.Add(new TriIndices(ia, tri.B, ia + 1));
                 }
                 tris = vnext;
             }
@@ -140,16 +140,16 @@ namespace Lansatia.Base
             return vertices;
         }
 
-        #region Nested type: T
+        #region Nested type: TriIndices
 
-        private struct T
+        private struct TriIndices
         {
             public readonly int A;
             public readonly int B;
             public readonly int C;
 
 
-            public T(int a, int b, int c)
+            public TriIndices(int a, int b, int c)
             {
                 A = a;
                 B = b;
