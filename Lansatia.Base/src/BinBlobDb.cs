@@ -270,7 +270,7 @@ namespace Lansatia.Base
 										}
 										else
 										{
-											if(openErrorTimer.ElapsedMilliseconds > 15000) throw;
+											if(openErrorTimer.ElapsedMilliseconds > AtomicFile.FileLockedRetryTimeout) throw;
 										}
 										Thread.Sleep(10);
 									}
@@ -279,7 +279,7 @@ namespace Lansatia.Base
 								// The keys are split across 16 maps by the low 4 bits, and each
 								// map stores key >> 4. OR-ing the map index back in rebuilds the
 								// full key.
-								for(int i = 0; i < 16; ++i)
+								for(int i = 0; i < KeyCount; ++i)
 								{
 									foreach(KeyValuePair<ulong, long> entry in _keys[i].Value)
 									{
@@ -359,7 +359,7 @@ namespace Lansatia.Base
 						}
 						else
 						{
-							if(keyErrorTimer.ElapsedMilliseconds > 15000) throw;
+							if(keyErrorTimer.ElapsedMilliseconds > AtomicFile.FileLockedRetryTimeout) throw;
 						}
 						Thread.Sleep(10);
 					}
@@ -387,7 +387,7 @@ namespace Lansatia.Base
 							}
 							else
 							{
-								if(errorTimer.ElapsedMilliseconds > 15000) throw;
+								if(errorTimer.ElapsedMilliseconds > AtomicFile.FileLockedRetryTimeout) throw;
 							}
 							Thread.Sleep(10);
 						}
@@ -701,7 +701,7 @@ namespace Lansatia.Base
 			}
 			// fillFactor is records replayed divided by live keys, both biased. Removals and
 			// overwrites count in totalEntries but not in the live keys.
-			fillFactor = ((double)totalEntries + FillFactorBias) / ((double)actualEntryCount + FillFactorBias);
+			fillFactor = (totalEntries + FillFactorBias) / (actualEntryCount + FillFactorBias);
 		}
 
 		public void Flush()
@@ -1003,8 +1003,7 @@ namespace Lansatia.Base
 		{
 			byte* buffer = stackalloc byte[4];
 			Read(offset, buffer, 4);
-			int retVal = (buffer[0] | buffer[1] << 8 | buffer[2] << 16 | buffer[3] << 24);
-			return retVal;
+			return buffer[0] | buffer[1] << 8 | buffer[2] << 16 | buffer[3] << 24;
 		}
 
 		/// <summary>

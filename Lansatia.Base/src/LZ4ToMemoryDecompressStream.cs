@@ -51,7 +51,7 @@ namespace Lansatia.Base
 		private static ulong ReadVarInt(byte[] source, ref int offset, ref int inputRemainder)
 		{
 			ulong result;
-			if (!LZ4ToMemoryDecompressStream.TryReadVarInt(source, ref offset, ref inputRemainder, out result))
+			if (!TryReadVarInt(source, ref offset, ref inputRemainder, out result))
 			{
 				throw new Exception("Failed to read VarInt");
 			}
@@ -72,7 +72,7 @@ namespace Lansatia.Base
 			// Decoding starts at the stream's current position, not at the start of its buffer.
 			int inputOrigin = (int)input.Seek(0L, SeekOrigin.Current);
 			int inputRemainder = (int)input.Remainder();
-			LZ4ToMemoryDecompressStream.Decompress(buffer, inputOrigin, inputRemainder, output);
+			Decompress(buffer, inputOrigin, inputRemainder, output);
 		}
 
 		public static void Decompress(byte[] inputBuffer, int inputOrigin, int inputRemainder, MemoryStream output)
@@ -90,12 +90,12 @@ namespace Lansatia.Base
 			// be recomputed whenever SetLength may have reallocated that array.
 			long bufferOffset = output.Seek(0L, SeekOrigin.Current) - output.Position;
 			ulong header;
-			while (LZ4ToMemoryDecompressStream.TryReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder, out header))
+			while (TryReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder, out header))
 			{
-				LZ4ToMemoryDecompressStream.ChunkFlags chunkFlags = (LZ4ToMemoryDecompressStream.ChunkFlags)header;
-				bool compressed = (chunkFlags & LZ4ToMemoryDecompressStream.ChunkFlags.Compressed) == LZ4ToMemoryDecompressStream.ChunkFlags.Compressed;
-				ulong decodedValue = LZ4ToMemoryDecompressStream.ReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder);
-				if (decodedValue > (ulong)int.MaxValue)
+				ChunkFlags chunkFlags = (ChunkFlags)header;
+				bool compressed = (chunkFlags & ChunkFlags.Compressed) == ChunkFlags.Compressed;
+				ulong decodedValue = ReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder);
+				if (decodedValue > int.MaxValue)
 				{
 					throw new Exception("Check failed, block length out of range");
 				}
@@ -103,8 +103,8 @@ namespace Lansatia.Base
 				int encodedLength = decodedLength;
 				if (compressed)
 				{
-					ulong encodedValue = LZ4ToMemoryDecompressStream.ReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder);
-					if (encodedValue > (ulong)int.MaxValue)
+					ulong encodedValue = ReadVarInt(inputBuffer, ref inputOrigin, ref inputRemainder);
+					if (encodedValue > int.MaxValue)
 					{
 						throw new Exception("Check failed, block length out of range");
 					}
@@ -114,15 +114,15 @@ namespace Lansatia.Base
 				{
 					throw new Exception("Check failed, block found that is larger than remaining reported size");
 				}
-				if (output.Position + (long)decodedLength > (long)int.MaxValue)
+				if (output.Position + decodedLength > int.MaxValue)
 				{
 					throw new Exception("Check failed, block length out of range");
 				}
 				// The output grows to fit the chunk before the payload is written directly into
 				// its backing array.
-				if (output.Length - output.Position < (long)decodedLength)
+				if (output.Length - output.Position < decodedLength)
 				{
-					output.SetLength(output.Position + (long)decodedLength);
+					output.SetLength(output.Position + decodedLength);
 					buffer = output.GetBuffer();
 					bufferOffset = output.Seek(0L, SeekOrigin.Current) - output.Position;
 				}
@@ -150,7 +150,7 @@ namespace Lansatia.Base
 				}
 				inputOrigin += encodedLength;
 				inputRemainder -= encodedLength;
-				output.Position += (long)decodedLength;
+				output.Position += decodedLength;
 				// A chunk whose decoded length is zero is the end marker, so any bytes after it
 				// are left unread.
 				if (decodedLength == 0)
