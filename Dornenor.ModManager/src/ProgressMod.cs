@@ -1,19 +1,6 @@
 namespace Dornenor.ModManager
 {
 	/// <summary>
-	/// Ordinal values follow declaration order, starting at zero with Invalid.
-	/// </summary>
-	public enum PackageInstallationState
-	{
-		Invalid,
-		Error,
-		RequiresUpdate,
-		External,
-		Local,
-		Validating
-	}
-
-	/// <summary>
 	/// Pairs a mod name with a status text for progress reporting.
 	/// </summary>
 	public class ProgressMod
