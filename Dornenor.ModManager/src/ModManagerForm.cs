@@ -1117,8 +1117,8 @@ namespace Dornenor.ModManager
 
                         string exceptionMessage;
                         if(PathFacade.FileExists(modBuildException)) {
-                            string text = Lansatia.Base.AtomicFile.ReadText(modBuildException);
-                            string[] lines = text.Split(new String[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                            string exceptionFileText = Lansatia.Base.AtomicFile.ReadText(modBuildException);
+                            string[] lines = exceptionFileText.Split(new String[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
                             if(lines.Length > 0) exceptionMessage = "Exception during asset building.\nThis was caused by the Mod: " + lines[0];
                             else exceptionMessage = "Exception during asset building.";
                         } else exceptionMessage = "Exception during asset building.";
@@ -1306,12 +1306,12 @@ namespace Dornenor.ModManager
                     string filePath = file.Remove(0, _unpackDirectoryPath.Length + 1);
                     ZipArchiveEntry entry = package.CreateEntry(filePath.Replace('/', '\\'));
                     using(Stream entryFile = entry.Open()) {
-                        using(FileStream file1 = new FileStream(file, FileMode.Open, FileAccess.Read)) {
-                            file1.CopyTo(entryFile);
+                        using(FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read)) {
+                            fileStream.CopyTo(entryFile);
                             // Rewinds so the hash covers the whole file after the copy has read
                             // it.
-                            file1.Seek(0, SeekOrigin.Begin);
-                            files.FetchBlob(FileSystem.NormalizePath(filePath)).SetString("hash", AssetBundle.Hash(file1));
+                            fileStream.Seek(0, SeekOrigin.Begin);
+                            files.FetchBlob(FileSystem.NormalizePath(filePath)).SetString("hash", AssetBundle.Hash(fileStream));
                         }
                     }
                 }
@@ -1717,17 +1717,17 @@ namespace Dornenor.ModManager
                         TreeView tree = new TreeView { ShowPlusMinus = false, Dock = DockStyle.Fill };
                         tree.BeginUpdate();
                         foreach(ZipArchiveEntry entry in packageFiles) {
-                            string path1 = "";
+                            string nodePath = "";
                             TreeNodeCollection nodes = tree.Nodes;
                             // Entry names are split on '\' (how packages are built) and '/'.
                             foreach(string pathPart in entry.FullName.Split('\\', '/')) {
                                 // A node's key is its cumulative path, e.g. "MyMod",
                                 // "MyMod\tiles", "MyMod\tiles\a.png". Find searches the whole tree
                                 // by that key, so shared folders reuse one node.
-                                path1 += pathPart;
-                                TreeNode[] treeNodes = tree.Nodes.Find(path1, true);
-                                nodes = treeNodes.Length != 0 ? treeNodes[0].Nodes : nodes.Add(path1, pathPart).Nodes;
-                                path1 += "\\";
+                                nodePath += pathPart;
+                                TreeNode[] treeNodes = tree.Nodes.Find(nodePath, true);
+                                nodes = treeNodes.Length != 0 ? treeNodes[0].Nodes : nodes.Add(nodePath, pathPart).Nodes;
+                                nodePath += "\\";
 
                             }
                         }
@@ -1903,7 +1903,7 @@ namespace Dornenor.ModManager
 
             Blob manifest;
             // Check Preview Image exists
-            MemoryStream fileStream = null;
+            MemoryStream previewStream = null;
             string extension = "";
             using(FileStream modFileStream = new FileStream(fullPath, FileMode.Open))
             using(ZipArchive package = new ZipArchive(modFileStream, ZipArchiveMode.Read, false)) {
@@ -1919,20 +1919,20 @@ namespace Dornenor.ModManager
                     // not found.
                     if(file.FullName.Replace('/', '\\').EndsWith("\\preview.jpg") || file.FullName.Replace('/', '\\').EndsWith("\\preview.png")) {
                         extension = Path.GetExtension(file.FullName);
-                        using(Stream filestream = file.Open()) {
-                            fileStream = new MemoryStream();
-                            filestream.CopyTo(fileStream);
-                            fileStream.Seek(0, SeekOrigin.Begin);
+                        using(Stream entryStream = file.Open()) {
+                            previewStream = new MemoryStream();
+                            entryStream.CopyTo(previewStream);
+                            previewStream.Seek(0, SeekOrigin.Begin);
                         }
                         break;
                     }
                 }
             }
-            if(fileStream == null) throw new Exception(
+            if(previewStream == null) throw new Exception(
                 "An image named \"preview.jpg\" or \"preview.png\" must be in the mod folder in order to upload to steam. You can add a preview image by going Change Details and clicking the browse button to choose a preview image.");
 
             // Images of 1000000 bytes or more only prompt; they are still uploaded on Yes.
-            if(!(fileStream.Length < 1000000)) if(MessageBox.Show("The mod " + manifest.GetString("name") + " contains a preview image larger than 1000000 bytes (1 mB). This mod may not upload properly. Do you still want to continue?", "Preview Image too Large", MessageBoxButtons.YesNo) != DialogResult.Yes) return;
+            if(!(previewStream.Length < 1000000)) if(MessageBox.Show("The mod " + manifest.GetString("name") + " contains a preview image larger than 1000000 bytes (1 mB). This mod may not upload properly. Do you still want to continue?", "Preview Image too Large", MessageBoxButtons.YesNo) != DialogResult.Yes) return;
 
             if (!bypassUserIdCheck) {
                 _worker.ReportProgress(0, "Checking UserID.");
@@ -1975,22 +1975,22 @@ namespace Dornenor.ModManager
 
             // The copy is made after CreateSteamWorkshopItemAndUpdateManifest rewrote the package,
             // so a newly created item uploads with its fileId and userID inside.
-            string tempSxlmood = PathFacade.Combine(tempFilePath + "/", PathFacade.GetFileName(fullPath));
-            File.Copy(fullPath, tempSxlmood);
+            string tempSxlmod = PathFacade.Combine(tempFilePath + "/", PathFacade.GetFileName(fullPath));
+            File.Copy(fullPath, tempSxlmod);
 
             // The preview is written beside the content folder, not in it, so the folder holds
             // only the .sxlmod.
             string tempImagePath = PathFacade.Combine(tempDir, randomName + extension);
-            AtomicFile.WriteStream(tempImagePath, fileStream);
+            AtomicFile.WriteStream(tempImagePath, previewStream);
 
             string title = manifest.GetString("name");
             string description = manifest.GetString("description");
             string[] tags = manifest.GetStringList("tags");
-            string visiblity = manifest.GetString("visibility", "Public");
+            string visibility = manifest.GetString("visibility", "Public");
             string metaData = "";
 
             try {
-                _platformModding.UploadWorkshopItem(fileId, title, description, metaData, tempFilePath, tempImagePath, tags, _worker.ReportProgress, visiblity);
+                _platformModding.UploadWorkshopItem(fileId, title, description, metaData, tempFilePath, tempImagePath, tags, _worker.ReportProgress, visibility);
             } catch(Exception error) {
                 _worker.ReportProgress(0, "Failed.");
                 new ContentBuilder.ExceptionForm(error).ShowDialog();
@@ -2125,8 +2125,8 @@ namespace Dornenor.ModManager
                 } else {
                     unknownPackages = packages;
                 }
-                string text = outOfDateCheck ? "Dornenor has detected new Sxlmods, do you want to install them?" : "Mod Manager has detected new Sxlmods, do you want to install them?";
-                if(unknownPackages.Count > 0 && MessageBox.Show(text, "Found new Sxlmods", MessageBoxButtons.YesNo) == DialogResult.Yes) {
+                string newModsQuestion = outOfDateCheck ? "Dornenor has detected new Sxlmods, do you want to install them?" : "Mod Manager has detected new Sxlmods, do you want to install them?";
+                if(unknownPackages.Count > 0 && MessageBox.Show(newModsQuestion, "Found new Sxlmods", MessageBoxButtons.YesNo) == DialogResult.Yes) {
                     foreach(string package in unknownPackages){
                         try {
                             // Clears attributes such as read-only before the package is
@@ -2343,10 +2343,10 @@ namespace Dornenor.ModManager
                             string filePath = Lansatia.Base.PathFacade.Combine(details.Name, file.Remove(0, filepath.Length + 1));
                             ZipArchiveEntry entry = package.CreateEntry(filePath.Replace('/', '\\'));
                             using(Stream entryFile = entry.Open()) {
-                                using(FileStream file1 = new FileStream(file, FileMode.Open, FileAccess.Read)) {
-                                    file1.CopyTo(entryFile);
-                                    file1.Seek(0, SeekOrigin.Begin);
-                                    files.FetchBlob(FileSystem.NormalizePath(filePath)).SetString("hash", AssetBundle.Hash(file1));
+                                using(FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read)) {
+                                    fileStream.CopyTo(entryFile);
+                                    fileStream.Seek(0, SeekOrigin.Begin);
+                                    files.FetchBlob(FileSystem.NormalizePath(filePath)).SetString("hash", AssetBundle.Hash(fileStream));
                                 }
                             }
                         }

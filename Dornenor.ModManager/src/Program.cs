@@ -24,9 +24,9 @@ namespace Dornenor.ModManager
 			StartupPath.SetupCurrentPath();
 			CommandLineParser cp = new CommandLineParser(args);
 			
-			// Despite its name, true means no command-line action was requested and the manager
-			// window should open; any action switch below clears it.
-			var cmdMode = true;
+			// True when no command-line action was requested and the manager window should open;
+			// any action switch below clears it.
+			var showWindow = true;
 
 			// Remembered so the finally block can restore the working directory whatever path the
 			// run takes.
@@ -75,7 +75,7 @@ namespace Dornenor.ModManager
 						// Uses the folder holding this executable, falling back to the
 						// environment's current directory when there is no directory name.
 						PathFacade.DirectorySetCurrentDirectory(PathFacade.GetDirectoryName(PathFacade.GetAssemblyLocation()) ?? PathFacade.EnvironmentCurrentDirectory);
-						cmdMode = false;
+						showWindow = false;
 					}
 					
 					// Checked separately because this switch carries a value, the path to check,
@@ -85,7 +85,7 @@ namespace Dornenor.ModManager
 						// set the current directory to the location of the modmanager.exe, to allow for the content folder to be renamed.
 						PathFacade.DirectorySetCurrentDirectory(PathFacade.GetDirectoryName(PathFacade.GetAssemblyLocation()) ?? PathFacade.EnvironmentCurrentDirectory);
 						steamLauncherCheckPath = cp.Parameters["steamLauncherCheck"];
-						cmdMode = false;
+						showWindow = false;
 					}
 					
 					
@@ -102,14 +102,14 @@ namespace Dornenor.ModManager
 				
 				// One form instance serves both the window and every command-line action, which
 				// only use its methods.
-				var modForm = new ModManagerForm(path, cmdMode);
+				var modForm = new ModManagerForm(path, showWindow);
 				
 				if (buildOnInstall != null) 
 					modForm.BuildOnInstall = (bool)buildOnInstall;
 
 				// The branch order sets precedence when several switches are given: only the first
 				// match runs.
-				if (cmdMode)
+				if (showWindow)
 				{
 					Lansatia.Base.Logging.ConsoleHandler.HideConsole();
 					Application.Run(modForm);
