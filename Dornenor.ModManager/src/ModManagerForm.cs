@@ -590,7 +590,7 @@ namespace Dornenor.ModManager
             // Any entry whose name climbs to a parent directory rejects the whole package before
             // anything is extracted.
             foreach(ZipArchiveEntry file in actualFiles)
-                if( Dornenor.ToolUtilities.FileSystem.DetectParentTraversal(file .FullName   ) )
+                if(FileSystem.DetectParentTraversal(file.FullName))
                     throw new Exception("Parent directory traversal not allowed");
             IEnumerable<string> actualFileNames = actualFiles.Select(entry => FileSystem.NormalizePath(entry.FullName)).Sorted();
 
@@ -684,7 +684,7 @@ namespace Dornenor.ModManager
                     // Tag is non-null here because the menu handlers filter out rows without it.
                     PackageInstallationState state = (PackageInstallationState)item.Tag;
                     bool reinstall = false;
-                    switch((state)) {
+                    switch(state) {
                         case PackageInstallationState.Local:
                             if(MessageBox.Show(this, "The Sxlmod " + path + " is already installed. Are you sure you would like to re-install it?", "Installing Sxlmod", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) {
                                 continue;
@@ -2287,7 +2287,7 @@ namespace Dornenor.ModManager
                 Blob modDetails = BlobAllocator.Blob(true);
                 modDetails.ReadJson(AtomicFile.ReadText(modDetailsFilePath));
 
-                if(!(modDetails.GetBool("translated", false))) {
+                if(!modDetails.GetBool("translated", false)) {
                     Console.WriteLine("modDetails.txt file is not translated.");
                     return;
                 }
