@@ -295,8 +295,8 @@ namespace Dornenor.ContentBuilder
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "ContentBuilderForm";
             this.Text = "Content Builder";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.TileConfigurationForm_FormClosing);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ContentBuilderForm_FormClosing);
+            this.Load += new System.EventHandler(this.ContentBuilderForm_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 

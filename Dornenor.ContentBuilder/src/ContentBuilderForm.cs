@@ -240,7 +240,7 @@ namespace Dornenor.ContentBuilder
             }
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void ContentBuilderForm_Load(object sender, EventArgs e)
         {
         }
 
@@ -267,7 +267,7 @@ namespace Dornenor.ContentBuilder
             }
         }
 
-        private void TileConfigurationForm_FormClosing(object sender, FormClosingEventArgs e)
+        private void ContentBuilderForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Every background job disables button1, so this blocks closing while any of them
             // runs.
@@ -1002,14 +1002,14 @@ namespace Dornenor.ContentBuilder
 
             try
             {
-                var translationCode = 
-                    DialogueLineAdder.AddLines(fileName, out string translationFile);
+                var dialogueJsonFile = 
+                    DialogueLineAdder.AddLines(fileName, out string dialogueCode);
 
-                // A null code means there is nothing for which to generate a translation file.
-                if (translationCode != null)
+                // A null path means there is nothing for which to generate a translation file.
+                if (dialogueJsonFile != null)
                 {
                     DialogueTranslationFileGenerator
-                        .GenerateTranslationFile(translationCode, translationFile);
+                        .GenerateTranslationFile(dialogueJsonFile, dialogueCode);
                 }
             }
             catch (Exception thrown)
