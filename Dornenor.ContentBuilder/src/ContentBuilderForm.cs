@@ -423,9 +423,9 @@ namespace Dornenor.ContentBuilder
                         int sellPrice = -1;
                         // An override takes precedence over the item's own pricing. Sell is then
                         // 60% of buy, truncated: 100 gives 60, and 7 gives 4.
-                        if (overrides.TryGetValue(item.GetItemCode(), out var _buyPrice))
+                        if (overrides.TryGetValue(item.GetItemCode(), out var overridePrice))
                         {
-                            buyPrice = _buyPrice;
+                            buyPrice = overridePrice;
                             sellPrice = (int) (buyPrice * 0.6);
                         }
                         else if (hasPricing)
@@ -566,9 +566,9 @@ namespace Dornenor.ContentBuilder
             foreach (var recipe in recipes)
             {
                 int buyPrice;
-                if (overrides.TryGetValue(recipe.Result.GetItemCode(), out var _craft))
+                if (overrides.TryGetValue(recipe.Result.GetItemCode(), out var craftPrice))
                 {
-                    buyPrice = _craft * recipe.ResultCount;
+                    buyPrice = craftPrice * recipe.ResultCount;
                 }
                 else
                 {
@@ -615,9 +615,9 @@ namespace Dornenor.ContentBuilder
 
                             // When several reactions produce the same item, the cheapest derived
                             // price is kept.
-                            if (result.TryGetValue(item.GetItemCode(), out var test))
+                            if (result.TryGetValue(item.GetItemCode(), out var knownPrice))
                             {
-                                priceForPass = Math.Min(priceForPass, test);
+                                priceForPass = Math.Min(priceForPass, knownPrice);
                             }
 
                             result[item.GetItemCode()] = priceForPass;
@@ -723,9 +723,9 @@ namespace Dornenor.ContentBuilder
                             }
                             return new KeyValuePair<string, Blob>(fileCapture, blob);
                         }
-                        catch (Exception e2)
+                        catch (Exception inner)
                         {
-                            throw new Exception("Exception while itemFile: " + fileCapture, e2);
+                            throw new Exception("Exception while itemFile: " + fileCapture, inner);
                         }
                     }));
                 }
@@ -884,8 +884,8 @@ namespace Dornenor.ContentBuilder
                     {
                         for (var col = 0; col < result.Dimensions.X; col++)
                         {
-                            var _color = target.Read(start.X + col, start.Y + row, start.Z + slice);
-                            result.Write(col, row, slice, _color);
+                            var color = target.Read(start.X + col, start.Y + row, start.Z + slice);
+                            result.Write(col, row, slice, color);
                         }
                     }
                 }
@@ -1101,9 +1101,9 @@ namespace Dornenor.ContentBuilder
                 GameContext.ItemDatabase.SearchByFilter(itemList, new HashSet<string>(), new HashSet<string>(),new HashSet<string>(),null,true, true, false, false);
                 // Tiles are kept in their own list as well, because the spawn-on-break pass below
                 // walks only tiles.
-                var itemList2 = new List<Item>();
-                GameContext.TileDatabase.SearchByFilter(itemList2, new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), null, true, true, false, false);
-                itemList.AddRange(itemList2);
+                var tileList = new List<Item>();
+                GameContext.TileDatabase.SearchByFilter(tileList, new HashSet<string>(), new HashSet<string>(), new HashSet<string>(), null, true, true, false, false);
+                itemList.AddRange(tileList);
 
                 GameContext.PlantDatabase.GetSeedsByFilter(itemList,PlantDatabase.CreateFilters(),PlantDatabase.CreateFilters(),null,true, true, false, false);
                 GameContext.RecipeDatabase.GetRecipesByFilter(itemList,new HashSet<string>(),new HashSet<string>(),new HashSet<string>(),null,true, true, false, false);
@@ -1148,12 +1148,12 @@ namespace Dornenor.ContentBuilder
                 // These items don't need to be added to the catalogue
                 // because you get them for free after a period of time.
                 Console.WriteLine("Removing all items in treasures.");
-                var FLAGS = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Public;
-                var _temp = typeof(TreasureDatabase).GetField("_treasurePools", FLAGS);
+                var flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Public;
+                var poolsField = typeof(TreasureDatabase).GetField("_treasurePools", flags);
                 // The pools are read through reflection from the non-public field
                 // "_treasurePools", because the database exposes only single-pool lookup here. If
                 // that field is renamed or retyped, this throws at run time, not at compile time.
-                var treasures = (Dictionary<string, TreasureDatabase.TreasurePool>)_temp.GetValue(GameContext.TreasureDatabase);
+                var treasures = (Dictionary<string, TreasureDatabase.TreasurePool>)poolsField.GetValue(GameContext.TreasureDatabase);
                 foreach (var kvp in treasures)
                 {
                     foreach (var treasureEntry in kvp.Value.GetEntries())
@@ -1211,21 +1211,21 @@ namespace Dornenor.ContentBuilder
                 Console.WriteLine($"Down to {find_these_items.Count} unique items after removing dialogue items.");
 
                 Console.WriteLine("Removing results found in spawnonbreaks files.");
-                foreach (var thisGuy in itemList2)  // itemlist2 is from the tile database search above
+                foreach (var thisGuy in tileList)  // tileList is from the tile database search above
                 {
                     var tile = thisGuy as TilePlacerItem;
                     if (tile != null)
                     {
-                        var Tile = tile.TileConfig;
-                        if (Tile != null)
+                        var tileConfig = tile.TileConfig;
+                        if (tileConfig != null)
                         {
                             // A tile with a representative tile is removed by its own code.
-                            if (!Tile.RepresentativeTile.IsNullOrEmpty())
+                            if (!tileConfig.RepresentativeTile.IsNullOrEmpty())
                             {
-                                find_these_items.Remove(Tile.Code);
+                                find_these_items.Remove(tileConfig.Code);
                             }
 
-                            var spawnOnBreakComponent = Tile.Components.GetOrDefault<SpawnOnBreakComponent>();
+                            var spawnOnBreakComponent = tileConfig.Components.GetOrDefault<SpawnOnBreakComponent>();
                             if (spawnOnBreakComponent != null)
                             {
                                 var allDrops = spawnOnBreakComponent.GetAllDrops(true);

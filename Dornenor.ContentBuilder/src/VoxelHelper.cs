@@ -190,7 +190,7 @@ namespace Dornenor.ContentBuilder
                                     if (ccc.A == 0) {
                                         continue;
                                     }
-                                    var ccc2 = read(from.X + xx, from.Y + yy, from.Z + zz);
+                                    var placed = read(from.X + xx, from.Y + yy, from.Z + zz);
                                     // Priority goes into alpha. Each axis adds 60 inside the
                                     // middle band 16..31, plus 24 - |d - 24|, which peaks at d =
                                     // 24. At (24,24,24) p = 1 + 180 + 72 = 253. At (0,0,0) p = 1.
@@ -216,8 +216,8 @@ namespace Dornenor.ContentBuilder
                                     // A voxel already placed keeps its place only if its priority
                                     // is strictly higher. On a tie the later shape overwrites it,
                                     // so group and shape order decide ties.
-                                    if (ccc2.A > ccc.A) {
-                                        ccc = ccc2;
+                                    if (placed.A > ccc.A) {
+                                        ccc = placed;
                                     }
                                     write(from.X + xx, from.Y + yy, from.Z + zz, ccc);
                                 }
@@ -505,12 +505,12 @@ namespace Dornenor.ContentBuilder
                         var from = shape - new Vector3I(i * 4, j * 4, 0);
                         from *= 16;
                         Func<int, int, int, XNA.Color> read = (x, y, z) => model.Read(x + (4 - i) * 16 * 4, y + j * 16 * 4, z);
-                        Func<int, int, int, XNA.Color> read2 = (x, y, z) => reference.Read(x + (4 - i) * 16 * 4, y + j * 16 * 4, z);
+                        Func<int, int, int, XNA.Color> readReference = (x, y, z) => reference.Read(x + (4 - i) * 16 * 4, y + j * 16 * 4, z);
                         for (var zz = 0; zz < 16; zz++) {
                             for (var yy = 0; yy < 16; yy++) {
                                 for (var xx = 0; xx < 16; xx++) {
                                     var cc = read(from.X + xx, from.Y + yy, from.Z + zz);
-                                    var ccc = read2(from.X + xx, from.Y + yy, from.Z + zz);
+                                    var ccc = readReference(from.X + xx, from.Y + yy, from.Z + zz);
                                     // Only changed voxels are carried back, so unchanged copies
                                     // cannot undo an edit made in another copy.
                                     if (cc != ccc) {
@@ -534,7 +534,7 @@ namespace Dornenor.ContentBuilder
             var target = new VoxelObject(new Vector3I(16 * 19, 16 * 7, 16 * 3), Vector3I.Zero, Vector3I.Zero, new Vector3I(16 * 19, 16 * 7, 16 * 3), new XNA.Color[16 * 19 * 16 * 7 * 16 * 3], false);
             var data = target.ColorData;
             var dim = model.Dimensions;
-            var data2 = model.ColorData;
+            var modelData = model.ColorData;
             // coreOffset must be a list of three integers giving the core's corner in voxels.
             var offList = layout.GetList("coreOffset");
             var coreBaseOffsetX = (int)offList[0].GetLong();
@@ -557,7 +557,7 @@ namespace Dornenor.ContentBuilder
                             for (var z = 0; z < coreTileWidth; z++) {
                                 for (var x = 0; x < coreTileWidth; x++) {
                                     var offset = (x + coreBaseOffsetX + coreTileWidth - ox) + (z + coreBaseOffsetZ + coreTileWidth - oz) * dim.X + (y + coreBaseOffsetY + coreTileWidth - oy) * dim.X * dim.Z;
-                                    data[offset] = data2[offset];
+                                    data[offset] = modelData[offset];
                                 }
                             }
                         }
@@ -590,7 +590,7 @@ namespace Dornenor.ContentBuilder
                                 // The same index is used on both buffers, so blocks stay at their
                                 // model position.
                                 var offsetFrom = (x + ox) + (z + oz) * dim.X + (y + oy) * dim.X * dim.Z;
-                                data[offsetFrom] = data2[offsetFrom];
+                                data[offsetFrom] = modelData[offsetFrom];
                             }
                         }
                     }
@@ -615,7 +615,7 @@ namespace Dornenor.ContentBuilder
                 var from = new Vector3I((int)fromList[0].GetLong(), (int)fromList[1].GetLong(), (int)fromList[2].GetLong());
                 var size = new Vector3I((int)region.GetList("size")[0].GetLong(), (int)region.GetList("size")[1].GetLong(), (int)region.GetList("size")[2].GetLong());
                 var toList = region.GetList("to");
-                var b = false;
+                var hasBottom = false;
                 var toO = 0;
                 var toF = 0;
                 // "bottom" sets both the source and target layer shifts. "bottomFrom" and
@@ -623,15 +623,15 @@ namespace Dornenor.ContentBuilder
                 // bottom = 2 shifts by 2 * 304 * 48 = 29184 entries, i.e. two y layers.
                 if (region.Contains("bottom")) {
                     toO = toF = (int)region.GetLong("bottom") * dim.X * dim.Z;
-                    b = true;
+                    hasBottom = true;
                 }
                 if (region.Contains("bottomFrom")) {
                     toO = (int)region.GetLong("bottomFrom") * dim.X * dim.Z;
-                    b = true;
+                    hasBottom = true;
                 }
                 if (region.Contains("bottomTo")) {
                     toF = (int)region.GetLong("bottomTo") * dim.X * dim.Z;
-                    b = true;
+                    hasBottom = true;
                 }
                 for (var q = 0; q < toList.Count; q++) {
                     var t = toList[q].List();
@@ -646,7 +646,7 @@ namespace Dornenor.ContentBuilder
                                 data[toOffset + i] = data[startOffset + i];
                                 // With any bottom key, a second box is copied with the source
                                 // shifted by toO and the target by toF.
-                                if (b) {
+                                if (hasBottom) {
                                     data[toOffset + i + toF] = data[startOffset + i + toO];
                                 }
                             }
@@ -665,7 +665,7 @@ namespace Dornenor.ContentBuilder
         public static void ApplyContextShapes(VoxelObject target, VoxelObject reference, Blob layout) {
             var dim = target.Dimensions;
             var data = target.ColorData;
-            var data2 = reference.ColorData;
+            var referenceData = reference.ColorData;
             var regionList = layout.GetList("regions");
             for (var r = 0; r < regionList.Count; r++) {
                 var region = regionList[r].Blob();
@@ -673,20 +673,20 @@ namespace Dornenor.ContentBuilder
                 var from = new Vector3I((int)fromList[0].GetLong(), (int)fromList[1].GetLong(), (int)fromList[2].GetLong());
                 var size = new Vector3I((int)region.GetList("size")[0].GetLong(), (int)region.GetList("size")[1].GetLong(), (int)region.GetList("size")[2].GetLong());
                 var toList = region.GetList("to");
-                var b = false;
+                var hasBottom = false;
                 var toO = 0;
                 var toF = 0;
                 if (region.Contains("bottom")) {
                     toO = toF = (int)region.GetLong("bottom") * dim.X * dim.Z;
-                    b = true;
+                    hasBottom = true;
                 }
                 if (region.Contains("bottomFrom")) {
                     toO = (int)region.GetLong("bottomFrom") * dim.X * dim.Z;
-                    b = true;
+                    hasBottom = true;
                 }
                 if (region.Contains("bottomTo")) {
                     toF = (int)region.GetLong("bottomTo") * dim.X * dim.Z;
-                    b = true;
+                    hasBottom = true;
                 }
                 for (var q = 0; q < toList.Count; q++) {
                     var t = toList[q].List();
@@ -699,10 +699,10 @@ namespace Dornenor.ContentBuilder
                                 var i = x + z * dim.X + y * dim.X * dim.Z;
                                 // Only changed voxels are copied, so untouched copies cannot
                                 // overwrite edits made directly in the source box.
-                                if (data[toOffset + i] != data2[toOffset + i]) {
+                                if (data[toOffset + i] != referenceData[toOffset + i]) {
                                     data[startOffset + i] = data[toOffset + i];
                                 }
-                                if (b && data[toOffset + i + toF] != data2[toOffset + i + toF]) {
+                                if (hasBottom && data[toOffset + i + toF] != referenceData[toOffset + i + toF]) {
                                     data[startOffset + i + toO] = data[toOffset + i + toF];
                                 }
                             }
