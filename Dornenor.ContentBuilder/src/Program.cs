@@ -83,7 +83,7 @@ namespace Dornenor.ContentBuilder {
 
 				// datePoint becomes a letter: 1 is 'a' and 3 is 'c', giving e.g. "(240115c)"; past
 				// 26 it runs beyond 'z'.
-				var buildName = codeName + " " + major + "." + mid + "." + minor + " (" + dateCode + ((char)((long)'a' + datePoint - 1)).ToString() + ")";
+				var buildName = codeName + " " + major + "." + mid + "." + minor + " (" + dateCode + ((char)('a' + datePoint - 1)).ToString() + ")";
 				Console.WriteLine("Updated version: " + buildName);
 
 				UpdateSteamBuildVDF(buildName);
