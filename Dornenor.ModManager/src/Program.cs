@@ -246,22 +246,22 @@ namespace Dornenor.ModManager
 		/// The content builder runs only if the package installed; silent chooses console output
 		/// over dialogs.
 		/// </summary>
-		private static void InstallPackageFile(ModManagerForm form, string shortcutInstallPath, bool silent)
+		private static void InstallPackageFile(ModManagerForm form, string sourcePackagePath, bool silent)
 		{
 			form.SetupPaths();
-			if (!InstallPackage(form, shortcutInstallPath, silent))
+			if (!InstallPackage(form, sourcePackagePath, silent))
 				return;
 			try
 			{
 				if (silent == true)
 				{
 					form.RunContentBuilderInSync();
-					Console.WriteLine("Successfully installed " + shortcutInstallPath);
+					Console.WriteLine("Successfully installed " + sourcePackagePath);
 				}
 				else
 				{
 					form.RunContentBuilder(null, false, "Running Content Builder. Please wait...", false);
-					MessageBox.Show(form, "Successfully installed " + PathFacade.GetFileName(shortcutInstallPath), "Dornenor Sxlmod Installation");
+					MessageBox.Show(form, "Successfully installed " + PathFacade.GetFileName(sourcePackagePath), "Dornenor Sxlmod Installation");
 				}
 			}
 			catch (Exception e)
@@ -273,7 +273,7 @@ namespace Dornenor.ModManager
 				}
 				else
 				{
-					var errors = new List<object[]> { new object[] { shortcutInstallPath, e.Message } };
+					var errors = new List<object[]> { new object[] { sourcePackagePath, e.Message } };
 					DialogMethods.DisplayErrors(form, errors, "Running Content Builder Error", "Failed to install Sxlmod:");					
 				}
 			}
@@ -282,11 +282,11 @@ namespace Dornenor.ModManager
 		/// <summary>
 		/// Returns false after reporting any failure, so callers can skip the content rebuild.
 		/// </summary>
-		private static bool InstallPackage(ModManagerForm form, string shortcutInstallPath, bool silent)
+		private static bool InstallPackage(ModManagerForm form, string sourcePackagePath, bool silent)
 		{
-			Logger.WriteLine("Installing the package: " + shortcutInstallPath);
+			Logger.WriteLine("Installing the package: " + sourcePackagePath);
 			var errors = new List<object[]> { };
-			var packageFile = form.AddExistingPackage(shortcutInstallPath, errors, silent);
+			var packageFile = form.AddExistingPackage(sourcePackagePath, errors, silent);
 			// A non-empty error list counts as failure even if a package file came back.
 			if (errors.Count > 0)
 			{
@@ -316,7 +316,7 @@ namespace Dornenor.ModManager
 			{
 				if (silent == true)
 				{
-					Console.WriteLine("Error occured when installing the package: " + shortcutInstallPath);
+					Console.WriteLine("Error occured when installing the package: " + sourcePackagePath);
 					Console.WriteLine(e.ToString());
 				}
 				else
